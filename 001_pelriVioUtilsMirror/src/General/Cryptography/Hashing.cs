@@ -54,9 +54,8 @@ namespace pelriVio.UtilsMirror.General.Cryptography
             // from the hex form.
             System.Collections.BitArray bitArray = new System.Collections.BitArray(hashByteArray);
 
-            // The check allows 6 bits per character though 5 are used, so at most 21 characters
-            // are produced; more gives "".
-            if(bitArray.Length < 6 * stringLength)
+            // Each character takes 5 bits, so at most 25 characters are produced; more gives "".
+            if(bitArray.Length < 5 * stringLength)
             {
                 return "";
             }
