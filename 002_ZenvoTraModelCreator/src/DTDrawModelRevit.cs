@@ -16,7 +16,6 @@ using pelriVio.UtilsMirror.General.Logging;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.DataStorage;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
-using pelriVio.UtilsMirror.Revit.FormElements;
 using pelriVio.UtilsMirror.Revit.Piping;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
 using Autodesk.Revit.DB.Events;
@@ -34,7 +33,7 @@ namespace ZenvoTra.ModelCreator
         private const int VK_ESCAPE = 0x1B;
 
         private static List<ElementId> addedInstances = new List<ElementId>();
-        private static Logger LOGGER = Logger.getByEnum(Logger.ELogFile.ModelCreator);
+        private static Logger LOGGER = Logger.getByEnum(Logger.ELogFile.eCsModelCreator);
 
         public static ProNode drawModel(UIApplication uiApp, ProNode proNode)
         {
@@ -350,11 +349,11 @@ namespace ZenvoTra.ModelCreator
                         // The family name is registered under each trade's (heating, potable
                         // water, waste water, ventilation, gas) insertion name, so later network
                         // routing recognises it.
-                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.Heizung, familySymbol.FamilyName, model.tecInsNameHz);
-                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.Trinkwasser, familySymbol.FamilyName, model.tecInsNameTw);
-                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.Abwasser, familySymbol.FamilyName, model.tecInsNameAw);
-                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.Lueftung, familySymbol.FamilyName, model.tecInsNameLu);
-                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.Gas, familySymbol.FamilyName, model.tecInsNameGs);
+                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.PELRIVIO_BLOCKNAMEMAP_HZ, familySymbol.FamilyName, model.tecInsNameHz);
+                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.PELRIVIO_BLOCKNAMEMAP_TW, familySymbol.FamilyName, model.tecInsNameTw);
+                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.PELRIVIO_BLOCKNAMEMAP_AW, familySymbol.FamilyName, model.tecInsNameAw);
+                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.PELRIVIO_BLOCKNAMEMAP_LU, familySymbol.FamilyName, model.tecInsNameLu);
+                        RohrnetzUtils.registerFamilyWithTecInsName(uiApp.ActiveUIDocument.Document, RohrnetzUtils.BlocknameMap.PELRIVIO_BLOCKNAMEMAP_GS, familySymbol.FamilyName, model.tecInsNameGs);
 
                         if (!model.replace && !model.replaceAll)
                         {
@@ -963,7 +962,7 @@ namespace ZenvoTra.ModelCreator
                     // breaks.
                     content = content.Replace("\\n", "&r&n");
                     data = Encoding.Default.GetBytes(content);
-                    Logger.getByEnum(Logger.ELogFile.LinWebCmd).log(Encoding.Default.GetString(data));
+                    Logger.getByEnum(Logger.ELogFile.eCsModelCreatorWeb).log(Encoding.Default.GetString(data));
                 }
                 catch { }
 
@@ -1007,13 +1006,13 @@ namespace ZenvoTra.ModelCreator
         internal static void addSharedParameterInternalDefinitions(UIApplication uiApp, Document familyDocument, ModelEntity model)
         {
             WritingTransaction_InternalDefs wtID = SharedParametersManager.WriteInternalDefs(uiApp, familyDocument)
-                                                         .AddParam(ELinParams.Design_Number, EUnit.Text)
-                                                         .AddParam(ELinParams.Design_Description, EUnit.Text)
-                                                         .AddParam(ELinParams.Design_What, EUnit.Text)
-                                                         .AddParam(ELinParams.Design_VDI, EUnit.Text);
+                                                         .AddParam(ELinParams.LIN_MANUFACTURER, EUnit.eUnitText)
+                                                         .AddParam(ELinParams.LIN_ARTICLE_NUMBER, EUnit.eUnitText)
+                                                         .AddParam(ELinParams.LIN_SHORT_DESCRIPTION, EUnit.eUnitText)
+                                                         .AddParam(ELinParams.LIN_LONG_DESCRIPTION, EUnit.eUnitText);
             // The flange flag parameter is defined only when at least one connector is a flange.
             if (model.anschluesse.Find(x => x.isFlansch) != null)
-                wtID.AddParam(ELinParams.ConnectorIsFlange, EUnit.Text);
+                wtID.AddParam(ELinParams.LIN_TYPE_HAS_FLANGES, EUnit.eUnitText);
 
             ((WritingTransaction_v2)wtID)
                 .Submit(true);
@@ -1021,12 +1020,12 @@ namespace ZenvoTra.ModelCreator
         private static void addSharedParameters(UIApplication uiApp, FamilyInstance familyInstance, ModelEntity model)
         {
             WritingTransaction_ToElement wte = SharedParametersManager.WriteToElements(uiApp)
-                                                   .AddParam(familyInstance.Id, ELinParams.Design_Number.ToString(), model.hstName)
-                                                   .AddParam(familyInstance.Id, ELinParams.Design_Description.ToString(), model.artikelnummer)
-                                                   .AddParam(familyInstance.Id, ELinParams.Design_What.ToString(), model.kurztextOneLineDashSeparated)
-                                                   .AddParam(familyInstance.Id, ELinParams.Design_VDI.ToString(), model.langtext);
+                                                   .AddParam(familyInstance.Id, ELinParams.LIN_MANUFACTURER.ToString(), model.hstName)
+                                                   .AddParam(familyInstance.Id, ELinParams.LIN_ARTICLE_NUMBER.ToString(), model.artikelnummer)
+                                                   .AddParam(familyInstance.Id, ELinParams.LIN_SHORT_DESCRIPTION.ToString(), model.kurztextOneLineDashSeparated)
+                                                   .AddParam(familyInstance.Id, ELinParams.LIN_LONG_DESCRIPTION.ToString(), model.langtext);
             if (model.anschluesse.Find(x => x.isFlansch) != null)
-                wte.AddParam(familyInstance.Id, ELinParams.ConnectorIsFlange.ToString(), "1", EUnit.Integer);
+                wte.AddParam(familyInstance.Id, ELinParams.LIN_TYPE_HAS_FLANGES.ToString(), "1", EUnit.eUnitInteger);
 
             wte.Submit(true);
         }

@@ -15,19 +15,19 @@ namespace ZenvoTra.ModelCreator
             switch (familyCreatorEntity.familyTemplate)
             {
                 case FamilyCreatorEntity.EFamilyTemplate.WorkplaneBased:
-                    familyTemplate = FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_GENERIC_FAMILY_TEMPLATE_WORKPLANE_BASED;
+                    familyTemplate = FamilyTemplateLoader.FamilyTemplate._WORKPLANE_BASED;
                     break;
                 case FamilyCreatorEntity.EFamilyTemplate.FaceBased:
-                    familyTemplate = FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_GENERIC_FAMILY_TEMPLATE_FACE_BASED;
+                    familyTemplate = FamilyTemplateLoader.FamilyTemplate._FACE_BASED;
                     break;
                 case FamilyCreatorEntity.EFamilyTemplate.LineBased:
-                    familyTemplate = FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_GENERIC_FAMILY_TEMPLATE_LINE_BASED;
+                    familyTemplate = FamilyTemplateLoader.FamilyTemplate._LINE_BASED;
                     break;
                 case FamilyCreatorEntity.EFamilyTemplate.CircuitBased:
-                    familyTemplate = FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_GENERIC_FAMILY_TEMPLATE_CIRCUIT_BASED;
+                    familyTemplate = FamilyTemplateLoader.FamilyTemplate._CIRCUIT_BASED;
                     break;
                 default:
-                    familyTemplate = FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_GENERIC_FAMILY_TEMPLATE_WORKPLANE_BASED;
+                    familyTemplate = FamilyTemplateLoader.FamilyTemplate._WORKPLANE_BASED;
                     break;
             }
             
@@ -166,22 +166,22 @@ namespace ZenvoTra.ModelCreator
         private static string getTemplateFilePrefixByRevitFamilyCategory(ModelEntity.RevitFamilyCategories revitFamilyCategory)
         {
             if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_AIRTERMINAL_GENERIC);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.AIR_TERMINAL);
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_DUCT_ANOTHER_ACCESSORY_GENERIC);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DUCT_ACCESSORY);
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY_KLAPPE)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_DUCT_ANOTHER_ACCESSORY_KLAPPE);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.DUCT_ACCESSORY_KLAPPE);
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.PIPE_ACCESSORY)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_PIPE_ACCESSORY_GENERIC);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.PIPE_ACCESSORY);
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.PLUMBING_FIXTURE)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_PLUMBINGFIXTURE_GENERIC);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.PLUMBING_FIXTURE);
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_MECHANICALEQUIPMENT_GENERIC);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT);
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BACK)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_MECHANICALEQUIPMENT_FACEBASED);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT_FACE_BASED);
 
             else if (revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_FACE_BASED_FACESIDE_BOTTOM)
-                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.UTILS_METRIC_MECHANICALEQUIPMENT_FACEBASED);
+                return FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate.MECHANICAL_EQUIPMENT_FACE_BASED);
 
             return "";
         }

@@ -171,7 +171,7 @@ namespace ZenvoTra.ModelCreator
                 View view = getView(familyDocument);
                 if (view == null)
                 {
-                    Logger.getByEnum(ELogFile.eLogModelCreation).log("ERROR: getView() failed getting the reference plane. No plane with name \"Referenzebene\", \"Ref.-Ebene\" or \"Ref. Level\" found");
+                    Logger.getByEnum(ELogFile.eCsModelCreator).log("ERROR: getView() failed getting the reference plane. No plane with name \"Referenzebene\", \"Ref.-Ebene\" or \"Ref. Level\" found");
                 }
 
                 Autodesk.Revit.Creation.FamilyItemFactory factory = familyDocument.FamilyCreate;
@@ -251,8 +251,8 @@ namespace ZenvoTra.ModelCreator
                     {
                         string msg = string.Format("Dwg import failed for art.no. \"{0}\"  with short description \"{1}\"", sArtNr, model.kurztextOneLineDashSeparated);
                         MessageBox.Show(msg, "ProductTool - Error", MessageBoxButton.OK);
-                        Logger.getByEnum(ELogFile.eLogModelCreation).log(e.Message);
-                        Logger.getByEnum(ELogFile.eLogModelCreation).log(e.StackTrace);
+                        Logger.getByEnum(ELogFile.eCsModelCreator).log(e.Message);
+                        Logger.getByEnum(ELogFile.eCsModelCreator).log(e.StackTrace);
                         return null;
                     }
                     FamilyManager mgr = familyDocument.FamilyManager;
@@ -361,7 +361,7 @@ namespace ZenvoTra.ModelCreator
                 // The part type is set only for mechanical equipment without a face host or for
                 // pipe accessories, and only when both connector normals point away from each
                 // other.
-                if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT_LESS_FACE_BASED || (BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_PipeAccessory) && bNormalsAreOpposite)
+                if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT || (BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_PipeAccessory) && bNormalsAreOpposite)
                 {
                     //  Set family part type:
                     using (LinTransaction transaction = TransactionManager.getTransaction(familyDocument, "Set Family PartType", true))
@@ -851,7 +851,7 @@ namespace ZenvoTra.ModelCreator
         {
             if (geoInfos[GeoInfo.GI.Herstellerdetail].visibility != null)
             {
-                geoInfos[GeoInfo.GI.Herstellerdetail].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.HerstellerDetail);
+                geoInfos[GeoInfo.GI.Herstellerdetail].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.ManufacturerDetail);
                 geoInfos[GeoInfo.GI.Herstellerdetail].visibility.IsShownInFine = true;
                 geoInfos[GeoInfo.GI.Herstellerdetail].visibility.IsShownInMedium = false;
                 geoInfos[GeoInfo.GI.Herstellerdetail].visibility.IsShownInCoarse = false;
@@ -914,21 +914,21 @@ namespace ZenvoTra.ModelCreator
         {
             if (geoInfos[GeoInfo.GI.Herstellerdetail].visibility != null)
             {
-                geoInfos[GeoInfo.GI.Herstellerdetail].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.HerstellerDetail);
+                geoInfos[GeoInfo.GI.Herstellerdetail].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.ManufacturerDetail);
                 geoInfos[GeoInfo.GI.Herstellerdetail].visibility.IsShownInFine = true;
                 geoInfos[GeoInfo.GI.Herstellerdetail].visibility.IsShownInMedium = false;
                 geoInfos[GeoInfo.GI.Herstellerdetail].visibility.IsShownInCoarse = false;
             }
             if (geoInfos[GeoInfo.GI.Bedienraum].visibility != null)
             {
-                geoInfos[GeoInfo.GI.Bedienraum].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.Bedienraum);
+                geoInfos[GeoInfo.GI.Bedienraum].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.OperatingSpace);
                 geoInfos[GeoInfo.GI.Bedienraum].visibility.IsShownInFine = true;
                 geoInfos[GeoInfo.GI.Bedienraum].visibility.IsShownInMedium = true;
                 geoInfos[GeoInfo.GI.Bedienraum].visibility.IsShownInCoarse = true;
             }
             if (geoInfos[GeoInfo.GI.Montageraum].visibility != null)
             {
-                geoInfos[GeoInfo.GI.Montageraum].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.Montageraum);
+                geoInfos[GeoInfo.GI.Montageraum].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.InstallationSpace);
                 geoInfos[GeoInfo.GI.Montageraum].visibility.IsShownInFine = true;
                 geoInfos[GeoInfo.GI.Montageraum].visibility.IsShownInMedium = true;
                 geoInfos[GeoInfo.GI.Montageraum].visibility.IsShownInCoarse = true;
@@ -960,7 +960,7 @@ namespace ZenvoTra.ModelCreator
                 }
                 if (geoInfos[GeoInfo.GI.Produktraum].visibility != null)
                 {
-                    geoInfos[GeoInfo.GI.Produktraum].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.Produktraum);
+                    geoInfos[GeoInfo.GI.Produktraum].targetCategory = LoGUtils.GetOrCreateSubcategory(doc, doc.OwnerFamily.FamilyCategory, SubcategoryType.ProductSpace);
                     geoInfos[GeoInfo.GI.Produktraum].visibility.IsShownInCoarse = true;
                     geoInfos[GeoInfo.GI.Produktraum].visibility.IsShownInMedium = geoInfos[GeoInfo.GI.Grob].importInstance == null;
                     geoInfos[GeoInfo.GI.Produktraum].visibility.IsShownInFine = false;

@@ -89,22 +89,24 @@ namespace pelriVio.UtilsMirror.Revit
 
     public static class DocumentHelpers
     {
-        public static bool IsActive(this Document doc) => !doc.IsLinked && !(new UIDocument(doc).Application?.ActiveUIDocument?.Document == doc);
+        public static bool IsActive(this Document doc) => !doc.IsLinked && new UIDocument(doc).Application?.ActiveUIDocument?.Document == doc;
 
         /// <summary>
         /// Yields the host document first, then one entry per link instance, so a link placed twice
-        /// appears twice.
+        /// appears twice. includeActive_Document: false leaves the host out; includeLinks is a second
+        /// name for includeUnloaded.
         /// </summary>
-        public static IEnumerable<DocumentInfo> EnumerateAllDocuments(this Document document, bool includeUnloaded = false)
+        public static IEnumerable<DocumentInfo> EnumerateAllDocuments(this Document document, bool includeUnloaded = false, bool includeActive_Document = true, bool includeLinks = false)
         {
-            yield return new DocumentInfo(document);
+            if (includeActive_Document)
+                yield return new DocumentInfo(document);
 
             IEnumerable<RevitLinkInstance> linkInstanceCollector = new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_RvtLinks).OfClass(typeof(RevitLinkInstance)).OfType<RevitLinkInstance>();
             foreach (RevitLinkInstance rli in linkInstanceCollector)
             {
                 // Unloaded links are skipped unless asked for; their entries then carry a null
                 // Document.
-                if (includeUnloaded || rli.GetLinkDocument() != null)
+                if (includeUnloaded || includeLinks || rli.GetLinkDocument() != null)
                     yield return new DocumentInfo(rli);
             }
         }

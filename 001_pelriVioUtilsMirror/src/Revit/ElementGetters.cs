@@ -12,7 +12,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// Finds elements in a document and, where requested, in the documents it links. Every lookup
     /// returns null when nothing matches and never throws for a missing element.
     /// </summary>
-    public class ElementGetters
+    public static class ElementGetters
     {
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace pelriVio.UtilsMirror.Revit
         }
 
 
-        public static Element getElementAlsoFromLinkedDocs(Document document, ElementId elementId)
+        public static Element getElementAlsoFromLinkedDocs(this Document document, ElementId elementId)
         {
             Transform transform = null;
             return getElementAlsoFromLinkedDocs(document, elementId, out transform);

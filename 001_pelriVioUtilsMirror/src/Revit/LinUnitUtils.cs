@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 
 using pelriVio.UtilsMirror.General;
+using Enums = pelriVio.UtilsMirror.General.Enums;
 
 namespace pelriVio.UtilsMirror.Revit
 {

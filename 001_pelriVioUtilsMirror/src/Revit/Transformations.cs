@@ -18,7 +18,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// Helpers to read and set the absolute position and rotation of placed instances, and to build
     /// a rotation between two directions.
     /// </summary>
-    public class Transformations
+    public static class Transformations
     {
         /// <summary>
         /// Three angles in radians about the fixed X, Y and Z axes. The setters in this class apply
@@ -83,7 +83,7 @@ namespace pelriVio.UtilsMirror.Revit
         /// Decomposes the basis of a transform into X, Y and Z angles for the Rz * Ry * Rx order.
         /// Only the basis is read, so the origin is ignored.
         /// </summary>
-        public static Rotation getAbsoluteRotation(Autodesk.Revit.DB.Transform
+        public static Rotation getAbsoluteRotation(this Autodesk.Revit.DB.Transform
                                                        transform)
         {
 
@@ -164,7 +164,7 @@ namespace pelriVio.UtilsMirror.Revit
         /// <param name="instance"> calculate the old absolute rotation for the given instance</param>
         /// <param name="rotationNew"> then gets removed, and the rotationNew gets applied</param>
         /// <param name="document"></param>
-        public static void setAbsoluteRotation(Instance instance, Rotation rotationNew, Autodesk.Revit.DB.Document
+        public static void setAbsoluteRotation(this Instance instance, Rotation rotationNew, Autodesk.Revit.DB.Document
                                                                                             document)
         {
             // Removes the current rotation, then applies the new one. Both steps happen about the
@@ -177,15 +177,14 @@ namespace pelriVio.UtilsMirror.Revit
                 XYZ currentPosition = getAbsolutePosition(instance);
                 // move to (0,0,0)
                 instance.Location.Move(-currentPosition);
-                // Undoing X, then Y, then Z is not the exact inverse of applying X, Y, Z. The
-                // exact inverse would undo Z first. This order matches only when at most one angle
-                // is non-zero.
-                if (-rotationOld.rotationOverXAxis != 0)
-                    instance.Location.Rotate(Autodesk.Revit.DB.Line.CreateBound(XYZ.Zero, XYZ.BasisX), -rotationOld.rotationOverXAxis);
-                if (-rotationOld.rotationOverYAxis != 0)
-                    instance.Location.Rotate(Autodesk.Revit.DB.Line.CreateBound(XYZ.Zero, XYZ.BasisY), -rotationOld.rotationOverYAxis);
+                // The old rotation was applied X, Y, Z, so it is undone in the reverse order Z, Y,
+                // X.
                 if (-rotationOld.rotationOverZAxis != 0)
                     instance.Location.Rotate(Autodesk.Revit.DB.Line.CreateBound(XYZ.Zero, XYZ.BasisZ), -rotationOld.rotationOverZAxis);
+                if (-rotationOld.rotationOverYAxis != 0)
+                    instance.Location.Rotate(Autodesk.Revit.DB.Line.CreateBound(XYZ.Zero, XYZ.BasisY), -rotationOld.rotationOverYAxis);
+                if (-rotationOld.rotationOverXAxis != 0)
+                    instance.Location.Rotate(Autodesk.Revit.DB.Line.CreateBound(XYZ.Zero, XYZ.BasisX), -rotationOld.rotationOverXAxis);
 
                 // The new angles are applied in the X, Y, Z order used by simplify and
                 // getAbsoluteRotation.
@@ -288,7 +287,7 @@ namespace pelriVio.UtilsMirror.Revit
         /// <summary>
         /// The origin of the transform is its translation part.
         /// </summary>
-        public static XYZ getAbsolutePosition(Transform transform)
+        public static XYZ getAbsolutePosition(this Transform transform)
         {
             return transform.Origin;
         }
@@ -307,7 +306,7 @@ namespace pelriVio.UtilsMirror.Revit
         /// out to positionNew. With old (1,2,0) and new (5,5,0), the moves are (-1,-2,0) and then
         /// (5,5,0).
         /// </summary>
-        public static void setAbsolutePosition(Instance instance, XYZ positionNew, Autodesk.Revit.DB.Document
+        public static void setAbsolutePosition(this Instance instance, XYZ positionNew, Autodesk.Revit.DB.Document
                                                                                        document)
         {
             using (var t = pelriVio.UtilsMirror.Revit.TransactionHandling.TransactionManager.getTransaction(

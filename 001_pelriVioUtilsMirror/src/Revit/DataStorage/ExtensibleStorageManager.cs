@@ -1006,7 +1006,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 			// an entity of that schema has been set on it.
 			Document context = projectInfo.Document;
 			// Find DataStorage that holds the information
-			DataStorage dataStorage = new FilteredElementCollector(context).OfClass(typeof(DataStorage)).WherePasses(new ExtensibleStorageFilter(schema.GUID)).FirstOrDefault() as DataStorage;
+			Autodesk.Revit.DB.ExtensibleStorage.DataStorage dataStorage = new FilteredElementCollector(context).OfClass(typeof(Autodesk.Revit.DB.ExtensibleStorage.DataStorage)).WherePasses(new ExtensibleStorageFilter(schema.GUID)).FirstOrDefault() as Autodesk.Revit.DB.ExtensibleStorage.DataStorage;
 
 			// return DataStorage for entry
 			if (dataStorage != null)
@@ -1019,7 +1019,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 			// else: create new DataStorage and return it
 			using (LinTransaction processingTransaction = TransactionManager.getTransaction(context, "pelriVio DataStorage", true))
 			{
-				dataStorage = DataStorage.Create(context);
+				dataStorage = Autodesk.Revit.DB.ExtensibleStorage.DataStorage.Create(context);
 				// For eGeneral the suffix is empty, giving "pelriVio DataStorage " with a trailing
 				// space.
 				dataStorage.Name = "pelriVio DataStorage " + getNameSuffixForProjectStorage(projectStorage);

@@ -908,7 +908,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
                     {
                         // here some special units need to get intercepted
                         double factor = 1;
-                        DisplayUnitType unittype = LinUnitUtils.getRevitUnitFromLinearUnit(eLinUnit, ref factor);
+                        DisplayUnitType unittype = LinUnitUtils.getRevitUnitFromPelrivioUnit(eLinUnit, ref factor);
 
                         // if undefined or custom, then don't scale the unit
                         if (unittype == DisplayUnitType.DUT_UNDEFINED

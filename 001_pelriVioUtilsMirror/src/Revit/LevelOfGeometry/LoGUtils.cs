@@ -121,14 +121,13 @@ namespace pelriVio.UtilsMirror.Revit.LevelOfGeometry
 
         /// <summary>
         /// Links the form's visibility to a Yes/No family parameter, adding it in the IFC group if
-        /// missing. The lookup uses the category name while the added parameter uses parameterName,
-        /// so the two only match when those names are equal.
+        /// missing. Lookup and addition both use parameterName.
         /// </summary>
-        public static void BindToVisibilityParameter(Element form, string parameterName, bool defaultValue = false, bool isInstanceValue = false)
+        public static void BindToVisibilityParameter(this Element form, string parameterName, bool defaultValue = false, bool isInstanceValue = false)
         {
             var fm = form.Document.FamilyManager;
             var visibilityProp = form.get_Parameter(BuiltInParameter.FAMILY_ELEM_VISIBILITY_TYPE);
-            var parameter = fm.get_Parameter(form.Category.Name) ?? fm.AddParameter(parameterName, BuiltInParameterGroup.PG_IFC, ParameterType.YesNo, isInstanceValue);
+            var parameter = fm.get_Parameter(parameterName) ?? fm.AddParameter(parameterName, BuiltInParameterGroup.PG_IFC, ParameterType.YesNo, isInstanceValue);
             fm.Set(parameter, defaultValue ? 1 : 0);
             fm.AssociateElementParameterToFamilyParameter(visibilityProp, parameter);
         }

@@ -11,6 +11,7 @@ using Autodesk.Revit.UI;
 
 using pelriVio.UtilsMirror.Revit.Traversion;
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
+using TraversisonRules = pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules;
 
 namespace pelriVio.UtilsMirror.Revit.Piping
 {
@@ -87,7 +88,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
             foreach (Connector connector in familyInstanceToBeReplaced.MEPModel.ConnectorManager.Connectors)
             {
                 oldConnectorsTransformation = connector.CoordinateSystem;
-                oldPhysicalConnector = connector.getConnectedPhysicalConnector();
+                oldPhysicalConnector = ConnectorUtils.getConnectedPhysicalConnector(connector);
                 break;
             }
 

@@ -81,7 +81,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
         /// A nested commit only regenerates; with bForceCommitIfNested it commits the real
         /// transaction and starts it again, so the outer scope still has an open transaction.
         /// </summary>
-        public void commit( bool bForceCommitIfNested = false )
+        public void commit( bool bForceCommitIfNested = false, bool visualizeWorking = true )
         {
             if ( transactionCount > 0 )
             {

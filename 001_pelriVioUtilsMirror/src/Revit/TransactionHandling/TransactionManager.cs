@@ -6,7 +6,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
 {
     //THIS CLASS MANAGES THE TRANSACTIONS AND TRANSACTION GROUPS PER DOCUMENT
     //IT TAKES CARE OF USING ONLY A SINGLE TRANSACTION AND WATCHING NESTING DEEPNESS
-    public class TransactionManager
+    public static class TransactionManager
     {
         public static bool bDebugTransactionmanager = false;
 
@@ -65,7 +65,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
         }
 
         //access methods
-        public static LinTransaction getTransaction( Document document, string name, bool allowCreation = true )
+        public static LinTransaction getTransaction( this Document document, string name, bool allowCreation = true )
         {
             LinTransaction transaction = null;
             // Only the first transaction per document is stored in the dictionary; nested ones
@@ -126,7 +126,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             return transaction;
         }
 
-        public static LinTransactionGroup getTransactionGroup( Document document, string name,
+        public static LinTransactionGroup getTransactionGroup( this Document document, string name,
                                                                bool bAllowCreation = true )
         {
             LinTransactionGroup transactionGroup = null;

@@ -29,6 +29,7 @@ using pelriVio.UtilsMirror.Revit.Con1;
 using pelriVio.UtilsMirror.Revit.Views;
 
 using System.Windows;
+using Microsoft.Win32.SafeHandles;
 
 #endregion
 
@@ -157,6 +158,8 @@ namespace ZenvoTra.telreTor
             CmdHandler.defWrapperCallback("GatherMaterial", CmdHandler.GatherMaterial);
             CmdHandler.defWrapperCallback("ProcessCommandBatch", CmdHandler.ProcessCommandBatch);
             CmdHandler.defWrapperCallback("UpdateHandleMap", CmdHandler.UpdateHandleMap);
+            CmdHandler.defWrapperCallback("GTechRadiatorCoordSys", CmdHandler.GTechRadiatorCoordSys);
+            pelriVio.UtilsMirror.Revit.DataStorage.SharedParametersManager.registerCommandWrapperWithRevitConn();
 
             //--- Build External-event handler
             m_externalEventHandler = new ExternalEventHandler();

@@ -235,12 +235,11 @@ namespace ZenvoTra.telreTor
                                         if (deleted.Count == 0)
                                         {
                                             MessageBox.Show(string.Format("Löschen von Instanz {0} fehlgeschlagen", elementName), "RevitConn", MessageBoxButton.OK, MessageBoxImage.Information);
-                                            // After a rollback the transaction is committed as
-                                            // well; the behaviour of commit after rollback depends
-                                            // on the transaction helper.
+                                            // Nothing was deleted: roll back, commit only a deletion.
                                             transaction.rollback();
                                         }
-                                        transaction.commit(false);
+                                        else
+                                            transaction.commit(false);
                                     }
                                 }
                                 catch (Exception ex)
@@ -273,10 +272,9 @@ namespace ZenvoTra.telreTor
                         {
                             string elementName = pMap.getString();
                             ElementId elementId;
-                            // A non-numeric name makes Convert.ToInt32 throw, giving zero via the
-                            // catch; for any number the answer is 1, since a new ElementId is
-                            // never null and the model is not consulted.
-                            elementId = new ElementId(Convert.ToInt32(elementName));
+                            // The id or handle is looked up in the model and its links, as
+                            // COM_DELETE_INSTANCE does; 1 only when an element is found.
+                            elementId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, elementName)?.Id;
                             pMap.setUint(elementId != null ? (uint)1 : (uint)0);
                         };
                         break;
@@ -321,6 +319,7 @@ namespace ZenvoTra.telreTor
                 // Only these commands touch the active document; others can run without one.
                 case CmdType.COM_DELETE_INSTANCE:
                 case CmdType.COM_CALLWRAPPER:
+                case CmdType.COM_KNOWNENTITY:
                     return true;
                 default:
                     return false;
@@ -426,11 +425,12 @@ namespace ZenvoTra.telreTor
                             }
                             trans2.commit(false);
                         }
-                        // Assimilate merges the group into a single undo step; if an exception
-                        // escapes earlier, the using blocks dispose without commit and only
-                        // "Failure" is returned.
-                        trans.assimilate();
                     }
+                    // Assimilate merges the group into a single undo step, after the global
+                    // writing transaction has submitted its deferred writes on Dispose; if an
+                    // exception escapes earlier, the using blocks dispose without commit and only
+                    // "Failure" is returned.
+                    trans.assimilate();
                 }
             }
             catch

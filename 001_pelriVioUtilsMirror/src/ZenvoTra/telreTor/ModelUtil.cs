@@ -49,7 +49,7 @@ namespace ZenvoTra.telreTor
                     var plist = child.m_attrs;
                     // Only the first value of each attribute is written, as text. A non-string
                     // value becomes null.
-                    foreach (var p in plist)
+                    foreach (ProNodeAttr p in plist)
                         transaction.AddParam(eId, p.m_strName, p.values[0] as string, EUnit.eUnitText, WritingTransaction_v2.ECreationMode.eCreate, WritingTransaction_v2.ETypeOrInstance.eDefault);
                 }
             // Linked documents are included so the write can reach elements that live in a link.

@@ -1,7 +1,6 @@
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters;
-using pelriVio.UtilsMirror.Utils;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 {

@@ -1,14 +1,7 @@
 using Autodesk.Revit.DB;
-using pelriVio.UtilsMirror.DataStorage.ExtensibleStorage;
 using pelriVio.UtilsMirror.General.Enums;
 using pelriVio.UtilsMirror.General.PrimitiveUtils;
-using pelriVio.UtilsMirror.Revit.DataStorage.ExtensibleStorage;
-using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.Dump;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMapper;
-using pelriVio.UtilsMirror.Revit.DB.BasicTypes;
-using pelriVio.UtilsMirror.Revit.Families;
-using pelriVio.UtilsMirror.Revit.Files;
-using pelriVio.UtilsMirror.Revit.StringUtils;
 using System;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
@@ -86,7 +79,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 {
                     // Doubles are turned into text here, so sValue holds text for every storage
                     // type.
-                    case StorageType.Double: sValue = p.AsDouble().doubleToString(); break;
+                    case StorageType.Double: sValue = LinConvert.doubleToString(p.AsDouble()); break;
                     case StorageType.Integer: sValue = p.AsInteger().ToString(); break;
                     // Element ids are stored by their integer value.
                     case StorageType.ElementId: sValue = p.AsElementId().IntegerValue.ToString(); break;
@@ -153,9 +146,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 //Hole ParameterType
                 ParameterType eParamType = paramType;
-                // Text and internal-unit values give no hint of a parameter type, so mapping from
-                // the unit is only tried for other units.
-                if (eParamType == ParameterType.Invalid && eUnit != EUnit.eUnitText && eUnit != EUnit.eUnitRevitInternal)
+                // Internal-unit values give no hint of a parameter type, so mapping from the unit
+                // is tried for every other unit, text included.
+                if (eParamType == ParameterType.Invalid && eUnit != EUnit.eUnitRevitInternal)
                     SharedParametersManagerUtils.MapUnitToParamType(eUnit, sGroupName, ref eParamType);
                 if (eParamType == ParameterType.Invalid)
                 {

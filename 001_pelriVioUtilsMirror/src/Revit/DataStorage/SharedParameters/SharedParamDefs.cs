@@ -1,7 +1,4 @@
 using Autodesk.Revit.DB;
-using pelriVio.UtilsMirror.Revit.Files;
-using pelriVio.UtilsMirror.Revit.Logging;
-using pelriVio.UtilsMirror.StringUtils;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 {

@@ -533,7 +533,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 return "HVAC_HEATING_LOAD_DIVIDED_BY_VOLUME";
             }
-            if (paramType == ParameterType.HVACPermeability)
+            if (paramType == ParameterType.Permeability)
             {
                 return "HVAC_PERMEABILITY";
             }
@@ -557,11 +557,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 return "HVAC_SLOPE";
             }
-            if (paramType == ParameterType.HVACSpecificHeat)
+            if (paramType == ParameterType.SpecificHeat)
             {
                 return "HVAC_SPECIFIC_HEAT";
             }
-            if (paramType == ParameterType.HVACSpecificHeatOfVaporization)
+            if (paramType == ParameterType.SpecificHeatOfVaporization)
             {
                 return "HVAC_SPECIFIC_HEAT_OF_VAPORIZATION";
             }
@@ -573,7 +573,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 return "HVAC_TEMPERATURE_DIFFERENCE";
             }
-            if (paramType == ParameterType.HVACThermalConductivity)
+            if (paramType == ParameterType.ThermalConductivity)
             {
                 return "HVAC_THERMAL_CONDUCTIVITY";
             }
@@ -799,7 +799,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 return "TEXT";
             }
-            if (paramType == ParameterType.ThermalExpansionCoefficient)
+            if (paramType == ParameterType.ThermalExpansion)
             {
                 return "THERMAL_EXPANSION_COEFFICIENT";
             }

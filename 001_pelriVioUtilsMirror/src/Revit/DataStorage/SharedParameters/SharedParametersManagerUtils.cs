@@ -233,9 +233,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             //
             // Erst mal die Luft/Building-Fälle mit den PERIODEN
             //
-            if (sParamGroupName == SharedParamDefs.ParamGroups.PELRIVIO_BUILDING)
+            if (sParamGroupName == SharedParamDefs.ParamGroups.LINEAR_BUILDING)
                 bFound = unitToParamType_Building.TryGetValue(unit.Value, out paramType);
-            else if (sParamGroupName == SharedParamDefs.ParamGroups.PELRIVIO_LUFTKANAL)
+            else if (sParamGroupName == SharedParamDefs.ParamGroups.LINEAR_LUFTKANAL)
                 bFound = unitToParamType_Luftkanal.TryGetValue(unit.Value, out paramType);
 
             if (!bFound)
@@ -282,7 +282,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 paramTypeToUnitGroup.Add(ParameterType.URL, EUnit.eUnitText);                  // 8,
                 paramTypeToUnitGroup.Add(ParameterType.Material, EUnit.eUnitUndefined);       // 9,
                 paramTypeToUnitGroup.Add(ParameterType.Force, EUnit.eUnitUndefined);          // 11,
-                paramTypeToUnitGroup.Add(ParameterType.PelrivioForce, EUnit.eUnitUndefined);    // 12,
+                paramTypeToUnitGroup.Add(ParameterType.LinearForce, EUnit.eUnitUndefined);    // 12,
                 paramTypeToUnitGroup.Add(ParameterType.AreaForce, EUnit.eUnitUndefined);      // 13,
                 paramTypeToUnitGroup.Add(ParameterType.Moment, EUnit.eUnitUndefined);         // 14,
                 paramTypeToUnitGroup.Add(ParameterType.NumberOfPoles, EUnit.eUnitUndefined);  // 15,
@@ -324,11 +324,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 paramTypeToUnitGroup.Add(ParameterType.Stress, EUnit.eUnitUndefined);        // 145,
                 paramTypeToUnitGroup.Add(ParameterType.UnitWeight, EUnit.eUnitUndefined);  // 146,
                 paramTypeToUnitGroup.Add(ParameterType.ThermalExpansion, EUnit.eUnitUndefined);     // 147,
-                paramTypeToUnitGroup.Add(ParameterType.PelrivioMoment, EUnit.eUnitUndefined);  // 148,
+                paramTypeToUnitGroup.Add(ParameterType.LinearMoment, EUnit.eUnitUndefined);  // 148,
                 paramTypeToUnitGroup.Add(ParameterType.ForcePerLength, EUnit.eUnitUndefined);           // 150,
                 paramTypeToUnitGroup.Add(ParameterType.ForceLengthPerAngle, EUnit.eUnitUndefined);      // 151,
-                paramTypeToUnitGroup.Add(ParameterType.PelrivioForcePerLength, EUnit.eUnitUndefined);            // 152,
-                paramTypeToUnitGroup.Add(ParameterType.PelrivioForceLengthPerAngle, EUnit.eUnitUndefined);  // 153,
+                paramTypeToUnitGroup.Add(ParameterType.LinearForcePerLength, EUnit.eUnitUndefined);            // 152,
+                paramTypeToUnitGroup.Add(ParameterType.LinearForceLengthPerAngle, EUnit.eUnitUndefined);  // 153,
                 paramTypeToUnitGroup.Add(ParameterType.AreaForcePerLength, EUnit.eUnitUndefined);      // 154,
                 paramTypeToUnitGroup.Add(ParameterType.PipingVolume, EUnit.eUnitUndefined); // 155,
                 paramTypeToUnitGroup.Add(ParameterType.HVACViscosity, EUnit.eUnitUndefined); // 156,
@@ -336,14 +336,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 paramTypeToUnitGroup.Add(ParameterType.HVACAirflowDensity,EUnit.eUnitUndefined);       // 158,
                 paramTypeToUnitGroup.Add(ParameterType.Slope, EUnit.eUnitGroupGefaelle);           // 159,
                 paramTypeToUnitGroup.Add(ParameterType.HVACCoolingLoad, EUnit.eUnitUndefined); // 160,
-                paramTypeToUnitGroup.Add(ParameterType.HVACCoolingLoad_DividedByArea, EUnit.eUnitUndefined);        // 161,
-                paramTypeToUnitGroup.Add(ParameterType.HVACCoolingLoad_DividedByVolume, EUnit.eUnitUndefined);     // 162,
+                paramTypeToUnitGroup.Add(ParameterType.HVACCoolingLoadDividedByArea, EUnit.eUnitUndefined);        // 161,
+                paramTypeToUnitGroup.Add(ParameterType.HVACCoolingLoadDividedByVolume, EUnit.eUnitUndefined);     // 162,
                 paramTypeToUnitGroup.Add(ParameterType.HVACHeatingLoad, EUnit.eUnitUndefined);               // 163,
-                paramTypeToUnitGroup.Add(ParameterType.HVACHeatingLoad_DividedByArea, EUnit.eUnitUndefined);           // 164,
-                paramTypeToUnitGroup.Add(ParameterType.HVACHeatingLoad_DividedByVolume, EUnit.eUnitUndefined);     // 165,
-                paramTypeToUnitGroup.Add(ParameterType.HVACAirflow_DividedByVolume, EUnit.eUnitUndefined);     // 166,
-                paramTypeToUnitGroup.Add(ParameterType.HVACAirflow_DividedByCoolingLoad, EUnit.eUnitUndefined);       // 167,
-                paramTypeToUnitGroup.Add(ParameterType.HVACArea_DividedByCoolingLoad, EUnit.eUnitUndefined); // 168,
+                paramTypeToUnitGroup.Add(ParameterType.HVACHeatingLoadDividedByArea, EUnit.eUnitUndefined);           // 164,
+                paramTypeToUnitGroup.Add(ParameterType.HVACHeatingLoadDividedByVolume, EUnit.eUnitUndefined);     // 165,
+                paramTypeToUnitGroup.Add(ParameterType.HVACAirflowDividedByVolume, EUnit.eUnitUndefined);     // 166,
+                paramTypeToUnitGroup.Add(ParameterType.HVACAirflowDividedByCoolingLoad, EUnit.eUnitUndefined);       // 167,
+                paramTypeToUnitGroup.Add(ParameterType.HVACAreaDividedByCoolingLoad, EUnit.eUnitUndefined); // 168,
                 paramTypeToUnitGroup.Add(ParameterType.WireSize, EUnit.eUnitUndefined);      // 169,
                 paramTypeToUnitGroup.Add(ParameterType.HVACSlope, EUnit.eUnitGroupGefaelle);         // 170,
                 paramTypeToUnitGroup.Add(ParameterType.PipingSlope, EUnit.eUnitGroupGefaelle); // 171,
@@ -353,7 +353,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 paramTypeToUnitGroup.Add(ParameterType.ColorTemperature, EUnit.eUnitUndefined); // 175,
                 paramTypeToUnitGroup.Add(ParameterType.ElectricalLuminousIntensity, EUnit.eUnitUndefined);    // 177,
                 paramTypeToUnitGroup.Add(ParameterType.ElectricalLuminance, EUnit.eUnitUndefined);     // 178,
-                paramTypeToUnitGroup.Add(ParameterType.HVACArea_DividedByHeatingLoad, EUnit.eUnitUndefined); // 179,
+                paramTypeToUnitGroup.Add(ParameterType.HVACAreaDividedByHeatingLoad, EUnit.eUnitUndefined); // 179,
                 paramTypeToUnitGroup.Add(ParameterType.HVACFactor, EUnit.eUnitGroupProzent);     // 180,
                 paramTypeToUnitGroup.Add(ParameterType.ElectricalTemperature, EUnit.eUnitUndefined);          // 181,
                 paramTypeToUnitGroup.Add(ParameterType.ElectricalCableTraySize, EUnit.eUnitUndefined);      // 182,
@@ -533,7 +533,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 sTargetPath = sSharedParamDefFilePath;
 
                 if (string.IsNullOrWhiteSpace(sTargetPath))
-                    sTargetPath = SharedParametersManager.getPelrivioSharedParamsDefFilePath();
+                    sTargetPath = SharedParametersManager.getLinearSharedParamsDefFilePath();
 
                 // The previous path is captured inside SwitchToDefFile before the new one is
                 // assigned, so Dispose restores the real earlier value.

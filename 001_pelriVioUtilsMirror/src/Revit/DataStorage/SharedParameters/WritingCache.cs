@@ -1,6 +1,5 @@
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using pelriVio.UtilsMirror.Utils;
 using System.Collections.Generic;
 using System.Windows;
 using Autodesk.Revit.Exceptions;

@@ -1,6 +1,5 @@
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using pelriVio.UtilsMirror.Utils;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 {

@@ -1,19 +1,10 @@
-using pelriVio.UtilsMirror.Revit.StringUtils;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using pelriVio.UtilsMirror.Revit.Logging;
 using pelriVio.UtilsMirror.General.Enums;
-using pelriVio.UtilsMirror.DataStorage.OrderedTextFile;
-using pelriVio.UtilsMirror.Revit.Files;
 using Autodesk.Revit.DB.IFC;
-using pelriVio.UtilsMirror.DataStorage.ExtensibleStorage;
-using pelriVio.UtilsMirror.Revit.DataStorage.ExtensibleStorage;
 using pelriVio.UtilsMirror.General.PrimitiveUtils;
 using Autodesk.Revit.UI.Selection;
-using pelriVio.UtilsMirror.Revit.Families;
-using pelriVio.UtilsMirror.Revit.DB.BasicTypes;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMapper;
-using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.Dump;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 {
@@ -28,9 +19,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         //Submit() Template
         public bool submit()
         {
-            // The result of this call is discarded, so this path also returns false.
+            // A definition transaction hands on to its external definitions and returns their result.
             if (this is WritingParamDefTransaction) {
-                (this as WritingParamDefTransaction).submit();
+                return (this as WritingParamDefTransaction).trans_extDef_v2.Submit();
             }
             else if (this is WritingParamTransaction) {
                 if ((this as WritingParamTransaction).trans_ele_v2 != null) return (this as WritingParamTransaction).trans_ele_v2.Submit(leaveItemCount: false);

@@ -1,5 +1,3 @@
-using linCadCon20.v1.UtilsMirror.Revit;
-using linCadCon20.v1.UtilsMirror.Revit.DataStorage.SharedParameters;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System;

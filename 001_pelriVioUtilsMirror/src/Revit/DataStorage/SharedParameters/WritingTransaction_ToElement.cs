@@ -1,5 +1,3 @@
-using linCadCon20.v1.UtilsMirror.Revit;
-using linCadCon20.v1.UtilsMirror.Revit.DataStorage.SharedParameters;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using pelriVio;
@@ -204,7 +202,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         return this;
       }
 
-      SharedParamDefs.ParamGroups paramGroup = SharedParamDefs.ParamGroups.THIRD_PARTY;
+      string paramGroup = SharedParamDefs.ParamGroups.THIRD_PARTY;
       // Every value added by name lands in the THIRD_PARTY group.
       ParamToBeWritten param = new ParamToBeWritten( this, paramGroup, sName, sValue, guid, paramType, builtInParameterGroup, "", eUnit, eTypeOrInstance, eCreationMode, true, true );
       // Invalid parameters are never queued, so the counts and iterators only ever see valid

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.Exceptions;
 using Autodesk.Revit.UI;
-using pelriVio.SplashScreen;
 using pelriVio.UtilsMirror.General.Enums;
 using pelriVio.UtilsMirror.General.PrimitiveUtils;
 using pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMapper;
@@ -84,7 +83,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             return Submit();
         }
 
-        public bool Submit(bool bUseProgressIndicator = true)
+        public bool Submit(bool bUseProgressIndicator = true, bool leaveItemCount = false, bool resetAfterSubmit = false, bool IfcWhitelisting = false, bool includeLinkedDocuments = false)
         {
             // While a global writing transaction is open, element writes are deferred until it may
             // be submitted; reporting true keeps callers from treating the deferral as a failure.
@@ -150,9 +149,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                             handleIfcExportAs();
 
 
-                            // The argument is always false inside this branch, so the OmniClass
-                            // values are written before their entries are removed.
-                            if (bWriteParamValues) writeBuiltInParametersFamily_PreMapped(!bWriteParamValues);
+                            // Value batches write the OmniClass values before their entries are
+                            // removed; definition batches only remove them.
+                            writeBuiltInParametersFamily_PreMapped(!bWriteParamValues);
                             if (bWriteParamValues) writeBuiltInParameters();
                             // Mapping runs before the definition sync and the creation steps,
                             // because it replaces mapped entries with new ones that carry their
@@ -623,7 +622,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 {
                                     if (!_existingParam.IsReadOnly)
                                     {
-                                        if (paramToBeWritten.pelriVioParamEntity != null)
+                                        if (paramToBeWritten.liNearParamEntity != null)
                                         {
                                             setValue(_existingParam, paramToBeWritten.sValue, paramToBeWritten.eUnit);
                                         }
@@ -989,7 +988,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             Dictionary<Guid, InternalDefinition> dict = SharedParametersManager.getInstance().writingCache.getMapGuid2InternalDefinitions(this.uiApp);
             foreach (ParamToBeWritten p in this.data.iterateOverAllParams())
             {
-                if (p.pelriVioParamEntity == null || p.customParamEntity == null) continue;
+                if (p.liNearParamEntity == null || p.customParamEntity == null) continue;
                 
 
                 InternalDefinition internalDefinition = null;
@@ -998,7 +997,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 if (internalDefinition != null) type = internalDefinition.ParameterType;
                 if (type == ParameterType.Invalid) continue;
 
-                p.pelriVioParamEntity.DataType = type;
+                p.liNearParamEntity.DataType = type;
             }
         }
 
@@ -1056,9 +1055,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         foreach (ParamToBeWritten curParamToBeWritten in iter.iterate_3_OverParams())
                          {
                             ProgressIndicatorWrapper.IncrementProgressValue();
-                            if (curParamToBeWritten.pelriVioParamEntity == null) continue;
-                            string groupName = curParamToBeWritten.pelriVioParamEntity.Group.sGroupName;
-                            string paramName = curParamToBeWritten.pelriVioParamEntity.Name;
+                            if (curParamToBeWritten.liNearParamEntity == null) continue;
+                            string groupName = curParamToBeWritten.liNearParamEntity.Group.sGroupName;
+                            string paramName = curParamToBeWritten.liNearParamEntity.Name;
                             SharedParamsMapper.MultiParameterMapping mapping = this.getMultiParameterMapping(groupName, paramName);
                             if (mapping == null) continue;
 
@@ -1119,14 +1118,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 ETypeOrInstance typeOrInstance = curParamToBeWritten.typeOrInstanceParameter;
                                 // eDefault is resolved from the entity, so that mapped entries
                                 // carry a definite type or instance choice.
-                                if (typeOrInstance == ETypeOrInstance.eDefault) typeOrInstance = curParamToBeWritten.pelriVioParamEntity.IsTypeParam ? ETypeOrInstance.eType : ETypeOrInstance.eInstance;
+                                if (typeOrInstance == ETypeOrInstance.eDefault) typeOrInstance = curParamToBeWritten.liNearParamEntity.IsTypeParam ? ETypeOrInstance.eType : ETypeOrInstance.eInstance;
 
-                                ParamToBeWritten paramToBeWrittenNewMapped = new ParamToBeWritten(this, paramDef.Group, paramDef.Name, curParamToBeWritten.sValue, new Guid(paramDef.Id), curParamToBeWritten.pelriVioParamEntity.DataType,
-                                        curParamToBeWritten.pelriVioParamEntity.BuiltInParameterGroup, curParamToBeWritten.pelriVioParamEntity.Description,
+                                ParamToBeWritten paramToBeWrittenNewMapped = new ParamToBeWritten(this, paramDef.Group, paramDef.Name, curParamToBeWritten.sValue, new Guid(paramDef.Id), curParamToBeWritten.liNearParamEntity.DataType,
+                                        curParamToBeWritten.liNearParamEntity.BuiltInParameterGroup, curParamToBeWritten.liNearParamEntity.Description,
                                         curParamToBeWritten.eUnit.Value, typeOrInstance, creationMode, true, true);
 
 
-                                paramToBeWrittenNewMapped.PreferFamilyBindingOnCreation = curParamToBeWritten.pelriVioParamEntity.PreferFamilyBinding;
+                                paramToBeWrittenNewMapped.PreferFamilyBindingOnCreation = curParamToBeWritten.liNearParamEntity.PreferFamilyBinding;
 
                                 paramToBeWrittenNewMapped.ParamWasMapped = true;
 
@@ -1300,8 +1299,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         {
             string sOldSharedParameterFile = uiApp.Application.SharedParametersFilename;
 
-            if (SharedParametersManager.isActiveSharedParamsFilePelrivioFile()) return "";
-            uiApp.Application.SharedParametersFilename = SharedParametersManager.getPelrivioSharedParamsDefFilePath();
+            if (SharedParametersManager.isActiveSharedParamsFileLinearFile()) return "";
+            uiApp.Application.SharedParametersFilename = SharedParametersManager.getLinearSharedParamsDefFilePath();
             createDefFileIfNecessary(uiApp);
             return sOldSharedParameterFile;
         }
@@ -1487,7 +1486,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         {
             // Definitions are committed to the file unless the mode only collects external
             // definitions.
-            IfcExportAs ifcExportAs = new IfcExportAs(this.uiApp, SharedParametersManager.getPelrivioSharedParamsDefFilePath(), this.curWritingMode != WritingTransaction_v2.EWritingMode.eToElement);
+            IfcExportAs ifcExportAs = new IfcExportAs(this.uiApp, SharedParametersManager.getLinearSharedParamsDefFilePath(), this.curWritingMode != WritingTransaction_v2.EWritingMode.eToElement);
             this.extractIfcExportAs(ifcExportAs);
             if (this.curWritingMode != WritingTransaction_v2.EWritingMode.eExternalDefs) ifcExportAs.commit();
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using RevitTraversion;
+using static pelriVio.UtilsMirror.Revit.Traversion.RevitTraversion;
 
 namespace pelriVio.UtilsMirror.Revit.Traversion.TraversisonRules
 {

@@ -1,6 +1,4 @@
 using Autodesk.Revit.DB;
-using pelriVio.UtilsMirror.Revit.BuildingAnalysis.AnalyticalConditioning.Inventory.Gather;
-using pelriVio.UtilsMirror.Revit.Constants;
 using System.Collections.Generic;
 using System.Linq;
 

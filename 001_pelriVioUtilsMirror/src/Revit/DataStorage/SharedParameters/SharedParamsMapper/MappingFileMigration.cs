@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 
-using pelriVio.UtilsMirror.DataStorage.ExtensibleStorage;
 
 using System.Collections.Generic;
 

@@ -29,10 +29,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             AddBuiltInParameterLocator(BuiltInParameter.ROOM_NUMBER, i18n._TR("@Shared Parameter Beschreibung@Raumnummer"), i18n._TR("@Revit: space@aus MEP-Raum"));
             // The value is read from the Space's Zone. For an element that is not a Space, the
             // element locator yields null.
-            AddBuiltInParameterLocator(BuiltInParameter.SPACE_ROOM_CALCULATION_HEATING_TEMPERATURE, i18n._TR("Solltemperatur Heizung"), i18n._TR("@Revit@aus Zone"), e => (e as Autodesk.Revit.DB.Mechanical.Space)?.Zone);
-            AddBuiltInParameterLocator(BuiltInParameter.SPACE_ROOM_CALCULATION_COOLING_TEMPERATURE, i18n._TR("Solltemperatur Kühlung"), i18n._TR("@Revit@aus Zone"), e => (e as Autodesk.Revit.DB.Mechanical.Space)?.Zone);
-            AddBuiltInParameterLocator(BuiltInParameter.SPACE_ROOM_CALCULATION_HEATING_LOAD, i18n._TR("Bemessungslast Heizung"), i18n._TR("@Revit: space@aus MEP-Raum"));
-            AddBuiltInParameterLocator(BuiltInParameter.SPACE_ROOM_CALCULATION_COOLING_LOAD, i18n._TR("Bemessungslast Kühlung"), i18n._TR("@Revit: space@aus MEP-Raum"));
+            AddBuiltInParameterLocator(BuiltInParameter.ROOM_DESIGN_HEATING_TEMPERATURE, i18n._TR("Solltemperatur Heizung"), i18n._TR("@Revit@aus Zone"), e => (e as Autodesk.Revit.DB.Mechanical.Space)?.Zone);
+            AddBuiltInParameterLocator(BuiltInParameter.ROOM_DESIGN_COOLING_TEMPERATURE, i18n._TR("Solltemperatur Kühlung"), i18n._TR("@Revit@aus Zone"), e => (e as Autodesk.Revit.DB.Mechanical.Space)?.Zone);
+            AddBuiltInParameterLocator(BuiltInParameter.ROOM_HEATING_LOAD, i18n._TR("Bemessungslast Heizung"), i18n._TR("@Revit: space@aus MEP-Raum"));
+            AddBuiltInParameterLocator(BuiltInParameter.ROOM_COOLING_LOAD, i18n._TR("Bemessungslast Kühlung"), i18n._TR("@Revit: space@aus MEP-Raum"));
             AddBuiltInParameterLocator(BuiltInParameter.SPACE_ROOM_CALCULATION_INFLTRATION_COOLING_LOAD, i18n._TR("@Supply air flow (infiltration)@Volumenstrom (Infiltration)"), i18n._TR("@Revit@aus Raumtyp"));
         }
 

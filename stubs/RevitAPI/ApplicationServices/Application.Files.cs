@@ -1,0 +1,46 @@
+// Plain stand-in for Revit's API, so that the add-ins build and run outside Revit.
+using System;
+using System.IO;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public partial class Application
+    {
+        // The file named by SharedParametersFilename; null when none is set, it is missing or it
+        // is not a shared parameter file.
+        public DefinitionFile OpenSharedParameterFile()
+        {
+            if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename))
+                return null;
+            try
+            {
+                return DefinitionFile.Read(SharedParametersFilename);
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+            catch (IndexOutOfRangeException)
+            {
+                return null;
+            }
+            catch (System.Collections.Generic.KeyNotFoundException)
+            {
+                return null;
+            }
+        }
+
+        // A new family document from a family template file (which must exist).
+        public Document NewFamilyDocument(string templateFileName)
+        {
+            if (string.IsNullOrEmpty(templateFileName) || !File.Exists(templateFileName))
+                throw new Exceptions.FileNotFoundException("The family template '" + templateFileName + "' does not exist.");
+            return new Document(this, "", true);
+        }
+    }
+}

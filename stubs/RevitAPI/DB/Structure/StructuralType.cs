@@ -1,0 +1,13 @@
+// Plain stand-in for Revit's API, so that the add-ins build and run outside Revit.
+namespace Autodesk.Revit.DB.Structure
+{
+    public enum StructuralType
+    {
+        NonStructural,
+        Beam,
+        Brace,
+        Column,
+        Footing,
+        UnknownFraming,
+    }
+}
