@@ -828,10 +828,10 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 var connector1 = connectorElement1.CoordinateSystem.Origin;
                 var connector2 = connectorElement2.CoordinateSystem.Origin;
 
-                // Reads the connector shape parameter, falling back to the pipe connector type
-                // parameter. The value is cast to FlowDirectionType below.
-                int? shape1 = connectorElement1.get_Parameter(BuiltInParameter.CONNECTOR_SHAPE)?.AsInteger() ?? connectorElement1.get_Parameter(BuiltInParameter.RBS_PIPE_CURVE_CONNECTOR_TYPE_PARAM)?.AsInteger();
-                int? shape2 = connectorElement2.get_Parameter(BuiltInParameter.CONNECTOR_SHAPE)?.AsInteger() ?? connectorElement2.get_Parameter(BuiltInParameter.RBS_PIPE_CURVE_CONNECTOR_TYPE_PARAM)?.AsInteger();
+                // Reads the flow direction of a duct connector, falling back to that of a pipe
+                // connector. The value is cast to FlowDirectionType below.
+                int? shape1 = connectorElement1.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM)?.AsInteger() ?? connectorElement1.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)?.AsInteger();
+                int? shape2 = connectorElement2.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM)?.AsInteger() ?? connectorElement2.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)?.AsInteger();
                 // Nur Anschlüsse prüfen, deren Flussrichtung bekannt ist,
                 if (shape1 != (int) FlowDirectionType.In
                     && shape1 != (int) FlowDirectionType.Out
