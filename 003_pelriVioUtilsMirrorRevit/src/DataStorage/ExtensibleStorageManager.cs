@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using pelriVio.UtilsMirror.Revit.TransactionHandling;
-using i18n = global::i18n;
 using System.Windows;
 
 namespace pelriVio.UtilsMirror.Revit.DataStorage {
