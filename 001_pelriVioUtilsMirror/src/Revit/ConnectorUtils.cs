@@ -21,8 +21,16 @@ namespace pelriVio.UtilsMirror.Revit
         /// <returns></returns>
         public static bool areConnectorsOpposing(Connector connector1, Connector connector2, bool bCheckIfOnTheSameLine = true, bool bCheckIfInOppositeDirections = true)
         {
+            return areConnectorsOpposing(connector1.CoordinateSystem.Origin, connector1.CoordinateSystem.BasisZ, connector2.CoordinateSystem.Origin, connector2.CoordinateSystem.BasisZ, bCheckIfOnTheSameLine, bCheckIfInOppositeDirections);
+        }
+
+        /// <summary>
+        /// The rule of areConnectorsOpposing on the connectors' origins and CoordSystem-Z-Vectors.
+        /// </summary>
+        public static bool areConnectorsOpposing(XYZ origin1, XYZ basisZ1, XYZ origin2, XYZ basisZ2, bool bCheckIfOnTheSameLine = true, bool bCheckIfInOppositeDirections = true)
+        {
             // if the connectors' ZVectors are not opposing, return false
-            if (!connector1.CoordinateSystem.BasisZ.Normalize().VectorIsAlmostEqualTo(connector2.CoordinateSystem.BasisZ.Normalize().Negate(), eps))
+            if (!basisZ1.Normalize().VectorIsAlmostEqualTo(basisZ2.Normalize().Negate(), eps))
                 return false;
 
             // check if the origin of the connectors are in the same direction
@@ -34,10 +42,10 @@ namespace pelriVio.UtilsMirror.Revit
                 // Moving half the origin distance from connector 1 along its Z: if that lands
                 // closer to the midpoint, Z points toward the other connector. E.g. origins 0 and
                 // 10 on X, Z = +X: new point 5 hits the midpoint, so false.
-                double lLength = connector1.CoordinateSystem.Origin.DistanceTo(connector2.CoordinateSystem.Origin);
-                XYZ zMiddlePoint = (connector1.CoordinateSystem.Origin + connector2.CoordinateSystem.Origin) / 2.0;
-                XYZ c1OriginPt = connector1.CoordinateSystem.Origin;
-                XYZ newPt = c1OriginPt + connector1.CoordinateSystem.BasisZ.Normalize() * lLength / 2.0;
+                double lLength = origin1.DistanceTo(origin2);
+                XYZ zMiddlePoint = (origin1 + origin2) / 2.0;
+                XYZ c1OriginPt = origin1;
+                XYZ newPt = c1OriginPt + basisZ1.Normalize() * lLength / 2.0;
 
                 if (newPt.DistanceTo(zMiddlePoint) < c1OriginPt.DistanceTo(zMiddlePoint))
                     return false;
@@ -48,11 +56,11 @@ namespace pelriVio.UtilsMirror.Revit
                 return true;
 
             // check if the ConnectorNormals are along the line between the connectors.
-            var newDirection = (connector2.CoordinateSystem.Origin - connector1.CoordinateSystem.Origin).Normalize();
+            var newDirection = (origin2 - origin1).Normalize();
 
             // if the new direction is not matching either the CoordinateSystems BasisZ of connector1 or connector2 return false.
-            if (!newDirection.VectorIsAlmostEqualTo(connector1.CoordinateSystem.BasisZ.Normalize(), eps) &&
-                !newDirection.VectorIsAlmostEqualTo(connector2.CoordinateSystem.BasisZ.Normalize(), eps))
+            if (!newDirection.VectorIsAlmostEqualTo(basisZ1.Normalize(), eps) &&
+                !newDirection.VectorIsAlmostEqualTo(basisZ2.Normalize(), eps))
                 return false;
 
             return true;
@@ -95,40 +103,7 @@ namespace pelriVio.UtilsMirror.Revit
 
         public static bool areConnectorsOpposing(ConnectorElement connector1, ConnectorElement connector2, bool bCheckIfOnTheSameLine = true, bool bCheckIfInOppositeDirections = true)
         {
-            // if the connectors' ZVectors are not opposing, return false
-            if (!connector1.CoordinateSystem.BasisZ.Normalize().VectorIsAlmostEqualTo(connector2.CoordinateSystem.BasisZ.Normalize().Negate(), eps))
-                return false;
-
-            // check if the origin of the connectors are in the same direction
-            // to check that, get the location between the connector's origins.
-            // then create a new point in the direction of the BasisZ of either of the connectors (here: connector1).
-            // distance of this new freshly created point to the zMiddlePoint should be smaller than its distance to the origin of the connector.
-            if (bCheckIfInOppositeDirections)
-            {
-                // Same midpoint test as the Connector overload: a Z pointing toward the other
-                // connector rejects the pair.
-                double lLength = connector1.CoordinateSystem.Origin.DistanceTo(connector2.CoordinateSystem.Origin);
-                XYZ zMiddlePoint = (connector1.CoordinateSystem.Origin + connector2.CoordinateSystem.Origin) / 2.0;
-                XYZ c1OriginPt = connector1.CoordinateSystem.Origin;
-                XYZ newPt = c1OriginPt + connector1.CoordinateSystem.BasisZ.Normalize() * lLength / 2.0;
-
-                if (newPt.DistanceTo(zMiddlePoint) < c1OriginPt.DistanceTo(zMiddlePoint))
-                    return false;
-            }
-
-            // if they should not be on the same line, we are done here.
-            if (!bCheckIfOnTheSameLine)
-                return true;
-
-            // check if the ConnectorNormals are along the line between the connectors.
-            var newDirection = (connector2.CoordinateSystem.Origin - connector1.CoordinateSystem.Origin).Normalize();
-
-            // if the new direction is not matching either the CoordinateSystems BasisZ of connector1 or connector2 return false.
-            if (!newDirection.VectorIsAlmostEqualTo(connector1.CoordinateSystem.BasisZ.Normalize(), eps) &&
-                !newDirection.VectorIsAlmostEqualTo(connector2.CoordinateSystem.BasisZ.Normalize(), eps))
-                return false;
-
-            return true;
+            return areConnectorsOpposing(connector1.CoordinateSystem.Origin, connector1.CoordinateSystem.BasisZ, connector2.CoordinateSystem.Origin, connector2.CoordinateSystem.BasisZ, bCheckIfOnTheSameLine, bCheckIfInOppositeDirections);
         }
 
         /// <summary>

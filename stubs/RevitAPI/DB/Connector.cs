@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
         DomainCableTrayConduit,
     }
 
-    internal enum ConnectorProfileType
+    public enum ConnectorProfileType
     {
         Invalid = -1,
         Round,

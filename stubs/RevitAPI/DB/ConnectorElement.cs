@@ -20,9 +20,9 @@ namespace Autodesk.Revit.DB
         {
             Domain = domain;
             Shape = shape;
-            Radius = radius;
-            Width = width;
-            Height = height;
+            this.radius = radius;
+            this.width = width;
+            this.height = height;
             Category = familyDocument.Settings.Categories.get_Item(BuiltInCategory.OST_Connectors);
             Location = new LocationPoint(coordinateSystem.Origin) { Owner = this };
             system = new Transform(coordinateSystem);
@@ -34,11 +34,25 @@ namespace Autodesk.Revit.DB
 
         internal ConnectorProfileType Shape { get; }
 
-        public double Radius { get; }
+        private double radius, width, height;
 
-        public double Width { get; }
+        public double Radius
+        {
+            get => radius;
+            set => Change(radius, value, v => radius = v);
+        }
 
-        internal double Height { get; }
+        public double Width
+        {
+            get => width;
+            set => Change(width, value, v => width = v);
+        }
+
+        public double Height
+        {
+            get => height;
+            set => Change(height, value, v => height = v);
+        }
 
         public Transform CoordinateSystem
         {
@@ -68,6 +82,55 @@ namespace Autodesk.Revit.DB
                 BasisZ = rotation.OfVector(system.BasisZ),
             };
             Change(old, turned, v => system = v);
+        }
+
+        // The system the connector was created for (a PipeSystemType, DuctSystemType or
+        // ElectricalSystemType).
+        internal System.Enum SystemType { get; private set; }
+
+        public static ConnectorElement CreatePipeConnector(Document familyDocument, Plumbing.PipeSystemType pipeSystemType, Reference planarFace)
+        {
+            return Create(familyDocument, Domain.DomainPiping, ConnectorProfileType.Round, pipeSystemType, planarFace, BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, ParameterType.PipingFlow);
+        }
+
+        public static ConnectorElement CreateDuctConnector(Document familyDocument, Mechanical.DuctSystemType ductSystemType, ConnectorProfileType profileShape, Reference planarFace)
+        {
+            return Create(familyDocument, Domain.DomainHvac, profileShape, ductSystemType, planarFace, BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM, ParameterType.HVACAirflow);
+        }
+
+        public static ConnectorElement CreateElectricalConnector(Document familyDocument, Electrical.ElectricalSystemType electricalSystemType, Reference planarFace)
+        {
+            return Create(familyDocument, Domain.DomainElectrical, ConnectorProfileType.Invalid, electricalSystemType, planarFace, BuiltInParameter.INVALID, ParameterType.Invalid);
+        }
+
+        // A connector on a planar face of a form of the family: its origin is the face's centre,
+        // its z axis the face's normal. Pipe and duct connectors carry their flow direction (the
+        // (int)FlowDirectionType) and their flow.
+        private static ConnectorElement Create(Document familyDocument, Domain domain, ConnectorProfileType shape, System.Enum systemType, Reference planarFace,
+            BuiltInParameter flowDirectionParameter, ParameterType flowType)
+        {
+            if (!familyDocument.IsFamilyDocument)
+                throw new Exceptions.InvalidOperationException("Connectors can only be created in a family document.");
+            PlanarFace face = planarFace?.GeometryObject as PlanarFace;
+            if (face == null)
+                throw new Exceptions.ArgumentException("The reference is not a planar face.");
+            XYZ centre = XYZ.Zero;
+            foreach (XYZ point in face.boundary)
+                centre = centre.Add(point);
+            centre = centre.Divide(face.boundary.Count);
+            XYZ basisZ = face.FaceNormal;
+            XYZ basisX = (face.boundary[0] - centre).Normalize();
+            Transform system = Transform.Identity;
+            system.Origin = centre;
+            system.BasisX = basisX;
+            system.BasisY = basisZ.CrossProduct(basisX);
+            system.BasisZ = basisZ;
+            var connector = new ConnectorElement(familyDocument, domain, shape, system, 0.0, 0.0, 0.0) { SystemType = systemType };
+            if (flowDirectionParameter != BuiltInParameter.INVALID)
+                connector.AddParameter(new InternalDefinition(flowDirectionParameter, "Flow Direction", ParameterType.Integer), false, (int)FlowDirectionType.Bidirectional);
+            if (flowType != ParameterType.Invalid)
+                connector.AddParameter(new InternalDefinition(BuiltInParameter.RBS_FLOW_PARAM, "Flow", flowType), false, 0.0);
+            return connector;
         }
     }
 }

@@ -1,0 +1,8 @@
+// Plain stand-in for Revit's API, so that the add-ins build and run outside Revit.
+namespace Autodesk.Revit.DB.Mechanical
+{
+    public enum DuctSystemType
+    {
+        OtherAir,
+    }
+}
