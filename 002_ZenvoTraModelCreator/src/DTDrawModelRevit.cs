@@ -132,9 +132,8 @@ namespace ZenvoTra.ModelCreator
                                 {
                                     foreach (FamilyInstance insertedFamilyInstance in insertedFamilyInstances)
                                     {
-                                        // Instances whose transform was not recorded
-                                        // (replacements) fall back to identity, so their add-on
-                                        // parts are placed relative to the project origin.
+                                        // The transform of every instance in the list was
+                                        // recorded above, replacements included.
                                         Transform parentWorldTransform = Transform.Identity;
                                         if (mainObjectWorldTransforms.ContainsKey(insertedFamilyInstance))
                                             parentWorldTransform = mainObjectWorldTransforms[insertedFamilyInstance];
@@ -404,15 +403,14 @@ namespace ZenvoTra.ModelCreator
                                         }
                                     }
 
-                                    // On this failure path the DocumentChanged handler stays
-                                    // subscribed.
+                                    // Detached before the failure check, so that the handler
+                                    // does not stay subscribed on the failure path.
+                                    uiApp.Application.DocumentChanged -= OnDocumentChangedHandler;
                                     if (!bSuccess)
                                     {
                                         MessageBox.Show("Failure inserting the object.", "Velmora - Error");
                                         return new ProNode("Failure");
                                     }
-
-                                    uiApp.Application.DocumentChanged -= OnDocumentChangedHandler;
                                 }
                             }
                         }
@@ -584,6 +582,8 @@ namespace ZenvoTra.ModelCreator
                         foreach (FamilyInstance insertedFamilyInstance in insertedFamilyInstances)
                             if (insertedFamilyInstance != null)
                                 DTDrawModelRevit.addedInstances.Add(insertedFamilyInstance.Id);
+                        // The callback collects the instances again from their ids.
+                        insertedFamilyInstances.Clear();
 
                         callWhenFinished(DTDrawModelRevit.addedInstances);
                     }

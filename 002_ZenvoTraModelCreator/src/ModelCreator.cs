@@ -424,10 +424,9 @@ namespace ZenvoTra.ModelCreator
                     saveAsOptions.MaximumBackups = 1;
                     sTargetPath = model.rfaExportPath + ".rfa";
                     familyDocument.SaveAs(sTargetPath, saveAsOptions);
-                    // PathName is read back after SaveAs, so the path that is registered and
-                    // loaded is the one the document actually got.
+                    // PathName is read back after SaveAs: the path the document actually got. The
+                    // exported file is the result, so it is not handed to the cleaner.
                     sTargetPath = familyDocument.PathName;
-                    cleaner.addFile(sTargetPath);
                     if (!String.IsNullOrEmpty(sTargetPath))
                     {
                         //  That worked; just leave ahead.

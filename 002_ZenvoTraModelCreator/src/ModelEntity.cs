@@ -542,7 +542,7 @@ namespace ZenvoTra.ModelCreator
 
                         // Accessories without an article number are skipped. The numbers are
                         // joined with ';'.
-                        if (attr.values.Count < 1) continue;
+                        if (attr == null || attr.values.Count < 1) continue;
 
                         string artikelnummerAnbau = attr.values[0] as string;
 
