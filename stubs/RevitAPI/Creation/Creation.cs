@@ -70,6 +70,12 @@ namespace Autodesk.Revit.Creation
             return NewFamilyInstance(location, symbol, null, level, structuralType);
         }
 
+        // host side: an instance placed on the host element (a wall, ...)
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, StructuralType structuralType)
+        {
+            return NewFamilyInstance(location, symbol, host, null, structuralType);
+        }
+
         private FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType)
         {
             if (location == null || symbol == null)

@@ -66,6 +66,9 @@ namespace Autodesk.Revit.UI
             Document.UiState.ShownElementIds = new System.Collections.Generic.List<ElementId> { element.Id };
         }
 
+        // host side: the elements ShowElements showed last
+        public System.Collections.Generic.ICollection<ElementId> ShownElementIds => System.Linq.Enumerable.ToList(Document.UiState.ShownElementIds);
+
         // host side: queues what the user will pick next (one pick; PickObjects takes all its
         // references, PickObject and placements the first)
         public void QueuePick(params Reference[] references)

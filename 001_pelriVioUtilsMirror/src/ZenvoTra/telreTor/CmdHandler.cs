@@ -223,7 +223,8 @@ namespace ZenvoTra.telreTor
                             // Name der Instanze ist im Protokoll
                             string elementName = pMap.getString();
                             Document document = uiApp.ActiveUIDocument.Document;
-                            ElementId elementId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(document, elementName)?.Id;
+                            // Only the host's own elements: a link's id would delete the host element of that id.
+                            ElementId elementId = ElementGetters.getElementWithAnyId(document, elementName)?.Id;
 
                             if (elementId != null)
                             {
@@ -783,13 +784,10 @@ namespace ZenvoTra.telreTor
                 if (string.IsNullOrWhiteSpace(id))
                     return null;
 
-                Autodesk.Revit.DB.ElementId elementId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, id)?.Id;
-                if (elementId == null)
-                    return null;
-
-                Document linkedDocument;
                 Autodesk.Revit.DB.Transform transform;
-                var element = ModelUtil.getRevitElement(uiApp, elementId, out linkedDocument, out transform);
+                // Resolved once with its document and transform (its integer id may be a host element's too).
+                var element = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, id, out transform);
+                Document linkedDocument = element?.Document;
                 if (element == null || linkedDocument == null)
                     return null;
 
