@@ -125,7 +125,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
                     vecLines.Add(group.getAsSharedParameterFileLine(id));
 
                     group.id = id;
-                    getInstance().groupsById.Add(id, group);
+                    getInstance().groupsById[id] = group;
                 }
             }
 

@@ -33,7 +33,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             AddBuiltInParameterLocator(BuiltInParameter.ROOM_DESIGN_COOLING_TEMPERATURE, i18n._TR("Solltemperatur Kühlung"), i18n._TR("@Revit@aus Zone"), e => (e as Autodesk.Revit.DB.Mechanical.Space)?.Zone);
             AddBuiltInParameterLocator(BuiltInParameter.ROOM_HEATING_LOAD, i18n._TR("Bemessungslast Heizung"), i18n._TR("@Revit: space@aus MEP-Raum"));
             AddBuiltInParameterLocator(BuiltInParameter.ROOM_COOLING_LOAD, i18n._TR("Bemessungslast Kühlung"), i18n._TR("@Revit: space@aus MEP-Raum"));
-            AddBuiltInParameterLocator(BuiltInParameter.SPACE_ROOM_CALCULATION_INFLTRATION_COOLING_LOAD, i18n._TR("@Supply air flow (infiltration)@Volumenstrom (Infiltration)"), i18n._TR("@Revit@aus Raumtyp"));
+            AddBuiltInParameterLocator(BuiltInParameter.ROOM_INFILTRATION_SUPPLY_AIR_FLOW, i18n._TR("@Supply air flow (infiltration)@Volumenstrom (Infiltration)"), i18n._TR("@Revit@aus Raumtyp"));
         }
 
         /// <summary>
