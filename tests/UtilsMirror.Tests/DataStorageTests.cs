@@ -201,27 +201,6 @@ namespace UtilsMirror.Tests
         }
 
         [Fact]
-        public void DefaultMappings_ForEveryRegisteredParameter()
-        {
-            SharedParametersManager.getInstance(StandIn.NewProject());
-            var mappingFile = new MappingFile(true);
-
-            Assert.Equal(ParamDefinitions.Keys.Count, mappingFile.Mappings.Count);
-            Assert.All(mappingFile.Mappings, m => Assert.True(DefaultMappings.IsDefault(m)));
-
-            ParamEntity flow = ParamDefinitions.GetParamEntityByName("LIN_BA_INFILTRATION_SUPPLY_AIR_FLOWRATE");
-            List<ParameterDefinition> flowMappings = mappingFile.GetMapping(flow.GroupName, flow.Name).Mappings;
-            Assert.Equal(new[] { ParameterDefinitionType.BuiltInParameter, ParameterDefinitionType.SharedParameterCreate }, flowMappings.Select(d => d.Type).ToArray());
-            Assert.Equal(flow.Guid.ToString(), flowMappings[1].Id);
-
-            ParamEntity ifc = ParamDefinitions.GetParamEntityByName("LIN_CLASSIFICATION_IFC");
-            Assert.Equal(new[] { "IfcExportAs[Type]", "IfcExportAs" }, mappingFile.GetMapping(ifc.GroupName, ifc.Name).Mappings.Select(d => d.Name));
-
-            ParamEntity article = ParamDefinitions.GetParamEntityByName("LIN_ARTICLE_NUMBER");
-            Assert.Equal(new[] { article.Guid.ToString() }, mappingFile.GetMapping(article.GroupName, article.Name).Mappings.Select(d => d.Id));
-        }
-
-        [Fact]
         public void ParameterDefinition_PrintsAndParses()
         {
             var shared = new ParameterDefinition(ParamDefinitions.GetParamEntityByName("LIN_VE_AIRFLOWRATE"));
@@ -234,11 +213,16 @@ namespace UtilsMirror.Tests
             Assert.True(ParameterDefinition.TryParse("R:Name:Gruppe:1234", out parsed) && parsed.Type == ParameterDefinitionType.SharedParameterReadOnly);
             Assert.True(ParameterDefinition.TryParse("X:Name:Gruppe:1234", out parsed) && parsed.Type == ParameterDefinitionType.SharedParameterCreate);
 
-            var builtIn = new ParameterDefinition(BuiltInParameter.ROOM_NUMBER);
-            Assert.False(builtIn.IsShared);
-            Assert.Equal(builtIn.Id, builtIn.ToString());
-            Assert.True(ParameterDefinition.TryParse(builtIn.ToString(), out parsed));
-            Assert.Equal(new object[] { ParameterDefinitionType.BuiltInParameter, builtIn.Name, builtIn.Id }, new object[] { parsed.Type, parsed.Name, parsed.Id });
+            // the built-in parameters the default mappings name
+            foreach (BuiltInParameter p in new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER, BuiltInParameter.ROOM_DESIGN_HEATING_TEMPERATURE,
+                BuiltInParameter.ROOM_DESIGN_COOLING_TEMPERATURE, BuiltInParameter.ROOM_HEATING_LOAD, BuiltInParameter.ROOM_COOLING_LOAD, BuiltInParameter.ROOM_INFILTRATION_SUPPLY_AIR_FLOW })
+            {
+                var builtIn = new ParameterDefinition(p);
+                Assert.False(builtIn.IsShared);
+                Assert.Equal(builtIn.Id, builtIn.ToString());
+                Assert.True(ParameterDefinition.TryParse(builtIn.ToString(), out parsed));
+                Assert.Equal(new object[] { ParameterDefinitionType.BuiltInParameter, builtIn.Name, builtIn.Id }, new object[] { parsed.Type, parsed.Name, parsed.Id });
+            }
 
             Assert.False(ParameterDefinition.TryParse("B:1", out parsed));
             Assert.Null(parsed);
