@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection.Emit;
 using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -352,32 +351,6 @@ namespace UtilsMirror.Tests
             Assert.Equal("Failure", CmdHandler.GTechRadiatorCoordSys(s.UiApp, new ProNode(s.Wall.Id.ToString())).m_strName);
         }
 
-        // The add-in's buffer over the shared view (internal to the add-in), used as handleCmd uses it.
-        private sealed unsafe class ViewBuffer
-        {
-            private static readonly Type ParBuff = typeof(ProNode).Assembly.GetType("ZenvoTra.telreTor.ParBuff", true);
-            private static readonly Func<IntPtr, object> NewParBuff = ConstructorOverPointer();
-            private readonly object buffer;
-
-            internal ViewBuffer(byte* view)
-            {
-                buffer = NewParBuff((IntPtr)view);
-            }
-
-            // Reflection cannot pass a pointer argument here, so the constructor is called from IL.
-            private static Func<IntPtr, object> ConstructorOverPointer()
-            {
-                var method = new DynamicMethod("NewParBuff", typeof(object), new[] { typeof(IntPtr) }, typeof(RevitConnTests).Module, true);
-                ILGenerator il = method.GetILGenerator();
-                il.Emit(OpCodes.Ldarg_0);
-                il.Emit(OpCodes.Newobj, ParBuff.GetConstructors()[0]);
-                il.Emit(OpCodes.Ret);
-                return (Func<IntPtr, object>)method.CreateDelegate(typeof(Func<IntPtr, object>));
-            }
-
-            internal object Call(string method, params object[] args) => ParBuff.GetMethod(method).Invoke(buffer, args);
-        }
-
         [Fact]
         public unsafe void ParBuff_WritesNumbersStringsAndNodesAsTheClientReadsThem()
         {
@@ -389,15 +362,15 @@ namespace UtilsMirror.Tests
             byte[] view = new byte[512];
             fixed (byte* p = view)
             {
-                var writer = new ViewBuffer(p);
-                writer.Call("setUint", 0xF1u);
-                writer.Call("setString", "GTechGetEprops");
-                writer.Call("setProNode", node);
+                var writer = new ParBuff(p);
+                writer.setUint(0xF1u);
+                writer.setString("GTechGetEprops");
+                writer.setProNode(node);
 
                 // The add-in reads a request the client wrote in the same form.
-                var reader = new ViewBuffer(p);
-                Assert.Equal(0xF1u, reader.Call("getUInt"));
-                Assert.Equal("GTechGetEprops", reader.Call("getString"));
+                var reader = new ParBuff(p);
+                Assert.Equal(0xF1u, reader.getUInt());
+                Assert.Equal("GTechGetEprops", reader.getString());
             }
 
             // The client: a 32-bit number, a string as its byte length (with the length field and

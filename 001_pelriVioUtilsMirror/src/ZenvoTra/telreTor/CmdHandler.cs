@@ -273,8 +273,8 @@ namespace ZenvoTra.telreTor
                         {
                             string elementName = pMap.getString();
                             ElementId elementId;
-                            // The id or handle is looked up in the model and its links, as
-                            // COM_DELETE_INSTANCE does; 1 only when an element is found.
+                            // The id or handle is looked up in the model and its links, as the
+                            // other commands find elements; 1 only when an element is found.
                             elementId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, elementName)?.Id;
                             pMap.setUint(elementId != null ? (uint)1 : (uint)0);
                         };
