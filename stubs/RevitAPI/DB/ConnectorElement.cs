@@ -28,7 +28,21 @@ namespace Autodesk.Revit.DB
             system = new Transform(coordinateSystem);
         }
 
+        // host side: a round pipe connector (with isDuct a round duct connector) of the family
+        // document; z of the system points out of the family; the radius, the diameter and the
+        // flow direction ((int)FlowDirectionType) are parameters of the connector element
+        public ConnectorElement(Document familyDocument, bool isDuct, Transform coordinateSystem, double radius, FlowDirectionType flowDirection)
+            : this(familyDocument, isDuct ? Domain.DomainHvac : Domain.DomainPiping, ConnectorProfileType.Round, coordinateSystem, radius, 0.0, 0.0)
+        {
+            AddParameter(new InternalDefinition(BuiltInParameter.CONNECTOR_RADIUS, "Radius", isDuct ? ParameterType.HVACDuctSize : ParameterType.PipeSize), false, radius);
+            AddParameter(new InternalDefinition(BuiltInParameter.CONNECTOR_DIAMETER, "Diameter", isDuct ? ParameterType.HVACDuctSize : ParameterType.PipeSize), false, 2.0 * radius);
+            AddParameter(new InternalDefinition(isDuct ? BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM : BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM, "Flow Direction", ParameterType.Integer), false, (int)flowDirection);
+        }
+
         private Transform system;
+
+        // The flow direction parameter's value; bidirectional when there is none.
+        internal FlowDirectionType FlowDirection => (FlowDirectionType)((get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM) ?? get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM))?.AsInteger() ?? 0);
 
         internal Domain Domain { get; }
 

@@ -152,11 +152,6 @@ namespace Autodesk.Revit.DB
                 throw new Exceptions.InvalidOperationException("The document can only be regenerated inside a transaction.");
         }
 
-        public bool CanEditElement(ElementId id)
-        {
-            return !IsReadOnly && GetElement(id) != null;
-        }
-
         internal IEnumerable<Element> Elements => elementsById.Values;
 
         // Registers a new element under a fresh id (a change: it is undone by a roll back).

@@ -97,8 +97,24 @@ namespace Autodesk.Revit.DB
 
     public static class WorksharingUtils
     {
-        // No other user works on the documents here.
-        public static CheckoutStatus GetCheckoutStatus(Document document, ElementId elementId) => CheckoutStatus.NotOwned;
+        // Elements nobody has checked out are not owned.
+        public static CheckoutStatus GetCheckoutStatus(Document document, ElementId elementId)
+        {
+            CheckoutStatus status;
+            return document.checkouts.TryGetValue(elementId.IntegerValue, out status) ? status : CheckoutStatus.NotOwned;
+        }
+    }
+
+    // Who has the elements of a workshared document checked out.
+    public partial class Document
+    {
+        internal readonly Dictionary<int, CheckoutStatus> checkouts = new Dictionary<int, CheckoutStatus>();
+
+        // host side: the element is checked out by the current user or another one (or by nobody)
+        public void SetCheckoutStatus(ElementId elementId, CheckoutStatus status)
+        {
+            checkouts[elementId.IntegerValue] = status;
+        }
     }
 
     public static class BuiltInFailures

@@ -51,7 +51,7 @@ namespace Autodesk.Revit.DB
             int id = 1;
             foreach (ConnectorElement element in source.Elements.OfType<ConnectorElement>().OrderBy(c => c.Id.IntegerValue))
                 MEPModel.ConnectorManager.connectors.Add(new Connector(this, id++, element.CoordinateSystem, ConnectorType.End, element.Domain, element.Shape,
-                    element.Radius, element.Width, element.Height, FlowDirectionType.Bidirectional) { FamilyConnector = element });
+                    element.Radius, element.Width, element.Height, element.FlowDirection) { FamilyConnector = element });
         }
 
         public FamilySymbol Symbol { get; }

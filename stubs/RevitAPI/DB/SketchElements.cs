@@ -122,6 +122,8 @@ namespace Autodesk.Revit.DB
             foreach (Face face in solid.FaceList)
                 face.OwnerId = Id;
             geometry.Add(solid);
+            // Whether the form is shown (Yes/No); a family parameter can drive it.
+            AddParameter(new InternalDefinition(BuiltInParameter.FAMILY_ELEM_VISIBILITY_TYPE, "Visible", ParameterType.YesNo), false, 1);
         }
 
         internal bool IsSolid { get; }

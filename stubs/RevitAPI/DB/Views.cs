@@ -28,6 +28,14 @@ namespace Autodesk.Revit.DB
             ViewType = viewType;
             Name = name ?? "";
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Views);
+            // A view of a project shows its latest phase.
+            Phase phase = document.Phases.Cast<Phase>().LastOrDefault();
+            if (phase != null)
+            {
+                var phaseParameter = new Parameter(this, new InternalDefinition(BuiltInParameter.VIEW_PHASE, "Phase", ParameterType.Invalid), StorageType.ElementId, false, System.Guid.Empty);
+                phaseParameter.InitValue(phase.Id);
+                AttachParameter(phaseParameter);
+            }
         }
 
         public ViewType ViewType { get; }

@@ -157,7 +157,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             if ( parentTransaction != null ) parentTransaction.nestedLinTransaction = null;
 
             //remove the entries out of the document entrys
-            if ( document.IsValidObject ) TransactionManager.transactions.Remove( document );
+            if ( parentTransaction == null && document.IsValidObject ) TransactionManager.transactions.Remove( document );
 
             //remove out of identifier list
             int idx = TransactionManager.transactionsAndTransactionGroupsStack.IndexOf( this );
