@@ -36,6 +36,6 @@ namespace Autodesk.Revit.DB
     internal static class BuiltInCategoryIds
     {
         // Subcategories get ids below this.
-        internal const int Lowest = -2000026;
+        internal static readonly int Lowest = System.Linq.Enumerable.Min(System.Linq.Enumerable.Cast<int>(System.Enum.GetValues(typeof(BuiltInCategory))));
     }
 }

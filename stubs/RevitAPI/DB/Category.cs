@@ -139,7 +139,7 @@ namespace Autodesk.Revit.DB
             if (string.IsNullOrEmpty(name) || parentCategory.SubCategories.Contains(name))
                 throw new Exceptions.ArgumentException("The name is empty or already used by a subcategory of the category.");
             // Subcategory ids are counted below the built-in categories' ids.
-            var category = new Category(document, new ElementId(BuiltInCategoryIds.Lowest - nextSubcategoryId), name, parentCategory);
+            var category = new Category(document, new ElementId(BuiltInCategoryIds.Lowest + nextSubcategoryId), name, parentCategory);
             nextSubcategoryId--;
             document.RecordChange(() =>
             {

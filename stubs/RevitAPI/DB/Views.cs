@@ -61,6 +61,9 @@ namespace Autodesk.Revit.DB
             Change(wasHidden, hide, h => { if (h) hiddenCategories.Add(categoryId.IntegerValue); else hiddenCategories.Remove(categoryId.IntegerValue); });
         }
 
+        // host side: whether the category is hidden in the view
+        public bool GetCategoryHidden(ElementId categoryId) => hiddenCategories.Contains(categoryId.IntegerValue);
+
         public ICollection<ElementId> GetFilters() => filters.ToList();
 
         public void AddFilter(ElementId filterElementId)
@@ -106,9 +109,11 @@ namespace Autodesk.Revit.DB
 
     public class OverrideGraphicSettings
     {
-        internal Color ProjectionLineColor { get; private set; }
+        // host side (get): the colour the view draws projection lines with
+        public Color ProjectionLineColor { get; private set; }
 
-        internal Color SurfaceForegroundPatternColor { get; private set; }
+        // host side (get): the colour of the surface pattern in the view
+        public Color SurfaceForegroundPatternColor { get; private set; }
 
         public OverrideGraphicSettings SetProjectionLineColor(Color color)
         {
