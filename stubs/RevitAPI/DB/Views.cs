@@ -28,6 +28,14 @@ namespace Autodesk.Revit.DB
             ViewType = viewType;
             Name = name ?? "";
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Views);
+            // A view of a project shows its latest phase.
+            Phase phase = document.Phases.Cast<Phase>().LastOrDefault();
+            if (phase != null)
+            {
+                var phaseParameter = new Parameter(this, new InternalDefinition(BuiltInParameter.VIEW_PHASE, "Phase", ParameterType.Invalid), StorageType.ElementId, false, System.Guid.Empty);
+                phaseParameter.InitValue(phase.Id);
+                AttachParameter(phaseParameter);
+            }
         }
 
         public ViewType ViewType { get; }
@@ -52,6 +60,9 @@ namespace Autodesk.Revit.DB
                 return;
             Change(wasHidden, hide, h => { if (h) hiddenCategories.Add(categoryId.IntegerValue); else hiddenCategories.Remove(categoryId.IntegerValue); });
         }
+
+        // host side: whether the category is hidden in the view
+        public bool GetCategoryHidden(ElementId categoryId) => hiddenCategories.Contains(categoryId.IntegerValue);
 
         public ICollection<ElementId> GetFilters() => filters.ToList();
 
@@ -98,9 +109,11 @@ namespace Autodesk.Revit.DB
 
     public class OverrideGraphicSettings
     {
-        internal Color ProjectionLineColor { get; private set; }
+        // host side (get): the colour the view draws projection lines with
+        public Color ProjectionLineColor { get; private set; }
 
-        internal Color SurfaceForegroundPatternColor { get; private set; }
+        // host side (get): the colour of the surface pattern in the view
+        public Color SurfaceForegroundPatternColor { get; private set; }
 
         public OverrideGraphicSettings SetProjectionLineColor(Color color)
         {
