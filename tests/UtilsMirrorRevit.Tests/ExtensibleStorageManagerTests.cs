@@ -135,17 +135,18 @@ namespace UtilsMirrorRevit.Tests
             Assert.Equal(1.5, ESM.getDoubleFromElement(doc, id, "length"));
             Assert.False(doc.IsModifiable);
         }
-            [Fact]
+
+        [Fact]
         public void CanAppend_UnlessAWorksharedDocumentsStorageCannotBeEdited()
         {
-            Document host = StandIn.NewProject();
-            Document link = new Document(host.Application, "");
+            Document doc = StandIn.NewProject();
             Assert.Throws<System.ArgumentNullException>(() => ESM.canAppendToDocument(null));
-            Assert.True(ESM.canAppendToDocument(link));
-            link.IsWorkshared = true;
-            Assert.True(ESM.canAppendToDocument(link));
-            StandIn.Change(host, () => new RevitLinkInstance(host, link, null));
-            Assert.False(ESM.canAppendToDocument(link));
+            doc.SetCheckoutStatus(doc.ProjectInformation.Id, CheckoutStatus.OwnedByOtherUser);
+            Assert.True(ESM.canAppendToDocument(doc));
+            doc.IsWorkshared = true;
+            Assert.False(ESM.canAppendToDocument(doc));
+            doc.SetCheckoutStatus(doc.ProjectInformation.Id, CheckoutStatus.OwnedByCurrentUser);
+            Assert.True(ESM.canAppendToDocument(doc));
         }
     }
 }
