@@ -94,6 +94,22 @@ namespace UtilsMirror.Tests
         }
 
         [Fact]
+        public void CleanAllOpenTransactions_RollsBackTheOpenTransactionOfEveryDocument()
+        {
+            Document doc = NewDocument(out _);
+            Document other = new Document(doc.Application, "");
+            doc.getTransaction("Erstes");
+            Material.Create(doc, "A");
+            other.getTransaction("Zweites");
+            Material.Create(other, "B");
+            TransactionManager.cleanAllOpenTransactions();
+            Assert.False(doc.IsModifiable || other.IsModifiable);
+            Assert.Empty(Materials(doc).Concat(Materials(other)));
+            Assert.Null(other.getTransaction("", false));
+            Assert.Empty(TransactionManager.transactionsAndTransactionGroupsStack);
+        }
+
+        [Fact]
         public void Interruptor_KeepsTheWorkSoFarAndPausesTheTransactionUntilDisposed()
         {
             Document doc = NewDocument(out int[] commits);

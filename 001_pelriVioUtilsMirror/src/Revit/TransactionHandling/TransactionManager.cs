@@ -34,6 +34,8 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             // Walks backwards because Dispose removes entries from this list during the loop.
             for ( int t = transactionsAndTransactionGroupsStack.Count - 1; t > -1; t-- )
             {
+                // A transaction's Dispose also takes out the group it created, so t may now be past the end.
+                if ( t >= transactionsAndTransactionGroupsStack.Count ) continue;
                 var transactionsOrTransactionGroup = transactionsAndTransactionGroupsStack[ t ];
                 LinTransaction linTransaction = transactionsOrTransactionGroup as LinTransaction;
                 LinTransactionGroup linTransactionGroup = transactionsOrTransactionGroup as LinTransactionGroup;
