@@ -28,13 +28,11 @@ namespace ZenvoTra.telreTor
                 || (tga_element_id.values[0] as string == "")) return false;
 
             string id = tga_element_id.values[0] as string;
-            // The lookup also searches linked documents, but only the Id is kept here.
-            var eId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs(uiApp.ActiveUIDocument.Document, id)?.Id;
+            // Only the host's own elements: a link's id would write onto the host element of that id.
+            var eId = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, id)?.Id;
             if (eId == null) return false;
    
             Document document = uiApp.ActiveUIDocument.Document;
-            // The Id is resolved again against the active document only. An id that exists only in
-            // a linked model therefore usually yields null here and the method returns false.
             SpatialElement revEl = document.GetElement(eId) as SpatialElement;
             if (revEl == null) {
                 return false;
