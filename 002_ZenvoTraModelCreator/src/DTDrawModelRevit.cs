@@ -268,8 +268,8 @@ namespace ZenvoTra.ModelCreator
                             else
                             {
                                 t.commit();
-                                tg.Assimilate();
-                                return returnNode;
+                                // tg is assimilated only after t and the group it opened have ended.
+                                goto assimilateOuterGroup;
                             }
                         }
                         else
@@ -593,6 +593,7 @@ namespace ZenvoTra.ModelCreator
                         // group for post-processing.
                         returnNode = new ProNode("AsyncStarted");
                     }
+                    assimilateOuterGroup:
                     tg.Assimilate();
                 }
             }
