@@ -223,7 +223,7 @@ namespace UtilsMirror.Tests
                 GenericForm other = LoGUtils.CreateBoxForm(family, new BoundingBoxXYZ { Min = new XYZ(5, 0, 0), Max = new XYZ(6, 1, 1) }, true, false, false);
                 form.BindToVisibilityParameter("Bedienraum zeigen", true);
                 other.BindToVisibilityParameter("Bedienraum zeigen", false);
-                FamilyParameter shown = family.FamilyManager.GetParameters().Single();
+                FamilyParameter shown = family.FamilyManager.GetParameters().Skip(2).Single(); // after manufacturer and model
                 Assert.Equal(("Bedienraum zeigen", ParameterType.YesNo, BuiltInParameterGroup.PG_IFC), (shown.Definition.Name, shown.Definition.ParameterType, shown.Definition.ParameterGroup));
                 Assert.Equal(0, family.FamilyManager.Types.Cast<FamilyType>().Single().AsInteger(shown));
             });

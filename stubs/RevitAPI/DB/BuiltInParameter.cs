@@ -5,6 +5,8 @@ namespace Autodesk.Revit.DB
     {
         INVALID = -1,
         ALL_MODEL_TYPE_COMMENTS = -1000001,
+        ALL_MODEL_MANUFACTURER = -1010108, // ModelCreator sets these two by their numbers
+        ALL_MODEL_MODEL = -1010109,
         CONNECTOR_DIAMETER = -1000002,
         CONNECTOR_RADIUS = -1000003,
         RBS_DUCT_FLOW_DIRECTION_PARAM = -1000004,

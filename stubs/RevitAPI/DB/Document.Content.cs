@@ -4,7 +4,8 @@ using System.Linq;
 namespace Autodesk.Revit.DB
 {
     // What a document has from its start: project information and a phase in a project; the
-    // owner family and its family manager in a family document.
+    // owner family (with its part type) and its family manager (with manufacturer and model) in a
+    // family document.
     public partial class Document
     {
         private void InitializeContent()
@@ -13,6 +14,11 @@ namespace Autodesk.Revit.DB
             {
                 OwnerFamily = new Family(this, true);
                 FamilyManager = new FamilyManager(this);
+                Loading = true;
+                OwnerFamily.AddParameter(new InternalDefinition(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, "Part Type", ParameterType.Integer));
+                FamilyManager.AddBuiltInParameter(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Manufacturer");
+                FamilyManager.AddBuiltInParameter(BuiltInParameter.ALL_MODEL_MODEL, "Model");
+                Loading = false;
             }
             else
             {

@@ -61,7 +61,8 @@ namespace Autodesk.Revit.DB
         internal IEnumerable<FamilySymbol> Symbols() => Document.Elements.OfType<FamilySymbol>().Where(s => s.Family == this);
 
         // Takes the content of a family file: one symbol per type (one named like the family when
-        // it has no types), their type parameter values set when new or when overwriting.
+        // it has no types), their type parameter values set when new or when overwriting; the
+        // instances placed before get the instance parameters the family gained.
         internal void Load(XElement content, Document source, bool overwriteParameterValues, string onlySymbol)
         {
             XElement oldContent = Content;
@@ -80,6 +81,8 @@ namespace Autodesk.Revit.DB
                 if (isNew || overwriteParameterValues)
                     symbol.TakeTypeValues(types.FirstOrDefault(t => t.Name == typeName));
             }
+            foreach (FamilyInstance instance in Document.Elements.OfType<FamilyInstance>().Where(i => i.Symbol.Family == this).ToList())
+                instance.TakeInstanceParameters();
         }
 
         // The project's definition of a family parameter of this family.

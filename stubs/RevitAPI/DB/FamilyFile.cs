@@ -106,9 +106,10 @@ namespace Autodesk.Revit.DB
                     var group = (BuiltInParameterGroup)Enum.Parse(typeof(BuiltInParameterGroup), (string)parameter.Attribute("group"));
                     bool instance = (bool)parameter.Attribute("instance");
                     var guid = new Guid((string)parameter.Attribute("guid"));
-                    FamilyParameter added = guid == Guid.Empty
+                    // Built-in ones are there from the document's start.
+                    FamilyParameter added = manager.get_Parameter(name) ?? (guid == Guid.Empty
                         ? manager.AddParameter(name, group, type, instance)
-                        : manager.AddParameter(new ExternalDefinition(name, type, guid, null, true, "", true), group, instance);
+                        : manager.AddParameter(new ExternalDefinition(name, type, guid, null, true, "", true), group, instance));
                     byName[name] = added;
                 }
                 foreach (XElement type in root.Elements("FamilyType"))

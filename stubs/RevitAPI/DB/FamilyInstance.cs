@@ -39,19 +39,29 @@ namespace Autodesk.Revit.DB
             Document source = symbol.Family.Source;
             if (source == null)
                 return;
-            FamilyType type = symbol.FamilyType;
-            foreach (FamilyParameter familyParameter in source.FamilyManager.GetParameters().Where(p => p.IsInstance))
+            TakeInstanceParameters();
+            int id = 1;
+            foreach (ConnectorElement element in source.Elements.OfType<ConnectorElement>().OrderBy(c => c.Id.IntegerValue))
+                MEPModel.ConnectorManager.connectors.Add(new Connector(this, id++, element.CoordinateSystem, ConnectorType.End, element.Domain, element.Shape,
+                    element.Radius, element.Width, element.Height, element.FlowDirection) { FamilyConnector = element });
+        }
+
+        // The family's instance parameters that the instance has not got yet (all when it is new,
+        // the ones the family gained when it is loaded again), with the type's values.
+        internal void TakeInstanceParameters()
+        {
+            FamilyType type = Symbol.FamilyType;
+            foreach (FamilyParameter familyParameter in Symbol.Family.Source.FamilyManager.GetParameters().Where(p => p.IsInstance))
             {
-                var parameter = new Parameter(this, symbol.Family.ProjectDefinition(familyParameter), familyParameter.StorageType, false, familyParameter.GUID);
+                InternalDefinition definition = Symbol.Family.ProjectDefinition(familyParameter);
+                if (AllParameters().Any(p => p.Definition == definition))
+                    continue;
+                var parameter = new Parameter(this, definition, familyParameter.StorageType, false, familyParameter.GUID);
                 object value;
                 if (type != null && type.values.TryGetValue(familyParameter, out value))
                     parameter.InitValue(value);
                 AttachParameter(parameter);
             }
-            int id = 1;
-            foreach (ConnectorElement element in source.Elements.OfType<ConnectorElement>().OrderBy(c => c.Id.IntegerValue))
-                MEPModel.ConnectorManager.connectors.Add(new Connector(this, id++, element.CoordinateSystem, ConnectorType.End, element.Domain, element.Shape,
-                    element.Radius, element.Width, element.Height, element.FlowDirection) { FamilyConnector = element });
         }
 
         public FamilySymbol Symbol { get; }

@@ -120,6 +120,10 @@ namespace Autodesk.Revit.DB
             return Add(new FamilyParameter(definition, isInstance, Guid.Empty, nextParameterId++));
         }
 
+        // A built-in text parameter of the family's types.
+        internal void AddBuiltInParameter(BuiltInParameter parameterId, string name) =>
+            Add(new FamilyParameter(new InternalDefinition(parameterId, name, ParameterType.Text), false, Guid.Empty, nextParameterId++));
+
         private void CheckName(string name)
         {
             if (string.IsNullOrEmpty(name) || parameters.Any(p => p.Definition.Name == name))
