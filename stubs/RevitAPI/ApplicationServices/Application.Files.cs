@@ -38,7 +38,9 @@ namespace Autodesk.Revit.ApplicationServices
         // A new family document from a family template file (which must exist).
         public Document NewFamilyDocument(string templateFileName)
         {
-            if (string.IsNullOrEmpty(templateFileName) || !File.Exists(templateFileName))
+            if (string.IsNullOrEmpty(templateFileName))
+                throw new ArgumentException("No family template was named.", nameof(templateFileName));
+            if (!File.Exists(templateFileName))
                 throw new Exceptions.FileNotFoundException("The family template '" + templateFileName + "' does not exist.");
             return new Document(this, "", true);
         }
