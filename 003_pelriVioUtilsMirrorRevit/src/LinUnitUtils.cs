@@ -430,15 +430,18 @@ namespace pelriVio.UtilsMirror.Revit {
           linearUnit = UnitTypeId.SlopeDegrees;
           break;
         case EUnit.eUnitNeuGrad:
+          // One gon is 0.9 degrees, so 100 gon becomes 90°.
           linearUnit = UnitTypeId.SlopeDegrees;
+          dValue *= 0.9D;
           break;
         case EUnit.eUnitMMpM:
+          // One mm per metre is 0.1%, so 5 mm/m becomes 0.5%.
           linearUnit = UnitTypeId.Percentage;
-          dValue *= 100000D;
+          dValue /= 10D;
           break;
         case EUnit.eUnitCMpM:
+          // One cm per metre is 1%, so the value is kept.
           linearUnit = UnitTypeId.Percentage;
-          dValue *= 10000D;
           break;
         case EUnit.eUnitMpM:
           // A ratio of metres per metre is expressed as a percentage, so 0.02 m/m becomes 2%.

@@ -148,6 +148,12 @@ namespace UtilsMirror.Tests
             Assert.Equal(2.5, Internal(EUnit.eUnitGramm, 2500, DisplayUnitType.DUT_KILOGRAMS_MASS), 9);
             Assert.Equal(1500, Internal(EUnit.eUnitTonne, 1.5, DisplayUnitType.DUT_KILOGRAMS_MASS), 9);
             Assert.Equal(UnitUtils.ConvertToInternalUnits(7.2, DisplayUnitType.DUT_CUBIC_METERS_PER_HOUR), Internal(EUnit.eUnitLpMin, 120, DisplayUnitType.DUT_LITERS_PER_SECOND), 9);
+            // Slopes per metre as percentages (a plain ratio inside), gon as degrees.
+            Assert.Equal(0.005, Internal(EUnit.eUnitMMpM, 5, DisplayUnitType.DUT_PERCENTAGE), 9);
+            Assert.Equal(0.03, Internal(EUnit.eUnitCMpM, 3, DisplayUnitType.DUT_PERCENTAGE), 9);
+            double gon = 100;
+            Assert.Equal(DisplayUnitType.DUT_SLOPE_DEGREES, LinUnitUtils.getRevitUnitFromPelrivioUnit(EUnit.eUnitNeuGrad, ref gon));
+            Assert.Equal(90, gon, 9);
             // No Revit unit: the value stays as it is.
             double value = 7;
             Assert.Equal(DisplayUnitType.DUT_UNDEFINED, LinUnitUtils.getRevitUnitFromPelrivioUnit(EUnit.eUnitKGpH, ref value));

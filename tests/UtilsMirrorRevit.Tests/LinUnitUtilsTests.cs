@@ -19,6 +19,16 @@ namespace UtilsMirrorRevit.Tests
             value = 3;
             Assert.Equal(UnitTypeId.Meters, LinUnitUtils.getRevitUnitFromLinearUnitForge(EUnit.eUnitMeter, ref value));
             Assert.Equal(3, value);
+            // Slopes per metre become percentages, gon become degrees.
+            value = 5;
+            Assert.Equal(UnitTypeId.Percentage, LinUnitUtils.getRevitUnitFromLinearUnitForge(EUnit.eUnitMMpM, ref value));
+            Assert.Equal(0.5, value, 9);
+            value = 3;
+            Assert.Equal(UnitTypeId.Percentage, LinUnitUtils.getRevitUnitFromLinearUnitForge(EUnit.eUnitCMpM, ref value));
+            Assert.Equal(3, value);
+            value = 100;
+            Assert.Equal(UnitTypeId.SlopeDegrees, LinUnitUtils.getRevitUnitFromLinearUnitForge(EUnit.eUnitNeuGrad, ref value));
+            Assert.Equal(90, value, 9);
 
             value = 4;
             Assert.Null(LinUnitUtils.getRevitUnitFromLinearUnitForge(EUnit.eUnitKCALpM2xH, ref value));

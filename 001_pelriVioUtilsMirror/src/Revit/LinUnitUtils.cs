@@ -451,19 +451,18 @@ namespace pelriVio.UtilsMirror.Revit
                     displayUnitType = DisplayUnitType.DUT_SLOPE_DEGREES;
                     break;
                 case Enums.EUnit.eUnitNeuGrad:
+                    // One gon is 0.9 degrees. For example, 100 gon becomes 90°.
                     displayUnitType = DisplayUnitType.DUT_SLOPE_DEGREES;
+                    dValue *= 0.9;
                     break;
                 case Enums.EUnit.eUnitMMpM:
                     displayUnitType = DisplayUnitType.DUT_PERCENTAGE;
-                    // A ratio of mm per m is turned into a percentage by the factor 100 × 1000
-                    // applied in this line. For example, 0.001 becomes 100.
-                    dValue *= 100 * 1000;
+                    // One mm per m is 0.1 %. For example, 5 mm/m becomes 0.5 %.
+                    dValue /= 10;
                     break;
                 case Enums.EUnit.eUnitCMpM:
+                    // One cm per m is 1 %, so the value passes through unchanged.
                     displayUnitType = DisplayUnitType.DUT_PERCENTAGE;
-                    // The same pattern with centimeters uses the factor 100 × 100 applied in this
-                    // line. For example, 0.01 becomes 100.
-                    dValue *= 100 * 100;
                     break;
                 case Enums.EUnit.eUnitMpM:
                     displayUnitType = DisplayUnitType.DUT_PERCENTAGE;
