@@ -68,12 +68,12 @@ namespace pelriVio.UtilsMirror.Revit
     }
 
     /// <summary>
-    /// Matches instances by Name, ignoring case under invariant culture. Returns an empty list when
-    /// nothing matches.
+    /// Matches instances by the family name of their type, ignoring case under invariant culture.
+    /// Returns an empty list when nothing matches.
     /// </summary>
     public static List<ElementId> getFamilyInstanceIdsByFamilyName(Document doc, string familyName) {
       FilteredElementCollector elementCollector = new FilteredElementCollector(doc);
-      List<ElementId> elementIdList = new List<ElementId>(elementCollector.OfClass(typeof(FamilyInstance)).Where<Element>((System.Func<Element, bool>) (e => e.Name.Equals(familyName, StringComparison.InvariantCultureIgnoreCase))).Select<Element, ElementId>((System.Func<Element, ElementId>) (x => x.Id)));
+      List<ElementId> elementIdList = new List<ElementId>(elementCollector.OfClass(typeof(FamilyInstance)).Where<Element>((System.Func<Element, bool>) (e => ((FamilyInstance)e).Symbol.FamilyName.Equals(familyName, StringComparison.InvariantCultureIgnoreCase))).Select<Element, ElementId>((System.Func<Element, ElementId>) (x => x.Id)));
       return elementIdList;
     }
 

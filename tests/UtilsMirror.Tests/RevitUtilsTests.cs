@@ -103,7 +103,7 @@ namespace UtilsMirror.Tests
                 fi.setAbsoluteRotation(new Transformations.Rotation { rotationOverXAxis = -0.2, rotationOverYAxis = 0.5, rotationOverZAxis = -2.0 }, doc);
                 AssertRotation(-0.2, 0.5, -2.0, Transformations.getAbsoluteRotation(fi));
                 AssertPoint(5, 5, 1, Transformations.getAbsolutePosition(fi));
-                Assert.Equal(new[] { fi.Id }, ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "STANDARD"));
+                Assert.Equal(new[] { fi.Id }, ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "KISTE"));
                 t.commit();
             }
 

@@ -59,7 +59,7 @@ namespace UtilsMirrorRevit.Tests
             Assert.Null(ElementGetters.getElementWithAnyId(doc, ""));
         }
             [Fact]
-        public void FamilyInstanceIds_ByTypeNameIgnoringCase()
+        public void FamilyInstanceIds_ByFamilyNameIgnoringCase()
         {
             Document doc = StandIn.NewProject();
             string template = System.IO.Path.GetTempFileName();
@@ -75,8 +75,8 @@ namespace UtilsMirrorRevit.Tests
                                doc.Create.NewFamilyInstance(XYZ.BasisX, symbol, StructuralType.NonStructural).Id };
             });
 
-            Assert.Equal(ids, ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "ventil dn 20"));
-            Assert.Empty(ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "Ventil"));
+            Assert.Equal(ids, ElementGetters.getFamilyInstanceIdsByFamilyName(doc, family.Name.ToUpperInvariant()));
+            Assert.Empty(ElementGetters.getFamilyInstanceIdsByFamilyName(doc, "Ventil DN 20"));
         }
     }
 }

@@ -158,11 +158,11 @@ namespace pelriVio.UtilsMirror.Revit
 
         public static List<ElementId> getFamilyInstanceIdsByFamilyName(Document doc, string familyName)
         {
-            // Matches on the instance Name, ignoring case under the invariant culture. An empty
-            // list means no match.
+            // Matches on the family name of the instance's type, ignoring case under the invariant
+            // culture. An empty list means no match.
             var result = new List<ElementId>(
             from e in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance))
-            where e.Name.Equals(familyName, StringComparison.InvariantCultureIgnoreCase)
+            where ((FamilyInstance)e).Symbol.FamilyName.Equals(familyName, StringComparison.InvariantCultureIgnoreCase)
             select e.Id);
 
             return result;
