@@ -119,7 +119,7 @@ namespace pelriVio.UtilsMirror.Revit
                 RGBA color = null;
                 if (face.MaterialElementId != ElementId.InvalidElementId)
                 {
-                    Material mat = Element.Document.GetElement(mesh.MaterialElementId) as Material;
+                    Material mat = Element.Document.GetElement(face.MaterialElementId) as Material;
                     if (mat != null)
                         color = new RGBA(mat.Color.Red, mat.Color.Green, mat.Color.Blue, (byte)(mat.Transparency * 2.55));
                 }

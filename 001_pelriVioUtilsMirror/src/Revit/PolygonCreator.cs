@@ -110,7 +110,7 @@ namespace pelriVio.UtilsMirror.Revit
                     firstPoint = p;
                 else
                 {
-                    ModelLine line = CreateModelLine(doc, sketchPlane, p, prev);
+                    ModelLine line = CreateModelLine(doc, sketchPlane, prev, p);
                     if (line != null)
                         rval.Add(line.Id);
                 }

@@ -60,18 +60,21 @@ namespace pelriVio.Revit.Utilities
             {
                 if (bb == null) continue;
 
-                // Min and Max are moved into model coordinates. Under a rotation the transformed
-                // corners may no longer be the extreme corners, so the result can be smaller than
-                // the true union.
-                XYZ min = bb.Transform.OfPoint(bb.Min);
-                XYZ max = bb.Transform.OfPoint(bb.Max);
+                // All eight corners are moved into model coordinates, so that under a rotation the
+                // extreme corners are among them.
+                foreach (double x in new[] { bb.Min.X, bb.Max.X })
+                    foreach (double y in new[] { bb.Min.Y, bb.Max.Y })
+                        foreach (double z in new[] { bb.Min.Z, bb.Max.Z })
+                        {
+                            XYZ corner = bb.Transform.OfPoint(new XYZ(x, y, z));
 
-                minx = Math.Min(minx, min.X);
-                miny = Math.Min(miny, min.Y);
-                minz = Math.Min(minz, min.Z);
-                maxx = Math.Max(maxx, max.X);
-                maxy = Math.Max(maxy, max.Y);
-                maxz = Math.Max(maxz, max.Z);
+                            minx = Math.Min(minx, corner.X);
+                            miny = Math.Min(miny, corner.Y);
+                            minz = Math.Min(minz, corner.Z);
+                            maxx = Math.Max(maxx, corner.X);
+                            maxy = Math.Max(maxy, corner.Y);
+                            maxz = Math.Max(maxz, corner.Z);
+                        }
             }
 
             // The merged box gets the default identity transform.
