@@ -1,3 +1,4 @@
+using System.Globalization;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using pelriVio.UtilsMirror.Revit.ResourceHandling;
@@ -51,22 +52,22 @@ namespace ZenvoTra.ModelCreator
                     var value = item.Value.Trim();
 
                     // TryParse results are ignored, so a value that does not parse leaves the
-                    // number at 0 and that 0 is what gets set. Parsing uses the current culture,
-                    // so "1,5" and "1.5" can read differently on different machines.
+                    // number at 0 and that 0 is what gets set. Decimals are read with a point,
+                    // whatever the machine's culture.
                     int.TryParse(value, out var intValue);
-                    double.TryParse(value, out var doubleValue);
+                    double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var doubleValue);
 
-                    // Each key must be a parameter that exists on the owner family. If it does
-                    // not, get_Parameter returns null and StorageType throws, aborting the whole
-                    // transaction.
+                    // A key that is not a parameter of the owner family is skipped.
                     var param = doc.OwnerFamily.get_Parameter(item.Key);
+                    if (param == null)
+                        continue;
 
                     switch (param.StorageType)
                     {
                         // ElementId parameters are set from the parsed integer, so a non-numeric
                         // value sets id 0.
                         case StorageType.ElementId:
-                            param.Set(intValue);
+                            param.Set(new ElementId(intValue));
                             break;
                         case StorageType.Integer:
                             // Yes/No parameters are stored as integers, so "true"/"false" in any

@@ -1,5 +1,10 @@
+using System;
+using System.Globalization;
+using System.IO;
 using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using pelriVio.UtilsMirror.Revit.ResourceHandling;
 using Xunit;
 using ZenvoTra.ModelCreator;
 using ZenvoTra.telreTor;
@@ -34,6 +39,44 @@ namespace UtilsMirror.Tests
             Assert.Null(ModelCreatorApp.uiControlledApp);
             // RevitConn registers it too and keeps serving it.
             Assert.True(CmdHandler.m_WrCbList.ContainsKey("WriteMetaDataToElem"));
+        }
+
+        [Fact]
+        public void CreateFamilyDocument_SetsPresetDecimalsWithAPointAndIdsAsIds()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            uiApp.Application.FamilyTemplatePath = folder;
+            File.WriteAllText(Path.Combine(folder, "empty.rft"), "");
+            // The work-plane-based template carries a number and a material parameter.
+            Document template = uiApp.Application.NewFamilyDocument(Path.Combine(folder, "empty.rft"));
+            using (var t = new Transaction(template, "Template"))
+            {
+                t.Start();
+                template.OwnerFamily.AddParameter(new InternalDefinition(BuiltInParameter.RBS_DUCT_PRESSURE_LOSS_ZETA_PARAM, "Zeta", ParameterType.Number));
+                template.OwnerFamily.AddParameter(new InternalDefinition(BuiltInParameter.MATERIAL_ID_PARAM, "Material", ParameterType.Material));
+                t.Commit();
+            }
+            template.SaveAs(Path.Combine(folder, FamilyTemplateLoader.getFileNamePrefix(FamilyTemplateLoader.FamilyTemplate._WORKPLANE_BASED) + ".rft"), new SaveAsOptions());
+            var entity = new FamilyCreatorEntity { familyTemplate = FamilyCreatorEntity.EFamilyTemplate.WorkplaneBased, builtInCategory = BuiltInCategory.OST_PipeAccessory, partType = PartType.Normal };
+            entity.builtInParameters[BuiltInParameter.RBS_DUCT_PRESSURE_LOSS_ZETA_PARAM] = "1.5";
+            entity.builtInParameters[BuiltInParameter.MATERIAL_ID_PARAM] = "7";
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Document family;
+            try
+            {
+                family = FamilyCreator.CreateFamilyDocument(uiApp, entity);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(1.5, family.OwnerFamily.get_Parameter(BuiltInParameter.RBS_DUCT_PRESSURE_LOSS_ZETA_PARAM).AsDouble());
+            Assert.Equal(new ElementId(7), family.OwnerFamily.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).AsElementId());
+            Directory.Delete(folder, true);
         }
     }
 }

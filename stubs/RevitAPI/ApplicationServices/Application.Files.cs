@@ -1,6 +1,7 @@
 // Plain stand-in for Revit's API, so that the add-ins build and run outside Revit.
 using System;
 using System.IO;
+using System.Xml.Linq;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.ApplicationServices
@@ -35,14 +36,18 @@ namespace Autodesk.Revit.ApplicationServices
             }
         }
 
-        // A new family document from a family template file (which must exist).
+        // A new family document from a family template file (which must exist); a template that
+        // is a family file (as SaveAs writes one) gives the document its content.
         public Document NewFamilyDocument(string templateFileName)
         {
             if (string.IsNullOrEmpty(templateFileName))
                 throw new ArgumentException("No family template was named.", nameof(templateFileName));
             if (!File.Exists(templateFileName))
                 throw new Exceptions.FileNotFoundException("The family template '" + templateFileName + "' does not exist.");
-            return new Document(this, "", true);
+            var document = new Document(this, "", true);
+            if (new FileInfo(templateFileName).Length > 0)
+                FamilyFile.Read(XElement.Load(templateFileName), document);
+            return document;
         }
     }
 }

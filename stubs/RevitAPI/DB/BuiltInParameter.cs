@@ -14,6 +14,7 @@ namespace Autodesk.Revit.DB
         FABRICATION_HOSTID_PARAM = -1000006,
         FAMILY_CONTENT_PART_TYPE = -1114206, // ModelCreator also sets it by this number
         FAMILY_ELEM_VISIBILITY_TYPE = -1000008,
+        MATERIAL_ID_PARAM = -1000025,
         OMNICLASS_CODE = -1000009,
         OMNICLASS_DESCRIPTION = -1000010,
         RBS_CURVE_HEIGHT_PARAM = -1000011,
