@@ -322,7 +322,10 @@ namespace ZenvoTra.ModelCreator
                                             FamilyLoadOptions loadOptions = new FamilyLoadOptions(true, false);
                                             uiApp.ActiveUIDocument.Document.LoadFamilySymbol(rfaPath, model.rfaType, loadOptions, out familySymbol);
                                             uiApp.ActiveUIDocument.Document.Regenerate();
-                                            break;
+                                            // A file without the requested type gives no symbol,
+                                            // so the next attempt is tried.
+                                            if (familySymbol != null)
+                                                break;
                                         }
                                         catch (Exception ex)
                                         {
@@ -901,16 +904,15 @@ namespace ZenvoTra.ModelCreator
                     }
                 }
 
-                // The assembled node goes through the same path as a direct placement request; its
-                // result is discarded and this command always returns an empty node.
-                drawModel(uiApp, metadataNode_linWebCmd);
+                // The assembled node goes through the same path as a direct placement request, and
+                // its result is this command's result.
+                return drawModel(uiApp, metadataNode_linWebCmd);
             }
             catch (Exception e1)
             {
-
+                LOGGER.log(e1.Message);
+                return new ProNode("Failure");
             }
-
-            return new ProNode("");
         }
 
         public static ProNode linWebCmd_annotate(UIApplication uiApp, ProNode proNode)

@@ -78,5 +78,14 @@ namespace UtilsMirror.Tests
             Assert.Equal(new ElementId(7), family.OwnerFamily.get_Parameter(BuiltInParameter.MATERIAL_ID_PARAM).AsElementId());
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void LinWebCmdExport_ReportsAFailedDownloadAsFailure()
+        {
+            var proNode = new ProNode("linWebCmd");
+            proNode.addAttr(new ProNodeAttr("uuid", "1"));
+            proNode.addAttr(new ProNodeAttr("cadPortalUrl", new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).AbsoluteUri));
+            Assert.Equal("Failure", DTDrawModelRevit.linWebCmd_export(StandIn.NewProject(), proNode).m_strName);
+        }
     }
 }
