@@ -378,9 +378,9 @@ namespace ZenvoTra.ModelCreator
 
                 using (LinTransaction transaction = TransactionManager.getTransaction(familyDocument, "Set Family PartType", true))
                 {
-                    // Linking needs exactly two connectors that were actually created. Connectors
-                    // 1 and 2 are assumed to be that pair.
-                    if (connectorCounter == 2)
+                    // Linking needs exactly two connectors that were actually created, and they
+                    // must be connectors 1 and 2.
+                    if (connectorCounter == 2 && connectorElementOne != null && connectorElementTwo != null)
                     {
                         // This installation type links its two connectors whatever the normals
                         // are. Other types link them only for duct or pipe accessories with
@@ -946,9 +946,10 @@ namespace ZenvoTra.ModelCreator
                 geoInfos[GeoInfo.GI.Grob].visibility.IsShownInFine = geoInfos[GeoInfo.GI.Fein].importInstance == null;
                 geoInfos[GeoInfo.GI.Grob].visibility.IsShownInCoarse = false;
             }
-            // Only when a symbol is present is the product space moved to its own subcategory.
-            // Without a symbol it stays in the main category but keeps the same level settings.
-            if (geoInfos[GeoInfo.GI.Symbol].importInstance != null)
+            // Only when a symbol is present (as an import or as the solids made from it) is the
+            // product space moved to its own subcategory. Without a symbol it stays in the main
+            // category but keeps the same level settings.
+            if (geoInfos[GeoInfo.GI.Symbol].isPresent())
             {
                 if (geoInfos[GeoInfo.GI.Symbol].visibility != null)
                 {
@@ -1175,8 +1176,8 @@ namespace ZenvoTra.ModelCreator
                  )
                 && model.anschluesse.Count == 1)
             {
-                // This step needs exactly one connector and a fine or coarse import, because the
-                // bounding box below comes from one of them.
+                // This step needs exactly one connector. The bounding box below comes from the
+                // fine or coarse import; without either there is no box and no quarter turn.
                 Transform rotateToHorizontalDirection = pelriVio.UtilsMirror.Revit.Transformations.fromVectorToVector(model.anschluesse[0].xAchse.CrossProduct(model.anschluesse[0].yAchse), new XYZ(0, 0, -1));
                 foreach (KeyValuePair<GeoInfo.GI, GeoInfo> cur in geoInfos)
                 {
@@ -1186,9 +1187,9 @@ namespace ZenvoTra.ModelCreator
                         pelriVio.UtilsMirror.Revit.Transformations.rotate(cur.Value.importInstance, rotateToHorizontalDirection, doc);
                 }
                 ImportInstance boundImportInstance = geoInfos[GeoInfo.GI.Fein].importInstance ?? geoInfos[GeoInfo.GI.Grob].importInstance;
-                GeometryElement geomElem = boundImportInstance.get_Geometry(new Autodesk.Revit.DB.Options());
-                BoundingBoxXYZ bbox = geomElem.GetBoundingBox();
-                XYZ szRect = bbox.Max - bbox.Min;
+                GeometryElement geomElem = boundImportInstance?.get_Geometry(new Autodesk.Revit.DB.Options());
+                BoundingBoxXYZ bbox = geomElem?.GetBoundingBox();
+                XYZ szRect = bbox == null ? XYZ.Zero : bbox.Max - bbox.Min;
                 Transform tf = Transform.Identity;
                 // For example, a box of 400 by 600 is turned by -90 degrees, so it becomes 600
                 // along X.
