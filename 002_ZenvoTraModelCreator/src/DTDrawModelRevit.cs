@@ -910,7 +910,6 @@ namespace ZenvoTra.ModelCreator
             }
             catch (Exception e1)
             {
-                LOGGER.log(e1.Message);
                 return new ProNode("Failure");
             }
         }
