@@ -19,11 +19,12 @@ namespace UtilsMirror.Tests
     {
         /// <summary>
         /// A family as a user builds it: a box body, connectors at x (the first pointing to -X with
-        /// flow In, the others to +X with flow Out) and, with sizeParameter, an instance parameter
-        /// "DN" (value dn) driving that parameter of the connectors; saved, loaded, its one type.
+        /// flow In, the others to +X with flow Out) and, with sizeParameter, an instance (or, not
+        /// ofInstance, a type) parameter "DN" (value dn) driving that parameter of the connectors;
+        /// saved, loaded, its one type.
         /// </summary>
         internal static FamilySymbol LoadFamily(Document project, string name, BuiltInCategory category, XYZ bodyMin, XYZ bodyMax,
-            double[] x, BuiltInParameter sizeParameter = BuiltInParameter.INVALID, double dn = 0.0)
+            double[] x, BuiltInParameter sizeParameter = BuiltInParameter.INVALID, double dn = 0.0, bool ofInstance = true)
         {
             string folder = Path.Combine(Path.GetTempPath(), "i3-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -36,7 +37,7 @@ namespace UtilsMirror.Tests
                 FreeFormElement.Create(family, new BoundingBoxXYZ { Min = bodyMin, Max = bodyMax }.CreateSolid());
                 FamilyManager manager = family.FamilyManager;
                 manager.NewType("Standard");
-                FamilyParameter size = sizeParameter == BuiltInParameter.INVALID ? null : manager.AddParameter("DN", BuiltInParameterGroup.INVALID, ParameterType.PipeSize, true);
+                FamilyParameter size = sizeParameter == BuiltInParameter.INVALID ? null : manager.AddParameter("DN", BuiltInParameterGroup.INVALID, ParameterType.PipeSize, ofInstance);
                 if (size != null)
                     manager.Set(size, dn);
                 for (int i = 0; i < x.Length; i++)
@@ -117,9 +118,12 @@ namespace UtilsMirror.Tests
                 t.Commit();
             }
 
+            int open = doc.Application.Documents.Size;
             FamilyInstance flapInstance = Replace(uiDoc, old, flap);
 
             Assert.False(doc.IsModifiable);
+            // The family document opened for inspection is closed again.
+            Assert.Equal(open, doc.Application.Documents.Size);
             Assert.All(removed, id => Assert.Null(doc.GetElement(id)));
             Assert.Equal(flap.Id, flapInstance.Symbol.Id);
             // In the old place, the inlet on the side of the old inlet.
@@ -133,6 +137,10 @@ namespace UtilsMirror.Tests
             // The handle turned to +Y like the old one; the old radius 0.1 became the diameter 0.2.
             AssertPoint(0, 0.2, 0, flapInstance.get_BoundingBox(null).Center());
             Assert.Equal(0.2, flapInstance.LookupParameter("DN").AsDouble(), 9);
+
+            // A size driven by a type parameter is not taken over; the part is replaced all the same.
+            FamilySymbol typed = LoadFamily(doc, "Klappe T", BuiltInCategory.OST_PipeAccessory, FlapMin, FlapMax, new[] { 0, 1.5 }, BuiltInParameter.CONNECTOR_DIAMETER, 0.5, false);
+            Assert.Equal(typed.Id, Replace(uiDoc, flapInstance, typed).Symbol.Id);
         }
 
         [Fact]
@@ -199,10 +207,29 @@ namespace UtilsMirror.Tests
             Assert.True(taken.BasisX.IsAlmostEqualTo(placed.BasisX) && taken.BasisZ.IsAlmostEqualTo(placed.BasisZ));
 
             // A family without a pair of opposing connectors cannot be placed in line; nothing changes.
+            int open = doc.Application.Documents.Size;
             Assert.Throws<PipingUtils.NoOpposingConnectorsException>(() => Replace(uiDoc, connected, cap));
+            Assert.Equal(open, doc.Application.Documents.Size);
             Assert.Null(doc.getTransaction("", false));
             Assert.True(connected.IsValidObject);
             Assert.NotNull(Neighbour(Conn(connected, 2)));
+        }
+
+        [Fact]
+        public void Connectors_OfAWallOrOfAnInstanceWithoutConnectors_AreNone()
+        {
+            Document doc = StandIn.NewProject().ActiveUIDocument.Document;
+            FamilySymbol box = LoadFamily(doc, "Kiste", BuiltInCategory.OST_GenericModel, XYZ.Zero, new XYZ(1, 1, 1), new double[0]);
+            using (var t = new Transaction(doc, "Setzen"))
+            {
+                t.Start();
+                foreach (Element e in new Element[] { new Wall(doc, Line.CreateBound(XYZ.Zero, XYZ.BasisX), null), Place(doc, box, XYZ.Zero) })
+                {
+                    Assert.Null(ConnectorUtils.getConnectorFromId(e, 1));
+                    Assert.Equal(0, ConnectorUtils.getConnectors(e, true).Size);
+                }
+                t.Commit();
+            }
         }
 
         [Fact]

@@ -107,8 +107,7 @@ namespace pelriVio.UtilsMirror.Revit
         }
 
         /// <summary>
-        /// Returns null when no connector matches; getConnectors may return null for unsupported
-        /// elements, failing the loop.
+        /// Returns null when no connector matches, also for elements without connectors.
         /// </summary>
         public static Connector getConnectorFromId(Element element, int connectorId)
         {
@@ -133,9 +132,9 @@ namespace pelriVio.UtilsMirror.Revit
             FamilyInstance fi = element as FamilyInstance;
             Pipe p = element as Pipe;
             Duct d = element as Duct;
-            ConnectorSet cs = null;
+            ConnectorSet cs = new ConnectorSet();
 
-            if (fi != null)
+            if (fi?.MEPModel?.ConnectorManager != null)
             {
                 cs = fi.MEPModel.ConnectorManager.Connectors;
             }

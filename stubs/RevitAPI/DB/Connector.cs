@@ -224,10 +224,13 @@ namespace Autodesk.Revit.DB
     {
         internal MEPModel(FamilyInstance instance)
         {
-            ConnectorManager = new ConnectorManager(instance);
+            Manager = new ConnectorManager(instance);
         }
 
-        public ConnectorManager ConnectorManager { get; }
+        internal ConnectorManager Manager { get; }
+
+        // None for a family without connectors, as in Revit.
+        public ConnectorManager ConnectorManager => Manager.connectors.Count > 0 ? Manager : null;
     }
 
     public class MechanicalFamily : MEPModel

@@ -42,7 +42,7 @@ namespace Autodesk.Revit.DB
             TakeInstanceParameters();
             int id = 1;
             foreach (ConnectorElement element in source.Elements.OfType<ConnectorElement>().OrderBy(c => c.Id.IntegerValue))
-                MEPModel.ConnectorManager.connectors.Add(new Connector(this, id++, element.CoordinateSystem, ConnectorType.End, element.Domain, element.Shape,
+                MEPModel.Manager.connectors.Add(new Connector(this, id++, element.CoordinateSystem, ConnectorType.End, element.Domain, element.Shape,
                     element.Radius, element.Width, element.Height, element.FlowDirection) { FamilyConnector = element });
         }
 

@@ -670,7 +670,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 var parameter = fi.get_Parameter(paramElem.GetDefinition());
                 // When only writable parameters are wanted, a read-only one is skipped and the
                 // next connector is tried.
-                if (!onlyWritable || !parameter.IsReadOnly) return parameter;
+                if (!onlyWritable || parameter?.IsReadOnly == false) return parameter;
             }
 
             return null;
@@ -819,6 +819,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 var returnList = ConnectorUtils.getOpposingConnectorElements(connectorElements, out leftOver, true, true);
                 if (returnList.Count < 1 || returnList.ElementAt(0).Count < 2)
                 {
+                    familyDoc.Close(false);
                     return;
                 }
 
@@ -837,6 +838,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                     && shape1 != (int) FlowDirectionType.Out
                     && shape1 != (int) FlowDirectionType.Bidirectional)
                 {
+                    familyDoc.Close(false);
                     return;
                 }
 
@@ -846,6 +848,7 @@ namespace pelriVio.UtilsMirror.Revit.Piping
                 // moves the instance by its negative.
                 pointBetweenOpposingConnectors= (connector1 + connector2) / 2;
                 // Änderungen werden nicht gespeichert
+                familyDoc.Close(false);
             }
         }
 
