@@ -124,11 +124,18 @@ namespace UtilsMirror.Tests
                 {
                     Assert.False(doc.IsModifiable);
                     Assert.Equal(1, commits[0]);
+                    // Asked not to create one, it gets none.
+                    Assert.Null(doc.getTransaction("Nicht neu", false));
+                    Assert.False(doc.IsModifiable);
                     // Work during the pause gets a transaction of its own.
                     using (LinTransaction during = doc.getTransaction("Während"))
                     {
                         Assert.NotSame(t, during);
                         Material.Create(doc, "B");
+                        // A second interruption pauses this one.
+                        using (new LinTransactionInterruptor(doc))
+                            Assert.False(doc.IsModifiable);
+                        Assert.True(doc.IsModifiable);
                         during.commit();
                     }
                     Assert.False(doc.IsModifiable);

@@ -26,6 +26,9 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
         {
             this.document = document;
             TransactionManager.transactions.TryGetValue( document, out transaction );
+            // An interruption already running has paused the outer wrappers; the open one is nested.
+            while ( transaction != null && transaction.isInsideInterruption )
+                transaction = transaction.nestedLinTransaction;
 
             //this case is OK: there is just no transaction left to be interrupted
             if ( transaction == null )

@@ -100,6 +100,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
             }
 
             //happens when open command exists in the very first linTransaction scope
+            if ( transaction == null && !allowCreation ) return null;
             if ( transaction == null )
             {
                 //create transaction
