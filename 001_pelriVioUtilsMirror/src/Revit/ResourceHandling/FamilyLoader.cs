@@ -151,9 +151,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 // caller's.
                 String appah = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 string exeDir = Path.GetDirectoryName(appah);
-                // relativeDir may be null via LoadFamilySymbol; Path.Combine then throws
-                // ArgumentNullException.
-                string completeDirPath = Path.Combine(exeDir, relativeDir);
+                // relativeDir may be null via LoadFamilySymbol; the assembly's folder is searched then.
+                string completeDirPath = Path.Combine(exeDir, relativeDir ?? "");
 
                 string familyFile = null;
                 //Familienfile suchen
