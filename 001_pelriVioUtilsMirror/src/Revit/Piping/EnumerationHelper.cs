@@ -23,9 +23,9 @@ namespace pelriVio.UtilsMirror.Revit.Piping
         {
             if (geometryObject is Solid)
             {
-                // Solids are yielded even with zero volume despite the summary; callers must
-                // filter empty ones.
-                yield return geometryObject as Solid;
+                // Solids of zero volume are empty and left out.
+                if ((geometryObject as Solid).Volume > 0)
+                    yield return geometryObject as Solid;
             }
             else if (geometryObject is GeometryInstance)
             {

@@ -6,9 +6,7 @@ namespace pelriVio.UtilsMirror.Revit.Traversion
 {
     /// <summary>
     /// Walks connected MEP elements depth-first, starting from one element. Each element is visited
-    /// at most once per instance of this class, because alreadyVisited is never cleared. A second
-    /// traverse call on the same instance throws on the Add of a start element that was already
-    /// visited.
+    /// at most once per traverse call.
     /// </summary>
     public class RevitTraversion
     {
@@ -111,6 +109,7 @@ namespace pelriVio.UtilsMirror.Revit.Traversion
                 rule.getFunctionInitializeUserData().Invoke(traversionData, startElement);
             }
 
+            alreadyVisited.Clear();
             // The start element is marked first, so branches that loop back never revisit it.
             alreadyVisited.Add(startElement.Id.IntegerValue, true);
             traverseRecursively(0, startElement, traversionData, false
