@@ -25,7 +25,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
       eWasteWater, // must always be present in a device family document.
       eGas,
       eVentilation,
-      eBackup, // temporary storage to preserve general data
+      eBackup, // temporary storage to preserve the data of the repaired storage
     };
 
     /// <summary>
@@ -162,8 +162,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
           return;
         }
 
-        // 1. transfer data to other schema:
-        if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eGeneral, EProjectStorage.eBackup))
+        // 1. transfer data to other schema (an earlier backup is erased first, so that only this
+        // storage's data is copied back):
+        Schema backupSchema = getSchema(EProjectStorage.eBackup);
+        if (backupSchema != null) doc.EraseSchemaAndAllEntities(backupSchema);
+        if (!transferDataFromSchemaToSchema(doc, projectStorage, EProjectStorage.eBackup))
         {
           System.Windows.MessageBox.Show(i18n._TR("Alte Daten konnten nicht gesichert werden.\n\nBitte stellen Sie sicher, dass Sie Schreibrechte auf das Projekt (und alle Elemente in diesem) besitzen. Falls es sich um die lokale Kopie einer Zentraldatei handelt, schließen Sie bitte das aktuelle Projekt und öffnen Sie stattdessen die Zentraldatei. Führen Sie auf dieser diese Funktion aus."), "liNear", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
           return;
@@ -171,7 +174,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         // 2. delete defective schema
         doc.EraseSchemaAndAllEntities(schema);
         // 3. transfer data to original schema
-        if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eBackup, EProjectStorage.eGeneral))
+        if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eBackup, projectStorage))
         {
           System.Windows.MessageBox.Show(i18n._TR("Es ist ein Fehler aufgetreten. Reparatur nicht möglich.\n\nBitte speichern Sie das Projekt NICHT ab.\nKontaktieren Sie bitte den liNear Kundensupport."), "liNear", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
           return;

@@ -197,8 +197,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 		{
 			using (LinTransaction t = TransactionManager.getTransaction(doc, i18n._TR("pelriVio-Schema reparieren"), true))
 			{
-				// The erased schema is the one for projectStorage, but steps 1 and 2 always copy
-				// eGeneral. For another storage the data copied is the general data.
+				// The erased schema is the one for projectStorage, and steps 1 and 2 copy the data of
+				// that same storage.
 				Schema schemaToDelete = Schema.Lookup(getGuidForProjectStorage(projectStorage));
 				if (schemaToDelete == null)
 				{
@@ -217,9 +217,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 				}
 
 				#region step 1: Backup old data
-				// The general data must be safely copied into the backup schema before the general
-				// schema is erased. If the copy fails, nothing has been erased yet.
-				if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eGeneral, EProjectStorage.eBackup))
+				// The data must be safely copied into the backup schema before its schema is erased.
+				// If the copy fails, nothing but an earlier backup has been erased yet; that one is
+				// erased first, so that only this storage's data is copied back.
+				Schema schemaBackup = getSchema(EProjectStorage.eBackup);
+				if (schemaBackup != null) Schema.EraseSchemaAndAllEntities(schemaBackup, true);
+				if (!transferDataFromSchemaToSchema(doc, projectStorage, EProjectStorage.eBackup))
 				{
 					MessageBox.Show(i18n._TR("Alte Daten konnten nicht gesichert werden.\n\nBitte stellen Sie sicher, dass Sie Schreibrechte auf das Projekt (und alle Elemente in diesem) besitzen. Falls es sich um die lokale Kopie einer Zentraldatei handelt, schließen Sie bitte das aktuelle Projekt und öffnen Sie stattdessen die Zentraldatei. Führen Sie auf dieser diese Funktion aus."), "pelriVio", MessageBoxButton.OK, MessageBoxImage.Warning);
 					return;
@@ -230,9 +233,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 				// das löschen des Schemas
 				Schema.EraseSchemaAndAllEntities(schemaToDelete, true);
 				
-				// getOrCreateSchema recreates the general schema under the same GUID, name and
-				// fields, now freshly built, and the data is copied back.
-				if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eBackup, EProjectStorage.eGeneral))
+				// getOrCreateSchema recreates the schema under the same GUID, name and fields, now
+				// freshly built, and the data is copied back.
+				if (!transferDataFromSchemaToSchema(doc, EProjectStorage.eBackup, projectStorage))
 				{
 					MessageBox.Show(i18n._TR("Es ist ein Fehler aufgetreten. Reparatur nicht möglich.\n\nBitte speichern Sie das Projekt NICHT ab.\nKontaktieren Sie bitte den pelriVio Kundensupport."), "pelriVio", MessageBoxButton.OK, MessageBoxImage.Warning);
 					return;
