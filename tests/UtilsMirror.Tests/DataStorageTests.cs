@@ -124,6 +124,15 @@ namespace UtilsMirror.Tests
             // an id that is not in the document gives nothing
             Assert.Null(ESM.getStringFromElement(doc, new ElementId(99999), ESM.KEY_PRODUCT_DATA));
             Assert.False(ESM.appendToElement(doc, new ElementId(99999), "Text", "x"));
+
+            // the project information keeps its own data beside the document's storage element
+            ElementId info = doc.ProjectInformation.Id;
+            Assert.True(ESM.appendToDocument(doc, "Text", "Projekt"));
+            Assert.True(ESM.appendToElement(doc, info, "Count", 1));
+            Assert.True(ESM.appendToElement(doc, info, "Length", 2.5));
+            ESM.deleteIntFromElement(doc, info, "Count");
+            Assert.Equal(2.5, ESM.getDoubleFromElement(doc, info, "Length"));
+            Assert.Equal("Projekt", ESM.getStringFromDocument(doc, "Text"));
         }
 
         [Fact]

@@ -100,6 +100,22 @@ namespace UtilsMirrorRevit.Tests
         }
 
         [Fact]
+        public void Element_ProjectInformationKeepsItsOwnDataBesideTheStorage()
+        {
+            Document doc = StandIn.NewProject();
+            ElementId info = doc.ProjectInformation.Id;
+            ESM.appendToDocument(doc, "name", "Projekt");
+
+            Assert.True(ESM.appendToElement(doc, info, "count", 1));
+            Assert.True(ESM.appendToElement(doc, info, "length", 2.5));
+            ESM.deleteIntFromElement(doc, info, "count");
+            Assert.Null(ESM.getIntFromElement(doc, info, "count"));
+            Assert.Equal(2.5, ESM.getDoubleFromElement(doc, info, "length"));
+            Assert.Null(ESM.getStringFromElement(doc, info, "name"));
+            Assert.Equal("Projekt", ESM.getStringFromDocument(doc, "name"));
+        }
+
+        [Fact]
         public void Element_WriteInsideCallersTransactionJoinsIt()
         {
             Document doc = StandIn.NewProject();

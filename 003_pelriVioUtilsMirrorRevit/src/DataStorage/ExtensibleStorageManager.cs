@@ -354,7 +354,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
 
     private static bool appendToElementIntern<T>(Document doc, EProjectStorage projectStorage, Element element, string sKey, T value)
     {
-      using (Entity oEntity = getOrCreateEntity(doc, projectStorage, element, true))
+      using (Entity oEntity = getOrCreateEntity(doc, projectStorage, element, true, false))
       {
         if (!oEntity.IsValid())
           return false;
@@ -476,7 +476,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Element oElement = getElementOrProjectInfo(doc, projectStorage, elementId);
         if (oElement == null)
           return;
-        Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false);
+        Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false, false);
         if (entity == null || !entity.IsValid())
           return;
         Field stringField = getOrCreateSchema(projectStorage, doc).GetField("stringMap");
@@ -495,7 +495,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Element oElement = getElementOrProjectInfo(doc, projectStorage, elementId);
         if (oElement == null)
           return;
-        Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false);
+        Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false, false);
         if (entity == null || !entity.IsValid())
           return;
         Field stringField = getOrCreateSchema(projectStorage, doc).GetField("intMap");
@@ -517,7 +517,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Element oElement = getElementOrProjectInfo(doc, projectStorage, elementId);
         if (oElement == null)
           return;
-        Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false);
+        Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false, false);
         if (entity == null || !entity.IsValid())
           return;
         Field stringField = getOrCreateSchema(projectStorage, doc).GetField("doubleMap");
@@ -885,8 +885,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
 
       var onWhichDocIsDataStoite = elementOrProjectInfo;
       // indirectionForProjectInfo = false keeps the entity on the ProjectInfo element itself.
-      // transferDataFromSchemaToSchema uses this so that data copies onto the same element it came
-      // from.
+      // transferDataFromSchemaToSchema and the writes and deletes on an element use this, so that
+      // the entity is set back onto the same element it came from.
       if (indirectionForProjectInfo && elementOrProjectInfo is ProjectInfo)
         onWhichDocIsDataStoite = getProjectDataStorageElement(elementOrProjectInfo as ProjectInfo, projectStorage, schema, create);
 

@@ -513,7 +513,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 		/// <returns>Returns true if there were no errors, false otherwise</returns>
 		private static bool appendToElementIntern<T>(Document doc, EProjectStorage projectStorage, Element element, string sKey, T value)
 		{
-			using (Entity entity = getOrCreateEntity(doc, projectStorage, element, true))
+			using (Entity entity = getOrCreateEntity(doc, projectStorage, element, true, false))
 			{
 				if (!entity.IsValid())
 					return false;
@@ -626,7 +626,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 				Element element = getElementOrProjectInfo(doc, projectStorage, elementId, false);
 				if (element == null) return;
 
-				Entity entity = getOrCreateEntity(doc, projectStorage, element, false);
+				Entity entity = getOrCreateEntity(doc, projectStorage, element, false, false);
 				if (entity == null || !entity.IsValid()) return;
 
 				IDictionary<string, string> map = entity.Get<IDictionary<string, string>>(getOrCreateSchema(projectStorage, doc).GetField("stringMap"));
@@ -647,7 +647,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 				Element element = getElementOrProjectInfo(doc, projectStorage, elementId, false);
 				if (element == null) return;
 
-				Entity entity = getOrCreateEntity(doc, projectStorage, element, false);
+				Entity entity = getOrCreateEntity(doc, projectStorage, element, false, false);
 				if (entity == null || !entity.IsValid()) return;
 
 				IDictionary<string, int> map = entity.Get<IDictionary<string, int>>(getOrCreateSchema(projectStorage, doc).GetField("intMap"));
@@ -666,7 +666,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
 				Element element = getElementOrProjectInfo(doc, projectStorage, elementId, false);
 				if (element == null) return;
 
-				Entity entity = getOrCreateEntity(doc, projectStorage, element, false);
+				Entity entity = getOrCreateEntity(doc, projectStorage, element, false, false);
 				if (entity == null || !entity.IsValid()) return;
 
 				IDictionary<string, double> map = entity.Get<IDictionary<string, double>>(getOrCreateSchema(projectStorage, doc).GetField("doubleMap"), DisplayUnitType.DUT_CUSTOM);
