@@ -162,6 +162,19 @@ namespace UtilsMirror.Tests
             AssertEed(doc, "ABC", wall, new short[] { 1001, 1040 }, "ABC", "1.5");
             Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ABC")));
             AssertEed(doc, "ABC", wall, new short[] { 1001 }, "ABC");
+
+            // a document of an earlier session brought the schema of its eed along (the Guid ends
+            // with the product of the app name's characters, 'A' * 'L' * 'T' = 0x654F0)
+            var builder = new SchemaBuilder(new Guid("c120d328-aae3-4afa-bc65-c2bf000654f0")).SetSchemaName("linResbufArray_ALT");
+            foreach (var field in new[] { ("rbArrType", typeof(short)), ("rbArrInt", typeof(int)), ("rbArrString", typeof(string)) })
+                builder.AddArrayField(field.Item1, field.Item2);
+            var earlier = new Entity(builder.Finish());
+            earlier.Set<IList<short>>("rbArrType", new List<short> { 1001, 1000 });
+            earlier.Set<IList<string>>("rbArrString", new List<string> { "ALT", "alt" });
+            using (var t = new Transaction(doc, "Eed")) { t.Start(); wall.SetEntity(earlier); t.Commit(); }
+            AssertEed(doc, "ALT", wall, new short[] { 1001, 1000 }, "ALT", "alt");
+            Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ALT", "1000", "neu")));
+            AssertEed(doc, "ALT", wall, new short[] { 1001, 1000 }, "ALT", "neu");
         }
 
         [Fact]

@@ -37,8 +37,17 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         byte guid_5 = 0xc2;
         byte guid_6 = 0xbf;
 
-        SchemaBuilder builder = new SchemaBuilder(new Guid(
-            guid_0, guid_1, guid_2, guid_3, guid_4, guid_5, guid_6, first, second, third, fourth));
+        Guid schemaGuid = new Guid(
+            guid_0, guid_1, guid_2, guid_3, guid_4, guid_5, guid_6, first, second, third, fourth);
+        // A document opened in this session may already have brought the schema along; building
+        // it again would throw.
+        Schema schema = Schema.Lookup(schemaGuid);
+        if (schema != null) {
+          mpSchemaName2Schema.Add(sSchemaName, schema);
+          return schema;
+        }
+
+        SchemaBuilder builder = new SchemaBuilder(schemaGuid);
         builder.SetReadAccessLevel(AccessLevel.Public);
         builder.SetWriteAccessLevel(AccessLevel.Public);
         builder.SetVendorId("lNar");
@@ -54,7 +63,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         fieldBuilder = builder.AddArrayField("rbArrString", typeof(string));
         fieldBuilder.SetDocumentation("A linResbuf array, Datenstring.");
 
-        Schema schema = builder.Finish();
+        schema = builder.Finish();
         mpSchemaName2Schema.Add(sSchemaName, schema);
       }
 
