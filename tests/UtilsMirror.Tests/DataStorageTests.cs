@@ -162,6 +162,13 @@ namespace UtilsMirror.Tests
             AssertEed(doc, "ABC", wall, new short[] { 1001, 1040 }, "ABC", "1.5");
             Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ABC")));
             AssertEed(doc, "ABC", wall, new short[] { 1001 }, "ABC");
+            // a write that a linked (read-only) document refuses does not lock out the next writer
+            var link = new Document(uiApp.Application, "");
+            Element linkedWall = NewWall(link);
+            using (var t = new Transaction(doc, "Link")) { t.Start(); new RevitLinkInstance(doc, link, null); t.Commit(); }
+            Assert.ThrowsAny<Exception>(() => EedManager.writeToElementViaProNode(link, linkedWall, Eed("1001", "ABC", "1000", "x")));
+            Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ABC", "1000", "y")));
+            AssertEed(doc, "ABC", wall, new short[] { 1001, 1000 }, "ABC", "y");
 
             // a document of an earlier session brought the schema of its eed along (the Guid ends
             // with the product of the app name's characters, 'A' * 'L' * 'T' = 0x654F0)

@@ -145,11 +145,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
       if (elementToWriteTo == null)
         throw new Exception("Parameter 'elementToWriteTo' must not be null.");
 
-      // The lock is taken before the transaction is built, so a constructor that throws leaves it
-      // set.
+      // The lock is taken once the transaction is built, so a constructor that throws leaves it
+      // free.
+      EedWritingTransaction wrTrans = new EedWritingTransaction(doc, sRegApp, elementToWriteTo);
       activeWritingTransactionElement = elementToWriteTo;
 
-      return new EedWritingTransaction(doc, sRegApp, elementToWriteTo);
+      return wrTrans;
     }
 
     public static void readEed(Document doc, string sRegApp, Element elementToReadFrom, out IList<short> rbArrType, out IList<string> rbArrString) {
@@ -218,8 +219,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
 
       public EedWritingTransaction(Document doc, string sRegApp, Element elementToWriteTo) {
         this.sRegApp = sRegApp;
-        // The model transaction is opened before any entity is read or changed.
-        trans = TransactionManager.getTransaction(doc, "Append Eed", true);
 
         element = elementToWriteTo;
         Schema schema;
@@ -242,6 +241,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         // values must read them first, as writeToElementViaProNode does.
         rbArrType.Clear();
         rbArrString.Clear();
+
+        // The model transaction is opened last, so that nothing is left open when a step above
+        // throws; the entity is changed on the element only by submit.
+        trans = TransactionManager.getTransaction(doc, "Append Eed", true);
       }
 
       public EedWritingTransaction write(short type, string sContents) {
