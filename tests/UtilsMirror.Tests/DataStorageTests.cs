@@ -169,6 +169,9 @@ namespace UtilsMirror.Tests
             Assert.ThrowsAny<Exception>(() => EedManager.writeToElementViaProNode(link, linkedWall, Eed("1001", "ABC", "1000", "x")));
             Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ABC", "1000", "y")));
             AssertEed(doc, "ABC", wall, new short[] { 1001, 1000 }, "ABC", "y");
+            // the debug text lists the eed and passes over the element's other extensible storage
+            Assert.True(ESM.appendToElement(doc, wall.Id, "Text", "x"));
+            Assert.Contains("    1001: ABC\r\n    1000: y\r\n", EedManager.getEedAsDebugText(wall));
 
             // a document of an earlier session brought the schema of its eed along (the Guid ends
             // with the product of the app name's characters, 'A' * 'L' * 'T' = 0x654F0)

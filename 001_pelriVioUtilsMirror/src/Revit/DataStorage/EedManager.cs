@@ -186,6 +186,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Entity entity = elementToReadFrom.GetEntity(schema);
         Field fieldRbArrType = schema.GetField("rbArrType");
         Field fieldRbArrString = schema.GetField("rbArrString");
+        // Extensible storage of other schemas on the element is not eed.
+        if (fieldRbArrType == null || fieldRbArrString == null) continue;
 
         IList<short> rbArrType = entity.Get<IList<short>>(fieldRbArrType);
         IList<string> rbArrString = entity.Get<IList<string>>(fieldRbArrString);
