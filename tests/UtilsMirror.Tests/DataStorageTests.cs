@@ -258,6 +258,7 @@ namespace UtilsMirror.Tests
 
             Assert.False(ParameterDefinition.TryParse("B:1", out parsed));
             Assert.Null(parsed);
+            Assert.False(ParameterDefinition.TryParse(null, out parsed));
             Assert.Throws<Exception>(() => new ParameterDefinition(BuiltInParameter.VIEW_PHASE));
         }
 

@@ -45,8 +45,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
         public static bool TryGetLocator(string locatorId, out IParameterLocator locator)
         {
             // Only built-in entries are ever added, so the id must be in Encode's form, such as
-            // "B:1001".
-            return paramIdToLocator.TryGetValue(locatorId, out locator);
+            // "B:1001". A null id finds nothing.
+            locator = null;
+            return locatorId != null && paramIdToLocator.TryGetValue(locatorId, out locator);
         }
 
         /// <summary>
