@@ -263,6 +263,12 @@ namespace UtilsMirror.Tests
         }
 
         [Fact]
+        public void MappingFile_ThatCannotBeReadIsNotGiven()
+        {
+            Assert.Null(MappingFile.CreateFromFilePath(TempFile(".txt")));
+        }
+
+        [Fact]
         public void SharedParamsFile_HoldsTheRegisteredParametersForRevit()
         {
             UIApplication uiApp = StandIn.NewProject();

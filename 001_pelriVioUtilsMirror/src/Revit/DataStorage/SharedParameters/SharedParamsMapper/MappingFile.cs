@@ -34,7 +34,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
         public static MappingFile CreateFromFilePath(string sPathToMappingFile)
         {
             var res = new MappingFile();
-            res.ReadFromFile(sPathToMappingFile);
+            // A file that cannot be read gives null, not a mapping file as if it had been read.
+            if (!res.ReadFromFile(sPathToMappingFile)) return null;
             return res;
         }
 
