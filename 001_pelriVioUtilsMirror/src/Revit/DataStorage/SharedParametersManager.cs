@@ -299,6 +299,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
             }
             foreach (ParamEntity param in ParamDefinitions.paramEntitiesByName.Values)
             {
+                if (param.DataType == ParameterType.Invalid || param.Guid == Guid.Empty)
+                    continue; // skip, as CreateSharedParamsFile does
                 sb.AppendLine(param.GetAsSharedParameterFileLine());
             }
             foreach (ParamEntity param in paramEntities)
@@ -307,6 +309,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
                 {
                     continue; // skip this, it is already contained in file
                 }
+                else if (param.DataType == ParameterType.Invalid || param.Guid == Guid.Empty)
+                    continue; // skip, as CreateSharedParamsFile does
                 else
                     sb.AppendLine(param.GetAsSharedParameterFileLine());
             }
