@@ -553,7 +553,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 // the application rather than from sTargetPath.
                 uiApp.Application.SharedParametersFilename = sTargetPath;
 
-                CreateDefFileIfNecessary();
+                try { CreateDefFileIfNecessary(); }
+                catch { uiApp.Application.SharedParametersFilename = sOldPath; throw; }
 
                 return sOldPath;
             }
@@ -564,8 +565,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
             /// <summary>
             /// If the creation attempt below throws, the constructor fails. A using block then
-            /// never calls Dispose, so the application keeps sTargetPath as its shared-parameter
-            /// file.
+            /// never calls Dispose, so SwitchToDefFile puts the previous shared-parameter file back.
             /// </summary>
             private void CreateDefFileIfNecessary()
             {

@@ -105,9 +105,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                     string sVersion_var = "";
                     int versionPos = fileContents.IndexOf("=", iVersion_pos) + 1;
                     int versionEndPos = fileContents.IndexOf("\r\n", versionPos);
-                    if (versionEndPos < 0) // cannot happen really
+                    if (versionEndPos < 0) // the version line is the last line
                     {
-                        versionEndPos = fileContents.Length - 1;
+                        versionEndPos = fileContents.Length;
                     }
                     sVersion_var = fileContents.Substring(versionPos, versionEndPos - versionPos);
                     int.TryParse(sVersion_var, out base_version);

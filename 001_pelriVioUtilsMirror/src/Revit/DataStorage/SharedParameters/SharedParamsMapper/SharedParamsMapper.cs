@@ -60,6 +60,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             // the link.
             if (curDocument.IsLinked)
                 curDocument = new UIApplication((curDocument).Application)?.ActiveUIDocument?.Document;
+            // With no active project either, it is treated as no document.
+            if (curDocument == null)
+                return new SharedParamsMapper();
 
             if (instance == null)
                 instance = new SharedParamsMapper();
@@ -146,7 +149,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                         break;
                     }
                 }
-                if (isValid()) return; // When revitmain is found, break;
+                if (!string.IsNullOrEmpty(PathRevitMain)) return; // When revitmain is found, break;
             }
         }
         private static MethodInfo popNeedsUpdateMethod = null; // because it is not in the same DLL as this.

@@ -58,8 +58,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                     if (iPosOfEquals < 0) continue;
                     string sStringToTrim1 = l.Substring(0, iPosOfEquals);
                     string sStringToTrim2 = l.Substring(iPosOfEquals + 1);
-                    sStringToTrim1.Trim();
-                    sStringToTrim2.Trim();
+                    sStringToTrim1 = sStringToTrim1.Trim();
+                    sStringToTrim2 = sStringToTrim2.Trim();
                     if (string.IsNullOrEmpty(sStringToTrim1) || string.IsNullOrEmpty(sStringToTrim2)) continue;
 
                     if (sStringToTrim1 == "version")
