@@ -124,6 +124,15 @@ namespace UtilsMirror.Tests
             // an id that is not in the document gives nothing
             Assert.Null(ESM.getStringFromElement(doc, new ElementId(99999), ESM.KEY_PRODUCT_DATA));
             Assert.False(ESM.appendToElement(doc, new ElementId(99999), "Text", "x"));
+
+            // the project information keeps its own data beside the document's storage element
+            ElementId info = doc.ProjectInformation.Id;
+            Assert.True(ESM.appendToDocument(doc, "Text", "Projekt"));
+            Assert.True(ESM.appendToElement(doc, info, "Count", 1));
+            Assert.True(ESM.appendToElement(doc, info, "Length", 2.5));
+            ESM.deleteIntFromElement(doc, info, "Count");
+            Assert.Equal(2.5, ESM.getDoubleFromElement(doc, info, "Length"));
+            Assert.Equal("Projekt", ESM.getStringFromDocument(doc, "Text"));
         }
 
         [Fact]
@@ -153,6 +162,29 @@ namespace UtilsMirror.Tests
             AssertEed(doc, "ABC", wall, new short[] { 1001, 1040 }, "ABC", "1.5");
             Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ABC")));
             AssertEed(doc, "ABC", wall, new short[] { 1001 }, "ABC");
+            // a write that a linked (read-only) document refuses does not lock out the next writer
+            var link = new Document(uiApp.Application, "");
+            Element linkedWall = NewWall(link);
+            using (var t = new Transaction(doc, "Link")) { t.Start(); new RevitLinkInstance(doc, link, null); t.Commit(); }
+            Assert.ThrowsAny<Exception>(() => EedManager.writeToElementViaProNode(link, linkedWall, Eed("1001", "ABC", "1000", "x")));
+            Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ABC", "1000", "y")));
+            AssertEed(doc, "ABC", wall, new short[] { 1001, 1000 }, "ABC", "y");
+            // the debug text lists the eed and passes over the element's other extensible storage
+            Assert.True(ESM.appendToElement(doc, wall.Id, "Text", "x"));
+            Assert.Contains("    1001: ABC\r\n    1000: y\r\n", EedManager.getEedAsDebugText(wall));
+
+            // a document of an earlier session brought the schema of its eed along (the Guid ends
+            // with the product of the app name's characters, 'A' * 'L' * 'T' = 0x654F0)
+            var builder = new SchemaBuilder(new Guid("c120d328-aae3-4afa-bc65-c2bf000654f0")).SetSchemaName("linResbufArray_ALT");
+            foreach (var field in new[] { ("rbArrType", typeof(short)), ("rbArrInt", typeof(int)), ("rbArrString", typeof(string)) })
+                builder.AddArrayField(field.Item1, field.Item2);
+            var earlier = new Entity(builder.Finish());
+            earlier.Set<IList<short>>("rbArrType", new List<short> { 1001, 1000 });
+            earlier.Set<IList<string>>("rbArrString", new List<string> { "ALT", "alt" });
+            using (var t = new Transaction(doc, "Eed")) { t.Start(); wall.SetEntity(earlier); t.Commit(); }
+            AssertEed(doc, "ALT", wall, new short[] { 1001, 1000 }, "ALT", "alt");
+            Assert.True(EedManager.writeToElementViaProNode(doc, wall, Eed("1001", "ALT", "1000", "neu")));
+            AssertEed(doc, "ALT", wall, new short[] { 1001, 1000 }, "ALT", "neu");
         }
 
         [Fact]
@@ -226,7 +258,14 @@ namespace UtilsMirror.Tests
 
             Assert.False(ParameterDefinition.TryParse("B:1", out parsed));
             Assert.Null(parsed);
+            Assert.False(ParameterDefinition.TryParse(null, out parsed));
             Assert.Throws<Exception>(() => new ParameterDefinition(BuiltInParameter.VIEW_PHASE));
+        }
+
+        [Fact]
+        public void MappingFile_ThatCannotBeReadIsNotGiven()
+        {
+            Assert.Null(MappingFile.CreateFromFilePath(TempFile(".txt")));
         }
 
         [Fact]

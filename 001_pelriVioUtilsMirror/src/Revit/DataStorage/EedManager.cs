@@ -37,8 +37,17 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         byte guid_5 = 0xc2;
         byte guid_6 = 0xbf;
 
-        SchemaBuilder builder = new SchemaBuilder(new Guid(
-            guid_0, guid_1, guid_2, guid_3, guid_4, guid_5, guid_6, first, second, third, fourth));
+        Guid schemaGuid = new Guid(
+            guid_0, guid_1, guid_2, guid_3, guid_4, guid_5, guid_6, first, second, third, fourth);
+        // A document opened in this session may already have brought the schema along; building
+        // it again would throw.
+        Schema schema = Schema.Lookup(schemaGuid);
+        if (schema != null) {
+          mpSchemaName2Schema.Add(sSchemaName, schema);
+          return schema;
+        }
+
+        SchemaBuilder builder = new SchemaBuilder(schemaGuid);
         builder.SetReadAccessLevel(AccessLevel.Public);
         builder.SetWriteAccessLevel(AccessLevel.Public);
         builder.SetVendorId("lNar");
@@ -54,7 +63,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         fieldBuilder = builder.AddArrayField("rbArrString", typeof(string));
         fieldBuilder.SetDocumentation("A linResbuf array, Datenstring.");
 
-        Schema schema = builder.Finish();
+        schema = builder.Finish();
         mpSchemaName2Schema.Add(sSchemaName, schema);
       }
 
@@ -136,11 +145,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
       if (elementToWriteTo == null)
         throw new Exception("Parameter 'elementToWriteTo' must not be null.");
 
-      // The lock is taken before the transaction is built, so a constructor that throws leaves it
-      // set.
+      // The lock is taken once the transaction is built, so a constructor that throws leaves it
+      // free.
+      EedWritingTransaction wrTrans = new EedWritingTransaction(doc, sRegApp, elementToWriteTo);
       activeWritingTransactionElement = elementToWriteTo;
 
-      return new EedWritingTransaction(doc, sRegApp, elementToWriteTo);
+      return wrTrans;
     }
 
     public static void readEed(Document doc, string sRegApp, Element elementToReadFrom, out IList<short> rbArrType, out IList<string> rbArrString) {
@@ -176,6 +186,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Entity entity = elementToReadFrom.GetEntity(schema);
         Field fieldRbArrType = schema.GetField("rbArrType");
         Field fieldRbArrString = schema.GetField("rbArrString");
+        // Extensible storage of other schemas on the element is not eed.
+        if (fieldRbArrType == null || fieldRbArrString == null) continue;
 
         IList<short> rbArrType = entity.Get<IList<short>>(fieldRbArrType);
         IList<string> rbArrString = entity.Get<IList<string>>(fieldRbArrString);
@@ -209,8 +221,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
 
       public EedWritingTransaction(Document doc, string sRegApp, Element elementToWriteTo) {
         this.sRegApp = sRegApp;
-        // The model transaction is opened before any entity is read or changed.
-        trans = TransactionManager.getTransaction(doc, "Append Eed", true);
 
         element = elementToWriteTo;
         Schema schema;
@@ -233,6 +243,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         // values must read them first, as writeToElementViaProNode does.
         rbArrType.Clear();
         rbArrString.Clear();
+
+        // The model transaction is opened last, so that nothing is left open when a step above
+        // throws; the entity is changed on the element only by submit.
+        trans = TransactionManager.getTransaction(doc, "Append Eed", true);
       }
 
       public EedWritingTransaction write(short type, string sContents) {

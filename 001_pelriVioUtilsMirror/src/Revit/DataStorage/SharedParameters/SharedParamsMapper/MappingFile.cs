@@ -34,7 +34,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
         public static MappingFile CreateFromFilePath(string sPathToMappingFile)
         {
             var res = new MappingFile();
-            res.ReadFromFile(sPathToMappingFile);
+            // A file that cannot be read gives null, not a mapping file as if it had been read.
+            if (!res.ReadFromFile(sPathToMappingFile)) return null;
             return res;
         }
 
@@ -104,9 +105,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                     string sVersion_var = "";
                     int versionPos = fileContents.IndexOf("=", iVersion_pos) + 1;
                     int versionEndPos = fileContents.IndexOf("\r\n", versionPos);
-                    if (versionEndPos < 0) // cannot happen really
+                    if (versionEndPos < 0) // the version line is the last line
                     {
-                        versionEndPos = fileContents.Length - 1;
+                        versionEndPos = fileContents.Length;
                     }
                     sVersion_var = fileContents.Substring(versionPos, versionEndPos - versionPos);
                     int.TryParse(sVersion_var, out base_version);
