@@ -288,6 +288,46 @@ namespace UtilsMirror.Tests
             Assert.Null(SharedParametersManager.getParameterValueAsString(doc, "99999", "LIN_ROOM_NAME"));
         }
 
+        [Fact]
+        public void IfcExportAs_EachQueuedElementGetsItsOwnValue()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document doc = uiApp.ActiveUIDocument.Document;
+            SharedParametersManager.getInstance(uiApp);
+            string file = TempFile(".txt");
+            Element wall = NewWall(doc);
+            Space space;
+            using (var t = new Transaction(doc, "Raum"))
+            {
+                t.Start();
+                space = new Space(doc, "Büro", "1.01");
+                t.Commit();
+            }
+
+            // a wall and a space, neither has the parameter yet: one instance binding serves both
+            var ifc = new IfcExportAs(uiApp, file);
+            ifc.add(doc, wall.Id, "IfcWall");
+            ifc.add(doc, space.Id, "IfcSpace");
+            Assert.True(ifc.commit());
+            Assert.Equal("IfcWall", wall.LookupParameter("IfcExportAs").AsString());
+            Assert.Equal("IfcSpace", space.LookupParameter("IfcExportAs").AsString());
+
+            // a project that binds it to types already: that binding takes the new category
+            FamilyInstance instance = PlaceInstance(uiApp);
+            uiApp.Application.SharedParametersFilename = file;
+            ExternalDefinition definition = uiApp.Application.OpenSharedParameterFile().Groups["IFC"].Definitions["IfcExportAs"] as ExternalDefinition;
+            using (var t = new Transaction(doc, "Typen"))
+            {
+                t.Start();
+                doc.ParameterBindings.ReInsert(definition, uiApp.Application.Create.NewTypeBinding(new CategorySet()));
+                t.Commit();
+            }
+            ifc = new IfcExportAs(uiApp, file);
+            ifc.add(doc, instance.Id, "IfcValve");
+            Assert.True(ifc.commit());
+            Assert.Equal("IfcValve", instance.Symbol.LookupParameter("IfcExportAs").AsString());
+        }
+
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), "DataStorageTests-" + Guid.NewGuid().ToString("N") + extension);
 
         private static Element NewWall(Document doc)

@@ -190,9 +190,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 }
 
                 // The DefFileSwitcher stays in effect for the using scope, around opening the
-                // shared parameter file and every step that uses it.
+                // shared parameter file and every step that uses it. The family parameter or the
+                // bindings are added in a transaction of their own, as the values are written.
                 using (new SharedParametersManagerUtils.DefFileSwitcher(uiApp, sSharedParamDefFilePath))
                 {
+                    using (var trans = TransactionManager.getTransaction(doc, "Adding IfcExport Parameters", true))
                     using (var defFile = doc.Application.OpenSharedParameterFile())
                     {
                         var definition = getOrCreateParameterExternalDefinition(defFile, groupName, paramName);
@@ -212,25 +214,21 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         {
                             try
                             {
-                                // Pass 0 binds the categories other than MEP spaces with a
-                                // TypeBinding, and pass 1 binds MEP spaces with an
-                                // InstanceBinding. An empty set skips its pass.
+                                // Pass 0 binds the categories other than MEP spaces and pass 1
+                                // binds MEP spaces, each with an InstanceBinding, so every queued
+                                // element gets its own value. An empty set skips its pass.
                                 for (int j = 0; j < 2; j++)
                                 {
                                     CategorySet curCategories = (j == 0) ? instanceCategorySet : typeCategorySet;
                                     if (curCategories.IsEmpty)
                                         continue;
 
-                                    // An existing binding is extended with the new categories and
-                                    // reinserted, rather than replaced, so categories bound
-                                    // earlier are kept.
+                                    // An existing binding, of whichever kind, is extended with the
+                                    // new categories and reinserted, rather than replaced, so
+                                    // categories bound earlier are kept.
                                     if (doc.ParameterBindings.Contains(definition))
                                     {
-                                        ElementBinding binding = null;
-                                        if (j == 0)
-                                            binding = doc.ParameterBindings[definition] as TypeBinding;
-                                        else
-                                            binding = doc.ParameterBindings[definition] as InstanceBinding;
+                                        ElementBinding binding = doc.ParameterBindings[definition] as ElementBinding;
 
                                         foreach (Category curCategory in curCategories)
                                             binding.Categories.Insert(curCategory);
@@ -239,11 +237,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                     }
                                     else
                                     {
-                                        ElementBinding binding = null;
-                                        if (j == 0)
-                                            binding = doc.Application.Create.NewTypeBinding(curCategories);
-                                        else
-                                            binding = doc.Application.Create.NewInstanceBinding(curCategories);
+                                        ElementBinding binding = doc.Application.Create.NewInstanceBinding(curCategories);
 
                                         doc.ParameterBindings.Insert(definition, binding, builtInParameterGroup);
                                     }
@@ -253,6 +247,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                             {
                             }
                         }
+                        trans.commit(false);
                     }
                 }
             }
