@@ -63,7 +63,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         /// <summary>
         /// Returns true when nothing was added or every queued value was written. In
         /// internalDefinitionOnly mode it returns false for a project document, and otherwise only
-        /// adds the family parameter when no family parameter named IfcExportAs exists yet.
+        /// adds the family parameter when no family parameter named IfcExportAs exists yet and
+        /// returns whether the family has it afterwards.
         /// </summary>
         public bool commit()
         {
@@ -78,7 +79,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 FamilyParameter ifcExportAsParam = doc?.FamilyManager.GetParameters().Where(cur => cur.Definition.Name == "IfcExportAs").FirstOrDefault();
                 if (ifcExportAsParam == null)
                     createParameterInternalDefinition();
-                return true;
+                return doc.FamilyManager.GetParameters().Any(cur => cur.Definition.Name == "IfcExportAs");
             }
 
             // The first pass writes to elements that already carry the parameter. The definition
@@ -164,7 +165,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
         /// <summary>
         /// Any exception is caught and dropped, leaving the definition or bindings absent. Callers
-        /// can only notice this through entries that stay unwritten.
+        /// can only notice this through entries that stay unwritten, or a family parameter that
+        /// is still missing.
         /// </summary>
         void createParameterInternalDefinition()
         {
