@@ -328,6 +328,26 @@ namespace UtilsMirror.Tests
             Assert.Equal("IfcValve", instance.Symbol.LookupParameter("IfcExportAs").AsString());
         }
 
+        [Fact]
+        public void ParamToBeWritten_FromAParameterThatIsNotShared()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Element wall = NewWall(uiApp.ActiveUIDocument.Document);
+            Parameter maker;
+            using (var t = new Transaction(wall.Document, "Hersteller"))
+            {
+                t.Start();
+                maker = wall.AddParameter(new InternalDefinition(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Hersteller", ParameterType.Text), false, "ACME");
+                t.Commit();
+            }
+
+            // no GUID to read: one is derived from group, name and type
+            var param = new ParamToBeWritten(SharedParametersManager.WriteToElements(uiApp), maker);
+            Assert.False(param.IsInvalid);
+            Assert.Equal("ACME", param.sValue);
+            Assert.Equal(GuidGenerator.getGuid(SharedParamDefs.ParamGroups.THIRD_PARTY, "Hersteller", ParameterType.Text), param.guid);
+        }
+
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), "DataStorageTests-" + Guid.NewGuid().ToString("N") + extension);
 
         private static Element NewWall(Document doc)

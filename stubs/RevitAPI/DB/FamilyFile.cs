@@ -77,7 +77,7 @@ namespace Autodesk.Revit.DB
                     new XAttribute("name", parameter.Definition.Name),
                     new XAttribute("type", parameter.Definition.ParameterType),
                     new XAttribute("builtIn", (int)((parameter.Definition as InternalDefinition)?.BuiltInParameter ?? BuiltInParameter.INVALID)),
-                    new XAttribute("guid", parameter.GUID),
+                    new XAttribute("guid", parameter.IsShared ? parameter.GUID : Guid.Empty),
                     new XAttribute("readOnly", parameter.IsReadOnly));
                 FamilyParameter associated = element.Document.FamilyManager?.GetParameters().FirstOrDefault(f => f.AssociatedParameters.Contains(parameter));
                 if (associated != null)

@@ -17,6 +17,7 @@ namespace Autodesk.Revit.DB
     public partial class Parameter
     {
         private object value;
+        private readonly Guid guid;
 
         internal Parameter(Element element, Definition definition, StorageType storageType, bool isReadOnly, Guid guid)
         {
@@ -24,7 +25,7 @@ namespace Autodesk.Revit.DB
             Definition = definition;
             StorageType = storageType;
             IsReadOnly = isReadOnly;
-            GUID = guid;
+            this.guid = guid;
             DisplayUnitType = UnitUtils.GetDisplayUnit(definition.ParameterType);
         }
 
@@ -36,9 +37,10 @@ namespace Autodesk.Revit.DB
 
         public bool IsReadOnly { get; }
 
-        public bool IsShared => GUID != Guid.Empty;
+        public bool IsShared => guid != Guid.Empty;
 
-        public Guid GUID { get; }
+        // Only a shared parameter has a GUID; Revit throws for any other.
+        public Guid GUID => IsShared ? guid : throw new Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
 
         public ElementId Id => (Definition as InternalDefinition)?.Id ?? ElementId.InvalidElementId;
 

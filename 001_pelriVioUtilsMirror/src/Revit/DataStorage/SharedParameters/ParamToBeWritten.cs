@@ -96,10 +96,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             if (p.Definition is ExternalDefinition pE) sDescription = pE.Description;
 
             EUnit eUnit = EUnit.eUnitRevitInternal;
-            // A non-shared parameter gives an empty GUID, which also turns on GUID generation
-            // below.
-            Guid guid = (p.GUID == null) ? Guid.Empty : p.GUID;
-            bool generateGUIDforCustomParam = p.GUID == Guid.Empty;
+            // A non-shared parameter has no GUID to read; it gets an empty one, which also turns
+            // on GUID generation below.
+            Guid guid = p.IsShared ? p.GUID : Guid.Empty;
+            bool generateGUIDforCustomParam = guid == Guid.Empty;
 
             init(writingTrans, sGroup, sName, sValue, guid, paramType, builtInParameterGroup, sDescription, eUnit, eTypeOrInstance, eCreationMode, generateGUIDforCustomParam);
         }
