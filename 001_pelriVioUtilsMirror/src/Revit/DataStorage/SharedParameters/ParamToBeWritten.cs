@@ -184,9 +184,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 }
                 else
                 {
-                    // New custom entities are always created as instance parameters with an empty
-                    // description.
-                    customParamEntity = new ParamEntity(sGroupName, sName, string.Empty, customGuid, eParamType, builtInParameterGroup, false);
+                    // New custom entities are always created as instance parameters, with the
+                    // given description.
+                    customParamEntity = new ParamEntity(sGroupName, sName, sDescription, customGuid, eParamType, builtInParameterGroup, false);
                     //register CustomParam
                     writingTrans.uniqueCustomParameters.Add(customGuid, customParamEntity);
                 }
