@@ -348,6 +348,28 @@ namespace UtilsMirror.Tests
             Assert.Equal(GuidGenerator.getGuid(SharedParamDefs.ParamGroups.THIRD_PARTY, "Hersteller", ParameterType.Text), param.guid);
         }
 
+        [Fact]
+        public void WriteToElements_ALinkedElementIsTargetedInItsOwnDocument()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document host = uiApp.ActiveUIDocument.Document;
+            var linked = new Document(uiApp.Application, "");
+            Element linkedWall = NewWall(linked), hostWall = NewWall(host);
+            using (var t = new Transaction(host, "Link"))
+            {
+                t.Start();
+                new RevitLinkInstance(host, linked, null);
+                t.Commit();
+            }
+            Assert.Equal(hostWall.Id, linkedWall.Id);
+
+            var node = new ProNode("sharedParams");
+            node.addAttr(new ProNodeAttr("elementId", linkedWall.UniqueId));
+            foreach (WritingTransaction_ToElement trans in new[] { SharedParametersManager.WriteToElements(uiApp).ViaProNode(node),
+                SharedParametersManager.WriteToElements(uiApp).ViaProNode(node, linkedWall) })
+                Assert.Equal(new object[] { linked, linkedWall.Id }, new object[] { trans.curDocument, trans.curElementId });
+        }
+
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), "DataStorageTests-" + Guid.NewGuid().ToString("N") + extension);
 
         private static Element NewWall(Document doc)

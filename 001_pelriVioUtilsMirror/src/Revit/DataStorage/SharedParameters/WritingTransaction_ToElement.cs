@@ -248,13 +248,13 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         setInvalidTarget( elementToStoreDataTo );
         return this;
       }
-      // Cleared before SetElement so that a stale failure does not block this target; SetElement
-      // then re-checks the element in the active document.
+      // Cleared so that a stale failure does not block this target.
       bInvalidTarget = false;
 
-      // Goes through the ElementId overload, so an element from a linked document is reported as
-      // an invalid target by that lookup even though it passed the check above.
-      SetElement( elementToStoreDataTo?.Id );
+      // The element itself is the target, in its own document; its id alone could name another
+      // element in the active document when it comes from a linked one.
+      curDocument = elementToStoreDataTo.Document;
+      curElementId = elementToStoreDataTo.Id;
       viaProNodeInternal( sharedParamsProNode, dontWriteLinParams, onlyThoseParameterNames );
       return this;
     }
@@ -267,6 +267,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
       // Without an explicit id, the target comes from the "elementId" attribute of the node; any
       // exception while reading it, such as an empty value list, marks the target invalid instead
       // of propagating.
+      Autodesk.Revit.DB.Element elementToStoreDataTo = null;
       if( elementIdToStoreDataTo == null ) try
       {
           ProNodeAttr elementId = sharedParamsProNode.getAttrByName( "elementId" );
@@ -277,16 +278,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
           }
 
           string str_id = elementId.values[ 0 ] as string;
-          // This lookup may find the element in a linked document, but the id is then resolved
-          // again in the active document at line 264.
-          ElementId elemId = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs( activeUIDocument, str_id )?.Id;
-          if( elemId == null )
+          // This lookup may find the element in a linked document; the element is kept, as its id
+          // alone could name another element in the active document.
+          elementToStoreDataTo = ElementGetters.getElementWithAnyIdAlsoFromLinkedDocs( activeUIDocument, str_id );
+          if( elementToStoreDataTo == null )
           {
             setInvalidTarget( "proNode" );
             return this;
           }
-
-          elementIdToStoreDataTo = elemId; 
       }
       catch( Exception )
       {
@@ -294,9 +293,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         return this;
       }
 
-      // If the id does not exist in the active document this gives null, and the Element overload
-      // then marks the target invalid.
-      Autodesk.Revit.DB.Element elementToStoreDataTo = activeUIDocument.GetElement( elementIdToStoreDataTo );
+      // A given id is looked up in the active document; if it does not exist there this gives
+      // null, and the Element overload then marks the target invalid.
+      if( elementToStoreDataTo == null ) elementToStoreDataTo = activeUIDocument.GetElement( elementIdToStoreDataTo );
       ViaProNode( sharedParamsProNode, elementToStoreDataTo );
       return this;
     }
