@@ -370,6 +370,32 @@ namespace UtilsMirror.Tests
                 Assert.Equal(new object[] { linked, linkedWall.Id }, new object[] { trans.curDocument, trans.curElementId });
         }
 
+        [Fact]
+        public void WritingCache_TagsOfElementsInALinkAreLeftOut()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document host = uiApp.ActiveUIDocument.Document;
+            var linked = new Document(uiApp.Application, "");
+            Element linkedWall = NewWall(linked);
+            FamilyInstance instance = PlaceInstance(uiApp);
+            IndependentTag tag;
+            using (var t = new Transaction(host, "Tags"))
+            {
+                t.Start();
+                new RevitLinkInstance(host, linked, null);
+                tag = new IndependentTag(host, instance.Symbol, instance);
+                new IndependentTag(host, instance.Symbol, linkedWall);
+                t.Commit();
+            }
+
+            var cache = new WritingCache();
+            cache.enable(host);
+            Assert.Equal(new[] { tag.Id }, cache.getTagsElementIds(instance.UniqueId));
+            Assert.Equal(new[] { instance.Symbol.Family.Id }, cache.getTagsFamilyIds(instance.Id.IntegerValue.ToString()));
+            Assert.Null(cache.getTagsElementIds(linkedWall.UniqueId));
+            cache.disable();
+        }
+
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), "DataStorageTests-" + Guid.NewGuid().ToString("N") + extension);
 
         private static Element NewWall(Document doc)

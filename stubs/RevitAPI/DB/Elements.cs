@@ -41,12 +41,13 @@ namespace Autodesk.Revit.DB
     // A tag of an element (its type is the tag family's symbol).
     public class IndependentTag : Element
     {
-        // host side: a tag of the element, with a symbol of a tag family
+        // host side: a tag of the element, with a symbol of a tag family; a tag of an element in a
+        // linked document has no local element
         public IndependentTag(Document document, FamilySymbol tagSymbol, Element taggedElement) : base(document)
         {
             Category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Tags);
             InitTypeId(tagSymbol.Id);
-            TaggedLocalElementId = taggedElement.Id;
+            TaggedLocalElementId = taggedElement.Document == document ? taggedElement.Id : ElementId.InvalidElementId;
         }
 
         public ElementId TaggedLocalElementId { get; }

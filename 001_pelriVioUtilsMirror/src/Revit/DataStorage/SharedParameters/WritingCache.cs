@@ -314,7 +314,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             foreach (IndependentTag tag in tags)
             {
                 ElementId eid = tag.TaggedLocalElementId;
-                if (eid == null) continue;
+                // A tag of an element that is not local has an invalid id and is left out.
+                if (eid == null || eid == ElementId.InvalidElementId) continue;
                 // The element may come from a linked document, yet the key maps to the local id
                 // read from the tag.
                 Element elem = ElementGetters.getElementAlsoFromLinkedDocs(cacheData.doc, eid);
