@@ -515,6 +515,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                             }
                             if (existingParams == null) continue;
 
+                            // One flag per entry, so that it is removed at index i once, however
+                            // many parameters match its name.
+                            bool bRemoveParam = false;
                             foreach (Parameter existingParam in existingParams)
                             {
                                 if (existingParam == null) continue;
@@ -547,7 +550,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                     }
                                 }
 
-                                bool bRemoveParam = false;
                                 bool bParamWasReplacedFromFamily = false;
                                 // A read-only instance parameter found by GUID is replaced by the
                                 // parameter of the same GUID on the element's type, so that the
@@ -612,7 +614,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                           || existingParam.Definition.ParameterType == ParameterType.Number
                                         ))
                                         {
-                                            iter.curParamsList.RemoveAt(i);
+                                            if (!bRemoveParam) iter.curParamsList.RemoveAt(i);
                                             bRemoveParam = true;
                                             continue;
                                         }
@@ -639,6 +641,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                     // Prevents a second RemoveAt for the same entry. Read-only
                                     // parameters are also removed after the warning is logged.
                                     if (!bRemoveParam) iter.curParamsList.RemoveAt(i);
+                                    bRemoveParam = true;
                                 }
                                 catch (ArgumentsInconsistentException)
                                 {
