@@ -327,6 +327,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 }
                                 else
                                 {
+                                    // The entries that are conditional now; a later tag family can
+                                    // still turn one that an earlier one did not use into eCreate.
+                                    List<ParamToBeWritten> conditionalParams = iter.iterate_3_OverParams().Where(p => p.creationMode == ECreationMode.eCreateIfTagUsesIt).ToList();
                                     foreach (ElementId elemId_ in tagsFamilyIds)
                                     {
                                         // A tag family without cached parameter names decides
@@ -339,12 +342,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                             continue;
                                         }
 
-                                        foreach (ParamToBeWritten paramToBeWritten in iter.iterate_3_OverParams())
+                                        foreach (ParamToBeWritten paramToBeWritten in conditionalParams)
                                         {
-                                            // The first tag family with known names resolves every
-                                            // conditional entry, because after that none of them
-                                            // is still eCreateIfTagUsesIt.
-                                            if (paramToBeWritten.creationMode == ECreationMode.eCreateIfTagUsesIt)
+                                            // Each tag family with known names decides the
+                                            // conditional entries; one that any of them uses is
+                                            // created.
+                                            if (paramToBeWritten.creationMode != ECreationMode.eCreate)
                                                 paramToBeWritten.creationMode = ((parsInTag != null && parsInTag.Contains(paramToBeWritten.paramName)) ? ECreationMode.eCreate : ECreationMode.eDontCreate);
                                             if (SharedParametersManager.bDebugOutput && paramToBeWritten.creationMode == ECreationMode.eCreate)
                                             {
