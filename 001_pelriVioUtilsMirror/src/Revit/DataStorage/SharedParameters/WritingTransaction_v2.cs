@@ -937,12 +937,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         {
 
                             ExternalDefinition externalDefinition = getExternalDefinition(curParamToBeWritten.guid);
-                            // A missing definition is logged here, yet the binding is still
-                            // attempted with null.
+                            // A missing definition is logged and skipped, as for families.
                             if (externalDefinition == null)
                             {
                                 string errMsg = String.Format("ERROR: Cannot find external definition for GUID '{0}'", curParamToBeWritten.guid);
                                 SharedParametersManager.logger.log(errMsg);
+                                continue;
                             }
 
                             BuiltInParameterGroup builtInParameterGroup = curParamToBeWritten.builtInParameterGroup;
