@@ -1073,17 +1073,20 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 if(this.curWritingMode == EWritingMode.eToElement && element != null)
                                 {
                                     SharedParamsMapper.IParameterLocator locator = null;
-                                    // Located built-in targets are written directly; any mapping
-                                    // that has a locator is finished here and creates no entry.
+                                    // Located built-in targets are written directly; any other
+                                    // mapping that has a locator is finished here and creates no
+                                    // entry, but a located target that is not built in goes on to
+                                    // the code below.
                                     if (ParameterLocatorService.TryGetLocator(paramDef.Id, out locator))
                                     {
+                                        bool bOtherTarget = false;
                                         if(locator.CanWrite)
                                         {
                                             Parameter location = locator.Locate(element);
                                             if(location != null)
                                             {
                                                 InternalDefinition targetDef = location.Definition as InternalDefinition;
-                                                if (targetDef == null || targetDef.BuiltInParameter == BuiltInParameter.INVALID) continue; //here: only built in; others are handled in the below code and initially created
+                                                if (targetDef == null || targetDef.BuiltInParameter == BuiltInParameter.INVALID) bOtherTarget = true; //here: only built in; others are handled in the below code and initially created
 
                                                 if (targetDef != null && targetDef.BuiltInParameter != BuiltInParameter.INVALID)
                                                 {
@@ -1092,7 +1095,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                             }
                                             
                                         }
-                                        continue;
+                                        if (!bOtherTarget) continue;
                                     }
                                 }
 
