@@ -1507,7 +1507,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         {
             Element element = this.getElement(doc, elemId);
             ExternalDefinition ex = this.getExternalDefinition(param.guid);
-            if (element.IsValidObject && ex != null) param.targetInstanceParam = element.get_Parameter(ex);
+            if (element != null && element.IsValidObject && ex != null) param.targetInstanceParam = element.get_Parameter(ex);
             ProgressIndicatorWrapper.IncrementProgressValue();
             return false;
         }
