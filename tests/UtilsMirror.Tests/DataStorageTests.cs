@@ -327,6 +327,114 @@ namespace UtilsMirror.Tests
             Assert.Null(SharedParametersManager.getParameterValueAsString(doc, "99999", "LIN_ROOM_NAME"));
         }
 
+        [Fact]
+        public void IfcExportAs_EachQueuedElementGetsItsOwnValue()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document doc = uiApp.ActiveUIDocument.Document;
+            SharedParametersManager.getInstance(uiApp);
+            string file = TempFile(".txt");
+            Element wall = NewWall(doc);
+            Space space;
+            using (var t = new Transaction(doc, "Raum"))
+            {
+                t.Start();
+                space = new Space(doc, "Büro", "1.01");
+                t.Commit();
+            }
+
+            // a wall and a space, neither has the parameter yet: one instance binding serves both
+            var ifc = new IfcExportAs(uiApp, file);
+            ifc.add(doc, wall.Id, "IfcWall");
+            ifc.add(doc, space.Id, "IfcSpace");
+            Assert.True(ifc.commit());
+            Assert.Equal("IfcWall", wall.LookupParameter("IfcExportAs").AsString());
+            Assert.Equal("IfcSpace", space.LookupParameter("IfcExportAs").AsString());
+
+            // a project that binds it to types already: that binding takes the new category
+            FamilyInstance instance = PlaceInstance(uiApp);
+            uiApp.Application.SharedParametersFilename = file;
+            ExternalDefinition definition = uiApp.Application.OpenSharedParameterFile().Groups["IFC"].Definitions["IfcExportAs"] as ExternalDefinition;
+            using (var t = new Transaction(doc, "Typen"))
+            {
+                t.Start();
+                doc.ParameterBindings.ReInsert(definition, uiApp.Application.Create.NewTypeBinding(new CategorySet()));
+                t.Commit();
+            }
+            ifc = new IfcExportAs(uiApp, file);
+            ifc.add(doc, instance.Id, "IfcValve");
+            Assert.True(ifc.commit());
+            Assert.Equal("IfcValve", instance.Symbol.LookupParameter("IfcExportAs").AsString());
+        }
+
+        [Fact]
+        public void ParamToBeWritten_FromAParameterThatIsNotShared()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Element wall = NewWall(uiApp.ActiveUIDocument.Document);
+            Parameter maker;
+            using (var t = new Transaction(wall.Document, "Hersteller"))
+            {
+                t.Start();
+                maker = wall.AddParameter(new InternalDefinition(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Hersteller", ParameterType.Text), false, "ACME");
+                t.Commit();
+            }
+
+            // no GUID to read: one is derived from group, name and type
+            var param = new ParamToBeWritten(SharedParametersManager.WriteToElements(uiApp), maker);
+            Assert.False(param.IsInvalid);
+            Assert.Equal("ACME", param.sValue);
+            Assert.Equal(GuidGenerator.getGuid(SharedParamDefs.ParamGroups.THIRD_PARTY, "Hersteller", ParameterType.Text), param.guid);
+        }
+
+        [Fact]
+        public void WriteToElements_ALinkedElementIsTargetedInItsOwnDocument()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document host = uiApp.ActiveUIDocument.Document;
+            var linked = new Document(uiApp.Application, "");
+            Element linkedWall = NewWall(linked), hostWall = NewWall(host);
+            using (var t = new Transaction(host, "Link"))
+            {
+                t.Start();
+                new RevitLinkInstance(host, linked, null);
+                t.Commit();
+            }
+            Assert.Equal(hostWall.Id, linkedWall.Id);
+
+            var node = new ProNode("sharedParams");
+            node.addAttr(new ProNodeAttr("elementId", linkedWall.UniqueId));
+            foreach (WritingTransaction_ToElement trans in new[] { SharedParametersManager.WriteToElements(uiApp).ViaProNode(node),
+                SharedParametersManager.WriteToElements(uiApp).ViaProNode(node, linkedWall) })
+                Assert.Equal(new object[] { linked, linkedWall.Id }, new object[] { trans.curDocument, trans.curElementId });
+        }
+
+        [Fact]
+        public void WritingCache_TagsOfElementsInALinkAreLeftOut()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document host = uiApp.ActiveUIDocument.Document;
+            var linked = new Document(uiApp.Application, "");
+            Element linkedWall = NewWall(linked);
+            FamilyInstance instance = PlaceInstance(uiApp);
+            IndependentTag tag;
+            using (var t = new Transaction(host, "Tags"))
+            {
+                t.Start();
+                new RevitLinkInstance(host, linked, null);
+                tag = new IndependentTag(host, instance.Symbol, instance);
+                new IndependentTag(host, instance.Symbol, linkedWall);
+                t.Commit();
+            }
+
+            var cache = new WritingCache();
+            cache.enable(host);
+            Assert.Equal(new[] { tag.Id }, cache.getTagsElementIds(instance.UniqueId));
+            Assert.Equal(new[] { instance.Symbol.Family.Id }, cache.getTagsFamilyIds(instance.Id.IntegerValue.ToString()));
+            Assert.Null(cache.getTagsElementIds(linkedWall.UniqueId));
+            cache.disable();
+        }
+
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), "DataStorageTests-" + Guid.NewGuid().ToString("N") + extension);
 
         private static Element NewWall(Document doc)

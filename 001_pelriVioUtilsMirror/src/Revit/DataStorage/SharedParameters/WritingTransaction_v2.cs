@@ -327,6 +327,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 }
                                 else
                                 {
+                                    // The entries that are conditional now; a later tag family can
+                                    // still turn one that an earlier one did not use into eCreate.
+                                    List<ParamToBeWritten> conditionalParams = iter.iterate_3_OverParams().Where(p => p.creationMode == ECreationMode.eCreateIfTagUsesIt).ToList();
                                     foreach (ElementId elemId_ in tagsFamilyIds)
                                     {
                                         // A tag family without cached parameter names decides
@@ -339,12 +342,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                             continue;
                                         }
 
-                                        foreach (ParamToBeWritten paramToBeWritten in iter.iterate_3_OverParams())
+                                        foreach (ParamToBeWritten paramToBeWritten in conditionalParams)
                                         {
-                                            // The first tag family with known names resolves every
-                                            // conditional entry, because after that none of them
-                                            // is still eCreateIfTagUsesIt.
-                                            if (paramToBeWritten.creationMode == ECreationMode.eCreateIfTagUsesIt)
+                                            // Each tag family with known names decides the
+                                            // conditional entries; one that any of them uses is
+                                            // created.
+                                            if (paramToBeWritten.creationMode != ECreationMode.eCreate)
                                                 paramToBeWritten.creationMode = ((parsInTag != null && parsInTag.Contains(paramToBeWritten.paramName)) ? ECreationMode.eCreate : ECreationMode.eDontCreate);
                                             if (SharedParametersManager.bDebugOutput && paramToBeWritten.creationMode == ECreationMode.eCreate)
                                             {
@@ -515,6 +518,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                             }
                             if (existingParams == null) continue;
 
+                            // One flag per entry, so that it is removed at index i once, however
+                            // many parameters match its name.
+                            bool bRemoveParam = false;
                             foreach (Parameter existingParam in existingParams)
                             {
                                 if (existingParam == null) continue;
@@ -547,7 +553,6 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                     }
                                 }
 
-                                bool bRemoveParam = false;
                                 bool bParamWasReplacedFromFamily = false;
                                 // A read-only instance parameter found by GUID is replaced by the
                                 // parameter of the same GUID on the element's type, so that the
@@ -612,7 +617,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                           || existingParam.Definition.ParameterType == ParameterType.Number
                                         ))
                                         {
-                                            iter.curParamsList.RemoveAt(i);
+                                            if (!bRemoveParam) iter.curParamsList.RemoveAt(i);
                                             bRemoveParam = true;
                                             continue;
                                         }
@@ -639,6 +644,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                     // Prevents a second RemoveAt for the same entry. Read-only
                                     // parameters are also removed after the warning is logged.
                                     if (!bRemoveParam) iter.curParamsList.RemoveAt(i);
+                                    bRemoveParam = true;
                                 }
                                 catch (ArgumentsInconsistentException)
                                 {
@@ -931,12 +937,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                         {
 
                             ExternalDefinition externalDefinition = getExternalDefinition(curParamToBeWritten.guid);
-                            // A missing definition is logged here, yet the binding is still
-                            // attempted with null.
+                            // A missing definition is logged and skipped, as for families.
                             if (externalDefinition == null)
                             {
                                 string errMsg = String.Format("ERROR: Cannot find external definition for GUID '{0}'", curParamToBeWritten.guid);
                                 SharedParametersManager.logger.log(errMsg);
+                                continue;
                             }
 
                             BuiltInParameterGroup builtInParameterGroup = curParamToBeWritten.builtInParameterGroup;
@@ -1067,17 +1073,20 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 if(this.curWritingMode == EWritingMode.eToElement && element != null)
                                 {
                                     SharedParamsMapper.IParameterLocator locator = null;
-                                    // Located built-in targets are written directly; any mapping
-                                    // that has a locator is finished here and creates no entry.
+                                    // Located built-in targets are written directly; any other
+                                    // mapping that has a locator is finished here and creates no
+                                    // entry, but a located target that is not built in goes on to
+                                    // the code below.
                                     if (ParameterLocatorService.TryGetLocator(paramDef.Id, out locator))
                                     {
+                                        bool bOtherTarget = false;
                                         if(locator.CanWrite)
                                         {
                                             Parameter location = locator.Locate(element);
                                             if(location != null)
                                             {
                                                 InternalDefinition targetDef = location.Definition as InternalDefinition;
-                                                if (targetDef == null || targetDef.BuiltInParameter == BuiltInParameter.INVALID) continue; //here: only built in; others are handled in the below code and initially created
+                                                if (targetDef == null || targetDef.BuiltInParameter == BuiltInParameter.INVALID) bOtherTarget = true; //here: only built in; others are handled in the below code and initially created
 
                                                 if (targetDef != null && targetDef.BuiltInParameter != BuiltInParameter.INVALID)
                                                 {
@@ -1086,7 +1095,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                             }
                                             
                                         }
-                                        continue;
+                                        if (!bOtherTarget) continue;
                                     }
                                 }
 
@@ -1498,7 +1507,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         {
             Element element = this.getElement(doc, elemId);
             ExternalDefinition ex = this.getExternalDefinition(param.guid);
-            if (element.IsValidObject && ex != null) param.targetInstanceParam = element.get_Parameter(ex);
+            if (element != null && element.IsValidObject && ex != null) param.targetInstanceParam = element.get_Parameter(ex);
             ProgressIndicatorWrapper.IncrementProgressValue();
             return false;
         }
