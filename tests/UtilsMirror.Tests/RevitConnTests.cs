@@ -229,6 +229,7 @@ namespace UtilsMirror.Tests
             var noDrawing = new ProNode("DwgHdlMap");
             noDrawing.addAttr(Attr("E", "Plan.dwg", project));
             Assert.Equal("Failure", CmdHandler.UpdateHandleMap(uiApp, noDrawing).m_strName);
+            Assert.Equal("Failure", CmdHandler.UpdateHandleMap(uiApp, new ProNode("DwgHdlMap")).m_strName);
         }
 
         private static ProNodeAttr Attr(string name, params string[] values)

@@ -939,7 +939,7 @@ namespace ZenvoTra.telreTor
 
 
             ProNodeAttr arg = par.getFirstAttr(); // Erster Attribut Wert ist das Drawing
-            if (arg.m_strName != "Drawing")
+            if (arg == null || arg.m_strName != "Drawing")
                 return new ProNode("Failure");
 
 

@@ -217,7 +217,7 @@ namespace ZenvoTra.telreTor
         public ProNodeAttr getFirstAttr()
         {
             m_getAttrIndex = 0;
-            return (ProNodeAttr)m_attrs[m_getAttrIndex++];
+            return m_attrs.Count > 0 ? (ProNodeAttr)m_attrs[m_getAttrIndex++] : null;
         }
 
         public ProNodeAttr getNextAttr()
