@@ -326,6 +326,21 @@ namespace UtilsMirror.Tests
         }
 
         [Fact]
+        public void RoomLabel_TakesAnAttributeWithoutValue()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document doc = uiApp.ActiveUIDocument.Document;
+            Room room = null;
+            Change(doc, () => room = new Room(doc, "Bad", "1"));
+            var par = new ProNode("");
+            par.addAttr(Attr("ElementId", room.Id.ToString()));
+            var attributes = new ProNode("Attributes");
+            attributes.addAttr(new ProNodeAttr("LIN_ROOM_NAME"));
+            par.addChild(attributes);
+            Assert.Equal("OK", RetCode(CmdHandler.GTechRoomLabel(uiApp, par)));
+        }
+
+        [Fact]
         public void GatherMaterial_SkipsPickedElementsWithoutProductData()
         {
             Scene s = NewScene();

@@ -45,10 +45,10 @@ namespace ZenvoTra.telreTor
                 if(child.m_strName == "Attributes")
                 {
                     var plist = child.m_attrs;
-                    // Only the first value of each attribute is written, as text. A non-string
-                    // value becomes null.
+                    // Only the first value of each attribute is written, as text. A missing or
+                    // non-string value becomes null.
                     foreach (ProNodeAttr p in plist)
-                        transaction.AddParam(eId, p.m_strName, p.values[0] as string, EUnit.eUnitText, WritingTransaction_v2.ECreationMode.eCreate, WritingTransaction_v2.ETypeOrInstance.eDefault);
+                        transaction.AddParam(eId, p.m_strName, p.values.Count > 0 ? p.values[0] as string : null, EUnit.eUnitText, WritingTransaction_v2.ECreationMode.eCreate, WritingTransaction_v2.ETypeOrInstance.eDefault);
                 }
             // Linked documents are included so the write can reach elements that live in a link.
             transaction.Submit(includeLinkedDocuments: true);
