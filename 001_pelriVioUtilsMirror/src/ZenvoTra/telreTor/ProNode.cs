@@ -90,6 +90,7 @@ namespace ZenvoTra.telreTor
                 sb.Append(ch);
                 pchBeg++;
             }
+            m_pRdPtr = (byte*)(pchBeg + 1);
             s = sb.ToString();
 
             ProNode pn = new ProNode("");
@@ -101,6 +102,7 @@ namespace ZenvoTra.telreTor
         {
             char* pWrPtr = (char*)m_pWrPtr;
             pn.writeToMem(ref pWrPtr);
+            m_pWrPtr = (byte*)(pWrPtr + 1);
         }
 
 
