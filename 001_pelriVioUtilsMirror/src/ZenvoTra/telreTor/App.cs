@@ -316,7 +316,7 @@ namespace ZenvoTra.telreTor
 
         public static void EnqueueTask(Action<UIApplication> task)
         {
-            m_externalEventHandler.m_Action = task;
+            m_externalEventHandler.m_Actions.Enqueue(task);
             m_externalEvent.Raise();
         }
 
@@ -489,11 +489,13 @@ namespace ZenvoTra.telreTor
 
     public class ExternalEventHandler : IExternalEventHandler
     {
-        public Action<UIApplication> m_Action = null;
+        public System.Collections.Concurrent.ConcurrentQueue<Action<UIApplication>> m_Actions = new System.Collections.Concurrent.ConcurrentQueue<Action<UIApplication>>();
 
         public virtual void Execute(UIApplication uiApp)
         {
-            m_Action(uiApp);
+            Action<UIApplication> action;
+            while (m_Actions.TryDequeue(out action))
+                action(uiApp);
         }
 
         public virtual string GetName()
