@@ -271,9 +271,9 @@ namespace ZenvoTra.telreTor
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                pelriVio.UtilsMirror.General.Logging.Logger.getByEnum(pelriVio.UtilsMirror.General.Logging.Logger.ELogFile.eCsRevitConn).log("linWebCmd fehlgeschlagen: " + e);
             }
         }
 
