@@ -82,7 +82,10 @@ namespace pelriVio.UtilsMirror.General
             {
                 Timer timer = source as Timer;
                 CleanupFunction cleanupFunction = null;
-                cleanupFunctions.TryGetValue(timer, out cleanupFunction);
+                // A tick queued before the entry was removed (by an earlier tick or Dispose) finds
+                // nothing to do.
+                if (!cleanupFunctions.TryGetValue(timer, out cleanupFunction))
+                    return;
                 // Removed before cleanup runs, so the cleanup can create a new timer with the same
                 // name on this thread.
                 deleteTimer(timer);
