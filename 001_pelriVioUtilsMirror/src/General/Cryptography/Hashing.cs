@@ -9,6 +9,7 @@ namespace pelriVio.UtilsMirror.General.Cryptography
     public class Hashing
     {
         private static Dictionary<int, char> CharsetBase32;
+        private static readonly object charsetLock = new object();
         /// <summary>
         /// Returns 32 lowercase hex digits, two per byte of the 16-byte digest.
         /// </summary>
@@ -39,9 +40,11 @@ namespace pelriVio.UtilsMirror.General.Cryptography
         /// </summary>
         public static string md5Base32(string sInput, int stringLength)
         {
-            // The table is filled lazily on first use.
-            if (CharsetBase32 == null)
-                initCharsetBase32();
+            // The table is filled lazily on first use, under a lock so that no thread sees it half
+            // filled.
+            lock (charsetLock)
+                if (CharsetBase32 == null)
+                    initCharsetBase32();
 
             string sHash = "";
             byte[] hashByteArray = null;
