@@ -229,6 +229,7 @@ namespace UtilsMirror.Tests
             var noDrawing = new ProNode("DwgHdlMap");
             noDrawing.addAttr(Attr("E", "Plan.dwg", project));
             Assert.Equal("Failure", CmdHandler.UpdateHandleMap(uiApp, noDrawing).m_strName);
+            Assert.Equal("Failure", CmdHandler.UpdateHandleMap(uiApp, new ProNode("DwgHdlMap")).m_strName);
         }
 
         private static ProNodeAttr Attr(string name, params string[] values)
@@ -322,6 +323,21 @@ namespace UtilsMirror.Tests
                 CmdHandler.defWrapperCallback("TestFails", null);
                 CmdHandler.defWrapperCallback("TestRollBack", null);
             }
+        }
+
+        [Fact]
+        public void RoomLabel_TakesAnAttributeWithoutValue()
+        {
+            UIApplication uiApp = StandIn.NewProject();
+            Document doc = uiApp.ActiveUIDocument.Document;
+            Room room = null;
+            Change(doc, () => room = new Room(doc, "Bad", "1"));
+            var par = new ProNode("");
+            par.addAttr(Attr("ElementId", room.Id.ToString()));
+            var attributes = new ProNode("Attributes");
+            attributes.addAttr(new ProNodeAttr("LIN_ROOM_NAME"));
+            par.addChild(attributes);
+            Assert.Equal("OK", RetCode(CmdHandler.GTechRoomLabel(uiApp, par)));
         }
 
         [Fact]
