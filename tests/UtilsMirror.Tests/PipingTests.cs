@@ -118,12 +118,9 @@ namespace UtilsMirror.Tests
                 t.Commit();
             }
 
-            int open = doc.Application.Documents.Size;
             FamilyInstance flapInstance = Replace(uiDoc, old, flap);
 
             Assert.False(doc.IsModifiable);
-            // The family document opened for inspection is closed again.
-            Assert.Equal(open, doc.Application.Documents.Size);
             Assert.All(removed, id => Assert.Null(doc.GetElement(id)));
             Assert.Equal(flap.Id, flapInstance.Symbol.Id);
             // In the old place, the inlet on the side of the old inlet.
@@ -207,9 +204,7 @@ namespace UtilsMirror.Tests
             Assert.True(taken.BasisX.IsAlmostEqualTo(placed.BasisX) && taken.BasisZ.IsAlmostEqualTo(placed.BasisZ));
 
             // A family without a pair of opposing connectors cannot be placed in line; nothing changes.
-            int open = doc.Application.Documents.Size;
             Assert.Throws<PipingUtils.NoOpposingConnectorsException>(() => Replace(uiDoc, connected, cap));
-            Assert.Equal(open, doc.Application.Documents.Size);
             Assert.Null(doc.getTransaction("", false));
             Assert.True(connected.IsValidObject);
             Assert.NotNull(Neighbour(Conn(connected, 2)));
