@@ -24,6 +24,7 @@ using Autodesk.Revit.DB.ExternalService.ExternalServices;
 using Autodesk.Revit.Attributes;
 
 using pelriVio.UtilsMirror;
+using pelriVio.UtilsMirror.General.Logging;
 using pelriVio.UtilsMirror.Revit;
 using pelriVio.UtilsMirror.Revit.Con1;
 using pelriVio.UtilsMirror.Revit.Views;
@@ -273,7 +274,7 @@ namespace ZenvoTra.telreTor
             }
             catch (Exception e)
             {
-                pelriVio.UtilsMirror.General.Logging.Logger.getByEnum(pelriVio.UtilsMirror.General.Logging.Logger.ELogFile.eCsRevitConn).log("linWebCmd fehlgeschlagen: " + e);
+                Logger.getByEnum(Logger.ELogFile.eCsRevitConn).log("linWebCmd fehlgeschlagen: " + e);
             }
         }
 
