@@ -298,7 +298,7 @@ namespace UtilsMirror.Tests
             Document doc = uiApp.ActiveUIDocument.Document;
             CmdHandler.defWrapperCallback("TestAddLevel", AddLevel);
             CmdHandler.defWrapperCallback("TestFails", (app, line) => throw new InvalidOperationException(line.m_strName));
-            // As 002's commands do when a step fails: the whole group is to be rolled back.
+            // As ModelCreator's commands do when a step fails: the whole group is to be rolled back.
             CmdHandler.defWrapperCallback("TestRollBack", (app, line) =>
             {
                 using (LinTransaction t = app.ActiveUIDocument.Document.getTransaction(line.m_strName))

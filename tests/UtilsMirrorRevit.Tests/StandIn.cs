@@ -3,7 +3,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Xunit;
 
-// 003 keeps state in statics (TransactionManager, the session's schemas), as in Revit, where one
+// pelriVioUtilsMirrorRevit keeps state in statics (TransactionManager, the session's schemas), as in Revit, where one
 // add-in serves one session: the tests run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
