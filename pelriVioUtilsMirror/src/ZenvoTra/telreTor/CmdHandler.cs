@@ -113,9 +113,7 @@ namespace ZenvoTra.telreTor
                 switch (type)
                 {
                     case CmdType.COM_LINEAR_BEGIN:  // Linear ist gestartet und teilt uns mit, daß die Eingabemaske und der PipeServer bereit sind.
-                        // The value 4 is COM_LINEAR_XXSTARTED, the acknowledgement expected in
-                        // reply to COM_LINEAR_BEGIN.
-                        pMap.setUint((uint)4);  // Linear skal COM_LINEAR_XXSTARTED bekommen.
+                        pMap.setUint((uint)CmdType.COM_LINEAR_XXSTARTED);  // Linear skal COM_LINEAR_XXSTARTED bekommen.
                         break;
 
                     case CmdType.COM_GETDOCNAME:
