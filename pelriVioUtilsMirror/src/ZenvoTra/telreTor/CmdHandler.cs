@@ -148,11 +148,11 @@ namespace ZenvoTra.telreTor
                         {
                             // 1 means a handler is registered under this name, 0 means none; the
                             // client uses it before sending CALLWRAPPER.
-                            pMap.setUint((uint)1);
+                            pMap.setUint(1);
                         }
                         else
                         {
-                            pMap.setUint((uint)0);  // Rückmeldung ob Kommando implizit akzeptiert wird.
+                            pMap.setUint(0);  // Rückmeldung ob Kommando implizit akzeptiert wird.
                         }
                         break;
 
@@ -204,7 +204,7 @@ namespace ZenvoTra.telreTor
                                 if (pRet != null)
                                     pMap.setProNode(pRet);
                                 else
-                                    pMap.setUint((uint)0);  // Rückmeldung falls doch keine Callback vorhanden ist!
+                                    pMap.setUint(0);  // Rückmeldung falls doch keine Callback vorhanden ist!
                             }
                             else
                             {
