@@ -18,16 +18,16 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
       // Product of the character codes, which wraps silently on int overflow. For example, "AB"
       // gives 65 * 66 = 4290. Its four bytes end the schema Guid, so each app name gets its own
       // schema.
-      int sValue = 1;
+      int iProduct = 1;
       for (int i = 0; i < in_sRegApp.Length; i++)
-        sValue *= (int)in_sRegApp[i];                                       // Product of AppName chars to check, that existing Eed comes from this appName.
+        iProduct *= (int)in_sRegApp[i];                                       // Product of AppName chars to check, that existing Eed comes from this appName.
 
       // Schemas are cached in a static map by name, so each is built only once per session.
       if (!mpSchemaName2Schema.ContainsKey(sSchemaName)) {
-        byte first = (byte)((sValue >> 24) & 0xFF);
-        byte second = (byte)((sValue >> 16) & 0xFF);
-        byte third = (byte)((sValue >> 8) & 0xFF);
-        byte fourth = (byte)((sValue >> 0) & 0xFF);
+        byte first = (byte)((iProduct >> 24) & 0xFF);
+        byte second = (byte)((iProduct >> 16) & 0xFF);
+        byte third = (byte)((iProduct >> 8) & 0xFF);
+        byte fourth = (byte)((iProduct >> 0) & 0xFF);
 
         uint guid_0 = 0xc120d328;
         ushort guid_1 = 0xaae3;
