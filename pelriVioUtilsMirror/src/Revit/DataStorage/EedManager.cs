@@ -252,8 +252,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
       public EedWritingTransaction write(short type, string sContents) {
         // Makes sure the stored data always starts with a 1001 entry holding the app name, unless
         // the caller writes one itself first.
-        if (rbArrType.Count == 0 && type != 1001) {                       // Anfügen eines REGAPP bei 1. Eed Write für ein Element, wenn es nicht schon von außen erfolgte.
-          rbArrType.Add(1001);
+        if (rbArrType.Count == 0 && type != (short)EDxfCode.kDxfRegAppName) {                       // Anfügen eines REGAPP bei 1. Eed Write für ein Element, wenn es nicht schon von außen erfolgte.
+          rbArrType.Add((short)EDxfCode.kDxfRegAppName);
           rbArrString.Add(sRegApp);
         }
 
