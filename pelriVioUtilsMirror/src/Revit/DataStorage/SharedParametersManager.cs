@@ -21,7 +21,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage
         internal static bool bDebugOutput = false;
         internal UIApplication uiApp = null;
         private static SharedParametersManager instance = null;
-        internal static ParameterType linText = (ParameterType)20;
+        internal static ParameterType linText = ParameterType.MultilineText;
         internal Dictionary<Guid, bool> guid2Bool = new Dictionary<Guid, bool>(5002);
         internal Dictionary<string, GroupEntity> groupsByName = new Dictionary<string, GroupEntity>();
         internal Dictionary<int, GroupEntity> groupsById = new Dictionary<int, GroupEntity>();
