@@ -73,7 +73,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
 
     static class MappingFileV1Compatibility
     {
-        internal static void AddMapping(this MappingFile mappingFile, string sOriginalGroup, string sOriginalName, string sMappedGroup, string sMappedName, bool sCopy)
+        internal static void AddMapping(this MappingFile mappingFile, string sOriginalGroup, string sOriginalName, string sMappedGroup, string sMappedName, bool bCopy)
         {
             var mappings = new List<ParameterDefinition>();
             // The lookup uses the original name only. An unknown name stores an empty mapping
@@ -86,7 +86,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
                 mappings.Add(new ParameterDefinition(sMappedGroup, sMappedName, pe.DataType, ParameterDefinitionType.SharedParameterCreate));
                 // With copy set and a different, non-empty mapped name, the original parameter is
                 // kept as a second target under its own GUID.
-                if (sCopy && !string.IsNullOrEmpty(sMappedName) && sMappedName != sOriginalName)
+                if (bCopy && !string.IsNullOrEmpty(sMappedName) && sMappedName != sOriginalName)
                     mappings.Add(new ParameterDefinition(sOriginalGroup, sOriginalName, pe.Guid.ToString(), ParameterDefinitionType.SharedParameterCreate));
             }
             mappingFile.AddMapping(sOriginalGroup, sOriginalName, mappings, -1);
