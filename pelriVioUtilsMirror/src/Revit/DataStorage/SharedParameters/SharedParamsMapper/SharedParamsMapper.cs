@@ -186,11 +186,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters.SharedParamsMa
             {
                 // The V1 key is read only when the V2 entry is absent. The text "<EMPTY>" counts
                 // as no data.
-                var json = ExtensibleStorageManager.getStringFromDocument(curRevitDocument, EXTENSIBLE_STORAGE_KEY_V2) ??
+                var sMappingFileContents = ExtensibleStorageManager.getStringFromDocument(curRevitDocument, EXTENSIBLE_STORAGE_KEY_V2) ??
                     ExtensibleStorageManager.getStringFromDocument(curRevitDocument, EXTENSIBLE_STORAGE_KEY_V1);
-                if (!string.IsNullOrWhiteSpace(json) && json != "<EMPTY>")
+                if (!string.IsNullOrWhiteSpace(sMappingFileContents) && sMappingFileContents != "<EMPTY>")
                 {
-                    pm = MappingFile.CreateFromString(json);
+                    pm = MappingFile.CreateFromString(sMappingFileContents);
                     // A version-1 table is marked for migration and a save attempt under the V2
                     // key.
                     if (pm?.Version == 1)
