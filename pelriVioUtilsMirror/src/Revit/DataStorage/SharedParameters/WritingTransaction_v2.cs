@@ -979,14 +979,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                 double toExternal = 0.0;
                 try
                 {
-                    toInternal = UnitUtils.Convert(dValue, fromUnitRevit, toUnit);
-                    toExternal = UnitUtils.ConvertToInternalUnits(toInternal, toUnit);
+                    toExternal = UnitUtils.Convert(dValue, fromUnitRevit, toUnit);
+                    toInternal = UnitUtils.ConvertToInternalUnits(toExternal, toUnit);
                 }
                 catch (ArgumentsInconsistentException e)
                 {
                     throw e;
                 }
-                return toExternal;
+                return toInternal;
             }
         }
         private void fillParamTypeFromExistingInternalDefinition()
