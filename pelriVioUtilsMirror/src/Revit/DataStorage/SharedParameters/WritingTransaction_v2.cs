@@ -1472,11 +1472,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                     ZenvoTra.telreTor.ProNodeAttr aValueIsInstance = childProNode.getAttrByName("isInstanceParameter");
                     if (aValueIsInstance != null)
                     {
-                        string sIsType = aValueIsInstance.values[0] as string;
+                        string sIsInstance = aValueIsInstance.values[0] as string;
                         // "true" or "1" means instance, empty or "default" means default, and any
                         // other value means type.
-                        if (String.IsNullOrWhiteSpace(sIsType) || String.Equals(sIsType, "default", StringComparison.InvariantCultureIgnoreCase)) typeOrInstance = ETypeOrInstance.eDefault;
-                        else if (String.Equals(sIsType, "true", StringComparison.InvariantCultureIgnoreCase) || sIsType == "1") typeOrInstance = ETypeOrInstance.eInstance;
+                        if (String.IsNullOrWhiteSpace(sIsInstance) || String.Equals(sIsInstance, "default", StringComparison.InvariantCultureIgnoreCase)) typeOrInstance = ETypeOrInstance.eDefault;
+                        else if (String.Equals(sIsInstance, "true", StringComparison.InvariantCultureIgnoreCase) || sIsInstance == "1") typeOrInstance = ETypeOrInstance.eInstance;
                         else typeOrInstance = ETypeOrInstance.eType;
                     }
 
