@@ -209,8 +209,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                             var builtInCategory = (BuiltInCategory)doc.OwnerFamily.FamilyCategory.Id.IntegerValue;
                             // In a family document, the parameter kind depends only on the family
                             // category, not on the queued elements.
-                            bool typeOfParam = (builtInCategory == BuiltInCategory.OST_MEPSpaces);
-                            WritingTransaction_v2.addSingleParamDefinitionToFamilyIfNecessary(doc.FamilyManager, definition.GUID, definition, builtInParameterGroup, paramName, "---", typeOfParam);
+                            bool isInstanceParam = (builtInCategory == BuiltInCategory.OST_MEPSpaces);
+                            WritingTransaction_v2.addSingleParamDefinitionToFamilyIfNecessary(doc.FamilyManager, definition.GUID, definition, builtInParameterGroup, paramName, "---", isInstanceParam);
                         }
                         else
                         {
