@@ -176,8 +176,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
             try
             {
-                CategorySet instanceCategorySet = new CategorySet();
-                CategorySet typeCategorySet = new CategorySet();
+                CategorySet otherCategorySet = new CategorySet();
+                CategorySet mepSpaceCategorySet = new CategorySet();
                 foreach (var curIfcParam in this.ifcParamsToBeWritten)
                 {
                     Element element = doc.GetElement(curIfcParam.elementId);
@@ -185,9 +185,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                     // Inserting into a CategorySet that already holds a category again is
                     // harmless, so duplicates from many elements are fine.
                     if (element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_MEPSpaces)
-                        typeCategorySet.Insert(element.Category);
+                        mepSpaceCategorySet.Insert(element.Category);
                     else
-                        instanceCategorySet.Insert(element.Category);
+                        otherCategorySet.Insert(element.Category);
 
                 }
 
@@ -221,7 +221,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
                                 // element gets its own value. An empty set skips its pass.
                                 for (int j = 0; j < 2; j++)
                                 {
-                                    CategorySet curCategories = (j == 0) ? instanceCategorySet : typeCategorySet;
+                                    CategorySet curCategories = (j == 0) ? otherCategorySet : mepSpaceCategorySet;
                                     if (curCategories.IsEmpty)
                                         continue;
 
