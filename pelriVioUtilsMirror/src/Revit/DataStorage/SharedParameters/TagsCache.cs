@@ -12,10 +12,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
     /// </summary>
     public class TagsCache
     {
-        /// <summary>
-        /// Keyed by the family id, not by the tag id.
-        /// </summary>
-        private Dictionary<ElementId, HashSet<string>> tagIdToParamNames = new Dictionary<ElementId, HashSet<string>>(502 + 1);
+        private Dictionary<ElementId, HashSet<string>> tagFamilyIdToParamNames = new Dictionary<ElementId, HashSet<string>>(502 + 1);
         private Document doc = null;
         
         public TagsCache(Document doc)
@@ -54,12 +51,12 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         public HashSet<string> getParamNames(Family independentTagFamily)
         {
             HashSet<string> sharedParamNames = null;
-            if (!tagIdToParamNames.TryGetValue(independentTagFamily.Id, out sharedParamNames) || sharedParamNames == null)
+            if (!tagFamilyIdToParamNames.TryGetValue(independentTagFamily.Id, out sharedParamNames) || sharedParamNames == null)
             {
                 sharedParamNames = new HashSet<string>();
                 // The set is stored before the family is read, so if reading fails partway the
                 // incomplete set is still cached.
-                tagIdToParamNames[independentTagFamily.Id] = sharedParamNames;
+                tagFamilyIdToParamNames[independentTagFamily.Id] = sharedParamNames;
 
                 // Edit family cannot run while a transaction is open, so transaction handling is
                 // suspended around it.
