@@ -29,7 +29,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             /// Tracks which parameter Guids have already been written to the shared parameter file,
             /// so later syncs can be skipped when every requested Guid is present.
             /// </summary>
-            internal Dictionary<Guid, bool> mpParamNamesAlreadyWrittenToSharedParamsFile = new Dictionary<Guid, bool>(5001 + 1);
+            internal Dictionary<Guid, bool> mpParamGuidsAlreadyWrittenToSharedParamsFile = new Dictionary<Guid, bool>(5001 + 1);
             internal Dictionary<string, ElementId> uniqueIdStringToElementId = null;
             internal Dictionary<string, ElementId> idStringToElementId = null;
             internal Dictionary<ElementId, HashSet<ElementId>> familyInstanceIdToTagIds = null;
@@ -91,7 +91,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             {
                 foreach (ParamEntity param in paramEntities)
                 {
-                    if (!cacheData.mpParamNamesAlreadyWrittenToSharedParamsFile.ContainsKey(param.Guid)) return true;
+                    if (!cacheData.mpParamGuidsAlreadyWrittenToSharedParamsFile.ContainsKey(param.Guid)) return true;
                 }
                 return false;
             }
@@ -110,7 +110,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
             cacheData.sharedParamsFileSyncedInitially = true;
             foreach (ParamEntity param in paramEntities)
             {
-                cacheData.mpParamNamesAlreadyWrittenToSharedParamsFile[param.Guid] = true;
+                cacheData.mpParamGuidsAlreadyWrittenToSharedParamsFile[param.Guid] = true;
             }
         }
 
