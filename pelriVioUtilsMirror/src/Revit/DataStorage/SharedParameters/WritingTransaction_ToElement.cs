@@ -19,7 +19,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
     /// Caches lookups by the caller's string, so repeated calls with the same id or unique id skip
     /// the element search, including searches into linked documents.
     /// </summary>
-    Dictionary<string, Element> idOrUniqueIdToElementId = new Dictionary<string, Element>();
+    Dictionary<string, Element> idOrUniqueIdToElement = new Dictionary<string, Element>();
 
     public WritingTransaction_ToElement( UIApplication uiApp ) : base( uiApp )
     {
@@ -29,7 +29,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
     /// <summary>
     /// Tries to find the element from either the unique id or an element id string </br>
-    /// The benefit of using the element id string is that we store a reference to the content in idOrUniqueIdToElementId
+    /// The benefit of using the element id string is that we store a reference to the content in idOrUniqueIdToElement
     /// and can then search for the element there later. </br>
     /// If an element couldn't be found, an invalid state is created which means no data will be written at all (see WritingTransaction).
     /// </summary>
@@ -39,9 +39,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
         return false;
 
       Element elem = null;
-      if( idOrUniqueIdToElementId.ContainsKey( idOrUniqueId ) )
+      if( idOrUniqueIdToElement.ContainsKey( idOrUniqueId ) )
       {
-        elem = idOrUniqueIdToElementId[ idOrUniqueId ];
+        elem = idOrUniqueIdToElement[ idOrUniqueId ];
         // A cached entry of null counts as a known failure and returns false without searching
         // again or marking the target invalid.
         if( elem == null )
@@ -61,7 +61,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
           return false;
         }
 
-        idOrUniqueIdToElementId[ idOrUniqueId ] = elem;
+        idOrUniqueIdToElement[ idOrUniqueId ] = elem;
       }
 
       // Clears a failure left by an earlier target, so a good element after a bad one receives its
@@ -302,7 +302,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
     /// <summary>
     /// Tries to find the element from either the unique id or an element id string </br>
-    /// The benefit of using the element id string is that we store a reference to the content in idOrUniqueIdToElementId
+    /// The benefit of using the element id string is that we store a reference to the content in idOrUniqueIdToElement
     /// and can then search for the element there later. </br>
     /// If an element couldn't be found, an invalid state is created which means no data will be written at all (see WritingTransaction).
     /// </summary>
