@@ -128,11 +128,11 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
       {
         case WritingTransaction_v2.EWritingMode.eToElement:
           {
-            foreach( var elemIds2paramName2paramInfos in docs2elemIds2paramInfos.Values )
+            foreach( var elemIds2paramInfos in docs2elemIds2paramInfos.Values )
             {
-              foreach( var paramName2paramInfos in elemIds2paramName2paramInfos.Values )
+              foreach( var paramInfos in elemIds2paramInfos.Values )
               {
-                foreach( ParamToBeWritten paramInfo in paramName2paramInfos )
+                foreach( ParamToBeWritten paramInfo in paramInfos )
                 {
                   yield return paramInfo;
                 }
@@ -144,9 +144,9 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage.SharedParameters
 
         case WritingTransaction_v2.EWritingMode.eInternalDefs:
           {
-            foreach( var paramName2paramInfos in familyDocs2paramInfos.Values )
+            foreach( var paramInfos in familyDocs2paramInfos.Values )
             {
-              foreach( ParamToBeWritten paramInfo in paramName2paramInfos )
+              foreach( ParamToBeWritten paramInfo in paramInfos )
               {
                 yield return paramInfo;
               }
