@@ -11,7 +11,7 @@ namespace pelriVio.UtilsMirror.Revit
             XYZ newFreeEnd = refPlaneToBeCopied.FreeEnd;
             // The cut vector is taken as the cross product of the normal and the direction, so the
             // copy keeps the original's orientation.
-            XYZ thirdPoint = refPlaneToBeCopied.Normal.CrossProduct(refPlaneToBeCopied.Direction);
+            XYZ cutVector = refPlaneToBeCopied.Normal.CrossProduct(refPlaneToBeCopied.Direction);
 
             if (offset != null)
             {
@@ -24,7 +24,7 @@ namespace pelriVio.UtilsMirror.Revit
             View viewOfRefPlane = ElementGetters.getElementAlsoFromLinkedDocs(document, refPlaneToBeCopied.OwnerViewId) as View;
 
             // FamilyCreate means this works only in a family document.
-            ReferencePlane referencePlane = document.FamilyCreate.NewReferencePlane(newBubbleEnd, newFreeEnd, thirdPoint, viewOfRefPlane);
+            ReferencePlane referencePlane = document.FamilyCreate.NewReferencePlane(newBubbleEnd, newFreeEnd, cutVector, viewOfRefPlane);
 
             return referencePlane;
         }
