@@ -18,6 +18,6 @@ namespace pelriVio.UtilsMirror.Revit
         /// Alpha is passed straight through into the transparency component, with no conversion.
         /// </summary>
         public static Autodesk.Revit.DB.ColorWithTransparency ToColorWithTransparency(this RGBA c)
-            => new Autodesk.Revit.DB.ColorWithTransparency((uint)c.Red, (uint)c.Green, (uint)c.Blue, (uint)c.Alpha);
+            => new Autodesk.Revit.DB.ColorWithTransparency(c.Red, c.Green, c.Blue, c.Alpha);
     }
 }
