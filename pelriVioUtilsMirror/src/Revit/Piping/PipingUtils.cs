@@ -831,18 +831,18 @@ namespace pelriVio.UtilsMirror.Revit.Piping
 
                 // Reads the flow direction of a duct connector, falling back to that of a pipe
                 // connector. The value is cast to FlowDirectionType below.
-                int? shape1 = connectorElement1.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM)?.AsInteger() ?? connectorElement1.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)?.AsInteger();
-                int? shape2 = connectorElement2.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM)?.AsInteger() ?? connectorElement2.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)?.AsInteger();
+                int? flowDirection1 = connectorElement1.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM)?.AsInteger() ?? connectorElement1.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)?.AsInteger();
+                int? flowDirection2 = connectorElement2.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_DIRECTION_PARAM)?.AsInteger() ?? connectorElement2.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_DIRECTION_PARAM)?.AsInteger();
                 // Nur Anschlüsse prüfen, deren Flussrichtung bekannt ist,
-                if (shape1 != (int) FlowDirectionType.In
-                    && shape1 != (int) FlowDirectionType.Out
-                    && shape1 != (int) FlowDirectionType.Bidirectional)
+                if (flowDirection1 != (int) FlowDirectionType.In
+                    && flowDirection1 != (int) FlowDirectionType.Out
+                    && flowDirection1 != (int) FlowDirectionType.Bidirectional)
                 {
                     familyDoc.Close(false);
                     return;
                 }
 
-                flowDirectionVector = getFlowDirectionVector(connector1, connector2, (FlowDirectionType)shape1.Value, (FlowDirectionType)shape2.Value, out bIsBidirectional); // Vektor/Punkt Differenz;
+                flowDirectionVector = getFlowDirectionVector(connector1, connector2, (FlowDirectionType)flowDirection1.Value, (FlowDirectionType)flowDirection2.Value, out bIsBidirectional); // Vektor/Punkt Differenz;
 
                 // Midpoint between the two opposing connectors in family coordinates. The caller
                 // moves the instance by its negative.
