@@ -45,8 +45,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             String prevRevitReleaseNumber = ((int)(versionAsUint - (uint)1)).ToString() ?? "";
             // Resolves relative to the assembly that called this method, so the Support folder
             // must sit beside the caller's DLL.
-            String bla = System.Reflection.Assembly.GetCallingAssembly().Location;
-            String supportRootDir = Path.GetDirectoryName(bla);
+            String callingAssemblyPath = System.Reflection.Assembly.GetCallingAssembly().Location;
+            String supportRootDir = Path.GetDirectoryName(callingAssemblyPath);
             supportRootDir = Path.Combine(supportRootDir, @"Support");
             String containingDirPath = Path.Combine(supportRootDir, "Revit Families", currentRevitReleaseNumber);
             String rfaFilePath = Path.Combine(containingDirPath, familyName + ".rfa");
@@ -93,8 +93,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             String currentRevitReleaseNumber = doc.Application.VersionNumber;
             uint versionAsUint = uint.Parse(currentRevitReleaseNumber);
             String prevRevitReleaseNumber = ((int)(versionAsUint - (uint)1)).ToString() ?? "";
-            String bla = System.Reflection.Assembly.GetCallingAssembly().Location;
-            String supportRootDir = Path.GetDirectoryName(bla);
+            String callingAssemblyPath = System.Reflection.Assembly.GetCallingAssembly().Location;
+            String supportRootDir = Path.GetDirectoryName(callingAssemblyPath);
             supportRootDir = Path.Combine(supportRootDir, @"Support");
             String containingDirPath = Path.Combine(supportRootDir, "Revit Families", currentRevitReleaseNumber);
             String rfaFilePath = Path.Combine(containingDirPath, familyName + ".rfa");
@@ -149,8 +149,8 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             {
                 // Unlike the methods above, the base folder is the executing assembly's, not the
                 // caller's.
-                String appah = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                string exeDir = Path.GetDirectoryName(appah);
+                String appPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                string exeDir = Path.GetDirectoryName(appPath);
                 // relativeDir may be null via LoadFamilySymbol; the assembly's folder is searched then.
                 string completeDirPath = Path.Combine(exeDir, relativeDir ?? "");
 
