@@ -42,7 +42,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
             // Throws if the release string is not a plain unsigned number.
             uint versionAsUint = uint.Parse(currentRevitReleaseNumber);
             // The previous release is the current one minus one, e.g. "2022" gives "2021".
-            String prevRevitReleaseNumber = ((int)(versionAsUint - (uint)1)).ToString() ?? "";
+            String prevRevitReleaseNumber = ((int)(versionAsUint - 1)).ToString() ?? "";
             // Resolves relative to the assembly that called this method, so the Support folder
             // must sit beside the caller's DLL.
             String callingAssemblyPath = System.Reflection.Assembly.GetCallingAssembly().Location;
@@ -92,7 +92,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
 
             String currentRevitReleaseNumber = doc.Application.VersionNumber;
             uint versionAsUint = uint.Parse(currentRevitReleaseNumber);
-            String prevRevitReleaseNumber = ((int)(versionAsUint - (uint)1)).ToString() ?? "";
+            String prevRevitReleaseNumber = ((int)(versionAsUint - 1)).ToString() ?? "";
             String callingAssemblyPath = System.Reflection.Assembly.GetCallingAssembly().Location;
             String supportRootDir = Path.GetDirectoryName(callingAssemblyPath);
             supportRootDir = Path.Combine(supportRootDir, @"Support");
@@ -268,7 +268,7 @@ namespace pelriVio.UtilsMirror.Revit.ResourceHandling
                 revitVersion = System.IO.Path.GetFileName(dirName);
                 // The last folder is treated as a release only if it has four characters and
                 // contains a '2'.
-                if ((revitVersion.Length != (uint)4) || (revitVersion.IndexOf('2')) == -1)
+                if ((revitVersion.Length != 4) || (revitVersion.IndexOf('2')) == -1)
                 {
                     // Without a UIApplication the scan starts at 2021; releases above that are
                     // never matched.
