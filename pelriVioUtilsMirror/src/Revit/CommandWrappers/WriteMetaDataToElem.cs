@@ -42,8 +42,8 @@ namespace pelriVio.UtilsMirror.Revit.CommandWrappers
             }
 
             // Only the first value of the attribute is used as the id string.
-            string elementid = proNodeAttr.m_values[0] as string;
-            ElementId elementId = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, elementid)?.Id;
+            string elementIdString = proNodeAttr.m_values[0] as string;
+            ElementId elementId = ElementGetters.getElementWithAnyId(uiApp.ActiveUIDocument.Document, elementIdString)?.Id;
             if (elementId == null)
             {
                 return new ProNode("Failure");
