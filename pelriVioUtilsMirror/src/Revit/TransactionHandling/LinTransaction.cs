@@ -187,8 +187,8 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
         public bool forceCommitAndRestart()
         {
             TransactionStatus status = revitTransaction.Commit();
-            bool              d      = status == TransactionStatus.Committed;
-            if ( !d )
+            bool              committed = status == TransactionStatus.Committed;
+            if ( !committed )
             {
                 //perhaps greater consequences
             }
@@ -201,7 +201,7 @@ namespace pelriVio.UtilsMirror.Revit.TransactionHandling
                 //perhaps greater consequences
             }
 
-            return d;
+            return committed;
         }
 
         public void rollbackGroupWhenFinished()
