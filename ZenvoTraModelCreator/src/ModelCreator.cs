@@ -184,8 +184,7 @@ namespace ZenvoTra.ModelCreator
                 geoInfos[GeoInfo.GI.Bedienraum] = new GeoInfo(sDwgPathBedienraum);
                 geoInfos[GeoInfo.GI.Montageraum] = new GeoInfo(sDwgPathMontageraum);
                 geoInfos[GeoInfo.GI.Herstellerdetail] = new GeoInfo(sDwgPathHerstellerdetail);
-                // The name "door" means only that the family category is pipe accessory.
-                bool door = familyDocument.OwnerFamily.FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_PipeAccessory;
+                bool isPipeAccessory = familyDocument.OwnerFamily.FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_PipeAccessory;
                 using (LinTransaction transaction = TransactionManager.getTransaction(familyDocument, "Create Model", true))
                 {
                     try
@@ -196,7 +195,7 @@ namespace ZenvoTra.ModelCreator
                         // the product-space slot, so the product space takes the same shape as the
                         // coarse geometry. This has to happen before importDwgs, which reads the
                         // paths.
-                        if (door && !string.IsNullOrWhiteSpace(geoInfos[GeoInfo.GI.Grob].dwgPath))
+                        if (isPipeAccessory && !string.IsNullOrWhiteSpace(geoInfos[GeoInfo.GI.Grob].dwgPath))
                             geoInfos[GeoInfo.GI.Produktraum].dwgPath = geoInfos[GeoInfo.GI.Grob].dwgPath;
 
                         importDwgs(familyDocument, view, geoInfos, bGeometryLowDetailOnly);
@@ -216,7 +215,7 @@ namespace ZenvoTra.ModelCreator
 
                         // If the product-space drawing gave no solids, its import instance is
                         // removed as well, so no empty import is left in the family.
-                        if (door && ( geoInfos[GeoInfo.GI.Produktraum].freeFormElements == null || geoInfos[GeoInfo.GI.Produktraum].freeFormElements.Count() == 0))
+                        if (isPipeAccessory && ( geoInfos[GeoInfo.GI.Produktraum].freeFormElements == null || geoInfos[GeoInfo.GI.Produktraum].freeFormElements.Count() == 0))
                         {
                             geoInfos[GeoInfo.GI.Produktraum].importInstance?.Document?.Delete(geoInfos[GeoInfo.GI.Produktraum].importInstance.Id);
                             geoInfos[GeoInfo.GI.Produktraum].importInstance = null;
