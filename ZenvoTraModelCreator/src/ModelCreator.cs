@@ -263,7 +263,7 @@ namespace ZenvoTra.ModelCreator
                         mgr.Set(nameParam, sHstName);
                     if (!String.IsNullOrEmpty(sArtNr))
                         mgr.Set(artNrParam, sArtNr);
-                    if ( !(model.revitFamilyCategory != ModelEntity.RevitFamilyCategories.AIR_TERMINAL && (BuiltInCategory)model.familyCreatorEntity.builtInCategory != BuiltInCategory.OST_DuctTerminal
+                    if ( !(model.revitFamilyCategory != ModelEntity.RevitFamilyCategories.AIR_TERMINAL && model.familyCreatorEntity.builtInCategory != BuiltInCategory.OST_DuctTerminal
                            && !model.familyCreatorEntity.IsOptionSet(FamilyCreatorEntity.ELinearOptions.eOptionSetRoomCalculationPointDownwards))
                          || model.familyCreatorEntity.IsOptionSet(FamilyCreatorEntity.ELinearOptions.eOptionSetRoomCalculationPointOpposingConnector))
                     {
@@ -360,7 +360,7 @@ namespace ZenvoTra.ModelCreator
                 // The part type is set only for mechanical equipment without a face host or for
                 // pipe accessories, and only when both connector normals point away from each
                 // other.
-                if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT || (BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_PipeAccessory) && bNormalsAreOpposite)
+                if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT || model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_PipeAccessory) && bNormalsAreOpposite)
                 {
                     //  Set family part type:
                     using (LinTransaction transaction = TransactionManager.getTransaction(familyDocument, "Set Family PartType", true))
@@ -790,7 +790,7 @@ namespace ZenvoTra.ModelCreator
                     // terminal with exactly one connector. An unknown or empty air type writes 0
                     // to both.
                     if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL
-                        || (BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal) && bOnlyConnector)
+                        || model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal) && bOnlyConnector)
                     {
                         Parameter airFlowDirParam = out_Connector?.get_Parameter((BuiltInParameter)(-1133408));
                         Parameter systemtypeParam = out_Connector?.get_Parameter((BuiltInParameter)(-1140219));
@@ -1169,7 +1169,7 @@ namespace ZenvoTra.ModelCreator
                 }
             }
             if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY_KLAPPE
-                 || ((BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal
+                 || (model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal
                     && model.familyCreatorEntity.familyTemplate == FamilyCreatorEntity.EFamilyTemplate.FaceBased
                     && model.familyCreatorEntity.partType == PartType.Undefined)
                  )
