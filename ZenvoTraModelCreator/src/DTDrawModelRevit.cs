@@ -1016,7 +1016,7 @@ namespace ZenvoTra.ModelCreator
             if (model.anschluesse.Find(x => x.isFlansch) != null)
                 wtID.AddParam(ELinParams.LIN_TYPE_HAS_FLANGES, EUnit.eUnitText);
 
-            ((WritingTransaction_v2)wtID)
+            wtID
                 .Submit(true);
         }
         private static void addSharedParameters(UIApplication uiApp, FamilyInstance familyInstance, ModelEntity model)
