@@ -38,27 +38,27 @@ namespace ZenvoTra.ModelCreator
 
         public object Clone()
         {
-            AnschlussEntity loz = new AnschlussEntity();
+            AnschlussEntity copy = new AnschlussEntity();
 
-            loz.nenndurchmesser = this.nenndurchmesser;
-            loz.durchmesser = this.durchmesser;
-            loz.breite = this.breite;
-            loz.hoehe = this.hoehe;
-            loz.form = this.form;
+            copy.nenndurchmesser = this.nenndurchmesser;
+            copy.durchmesser = this.durchmesser;
+            copy.breite = this.breite;
+            copy.hoehe = this.hoehe;
+            copy.form = this.form;
             // Adding to a fresh zero XYZ yields a new XYZ with the same coordinates, so the copy
             // never shares the vector object. A null source vector makes this addition throw, so
             // the clone requires all three vectors to be set.
-            loz.ursprung = new XYZ() + this.ursprung;
-            loz.xAchse = new XYZ() + this.xAchse;
-            loz.yAchse = new XYZ() + this.yAchse;
-            loz.berechnungstyp = this.berechnungstyp;
-            loz.verwendungsBezeichnung = this.verwendungsBezeichnung;
-            loz.switchPunktNummer = this.switchPunktNummer;
-            loz.eingangAusgang = this.eingangAusgang;
-            loz.rohrKanalElektro = this.rohrKanalElektro;
-            loz.isFlansch = this.isFlansch;
+            copy.ursprung = new XYZ() + this.ursprung;
+            copy.xAchse = new XYZ() + this.xAchse;
+            copy.yAchse = new XYZ() + this.yAchse;
+            copy.berechnungstyp = this.berechnungstyp;
+            copy.verwendungsBezeichnung = this.verwendungsBezeichnung;
+            copy.switchPunktNummer = this.switchPunktNummer;
+            copy.eingangAusgang = this.eingangAusgang;
+            copy.rohrKanalElektro = this.rohrKanalElektro;
+            copy.isFlansch = this.isFlansch;
 
-            return loz;
+            return copy;
         }
 
         /// <summary>
