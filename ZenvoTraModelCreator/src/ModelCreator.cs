@@ -184,8 +184,7 @@ namespace ZenvoTra.ModelCreator
                 geoInfos[GeoInfo.GI.Bedienraum] = new GeoInfo(sDwgPathBedienraum);
                 geoInfos[GeoInfo.GI.Montageraum] = new GeoInfo(sDwgPathMontageraum);
                 geoInfos[GeoInfo.GI.Herstellerdetail] = new GeoInfo(sDwgPathHerstellerdetail);
-                // The name "door" means only that the family category is pipe accessory.
-                bool door = familyDocument.OwnerFamily.FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_PipeAccessory;
+                bool isPipeAccessory = familyDocument.OwnerFamily.FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_PipeAccessory;
                 using (LinTransaction transaction = TransactionManager.getTransaction(familyDocument, "Create Model", true))
                 {
                     try
@@ -196,7 +195,7 @@ namespace ZenvoTra.ModelCreator
                         // the product-space slot, so the product space takes the same shape as the
                         // coarse geometry. This has to happen before importDwgs, which reads the
                         // paths.
-                        if (door && !string.IsNullOrWhiteSpace(geoInfos[GeoInfo.GI.Grob].dwgPath))
+                        if (isPipeAccessory && !string.IsNullOrWhiteSpace(geoInfos[GeoInfo.GI.Grob].dwgPath))
                             geoInfos[GeoInfo.GI.Produktraum].dwgPath = geoInfos[GeoInfo.GI.Grob].dwgPath;
 
                         importDwgs(familyDocument, view, geoInfos, bGeometryLowDetailOnly);
@@ -216,7 +215,7 @@ namespace ZenvoTra.ModelCreator
 
                         // If the product-space drawing gave no solids, its import instance is
                         // removed as well, so no empty import is left in the family.
-                        if (door && ( geoInfos[GeoInfo.GI.Produktraum].freeFormElements == null || geoInfos[GeoInfo.GI.Produktraum].freeFormElements.Count() == 0))
+                        if (isPipeAccessory && ( geoInfos[GeoInfo.GI.Produktraum].freeFormElements == null || geoInfos[GeoInfo.GI.Produktraum].freeFormElements.Count() == 0))
                         {
                             geoInfos[GeoInfo.GI.Produktraum].importInstance?.Document?.Delete(geoInfos[GeoInfo.GI.Produktraum].importInstance.Id);
                             geoInfos[GeoInfo.GI.Produktraum].importInstance = null;
@@ -264,7 +263,7 @@ namespace ZenvoTra.ModelCreator
                         mgr.Set(nameParam, sHstName);
                     if (!String.IsNullOrEmpty(sArtNr))
                         mgr.Set(artNrParam, sArtNr);
-                    if ( !(model.revitFamilyCategory != ModelEntity.RevitFamilyCategories.AIR_TERMINAL && (BuiltInCategory)model.familyCreatorEntity.builtInCategory != BuiltInCategory.OST_DuctTerminal
+                    if ( !(model.revitFamilyCategory != ModelEntity.RevitFamilyCategories.AIR_TERMINAL && model.familyCreatorEntity.builtInCategory != BuiltInCategory.OST_DuctTerminal
                            && !model.familyCreatorEntity.IsOptionSet(FamilyCreatorEntity.ELinearOptions.eOptionSetRoomCalculationPointDownwards))
                          || model.familyCreatorEntity.IsOptionSet(FamilyCreatorEntity.ELinearOptions.eOptionSetRoomCalculationPointOpposingConnector))
                     {
@@ -361,7 +360,7 @@ namespace ZenvoTra.ModelCreator
                 // The part type is set only for mechanical equipment without a face host or for
                 // pipe accessories, and only when both connector normals point away from each
                 // other.
-                if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT || (BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_PipeAccessory) && bNormalsAreOpposite)
+                if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.MECHANICAL_EQUIPMENT || model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_PipeAccessory) && bNormalsAreOpposite)
                 {
                     //  Set family part type:
                     using (LinTransaction transaction = TransactionManager.getTransaction(familyDocument, "Set Family PartType", true))
@@ -791,7 +790,7 @@ namespace ZenvoTra.ModelCreator
                     // terminal with exactly one connector. An unknown or empty air type writes 0
                     // to both.
                     if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.AIR_TERMINAL
-                        || (BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal) && bOnlyConnector)
+                        || model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal) && bOnlyConnector)
                     {
                         Parameter airFlowDirParam = out_Connector?.get_Parameter((BuiltInParameter)(-1133408));
                         Parameter systemtypeParam = out_Connector?.get_Parameter((BuiltInParameter)(-1140219));
@@ -1170,7 +1169,7 @@ namespace ZenvoTra.ModelCreator
                 }
             }
             if ((model.revitFamilyCategory == ModelEntity.RevitFamilyCategories.DUCT_ACCESSORY_KLAPPE
-                 || ((BuiltInCategory)model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal
+                 || (model.familyCreatorEntity.builtInCategory == BuiltInCategory.OST_DuctTerminal
                     && model.familyCreatorEntity.familyTemplate == FamilyCreatorEntity.EFamilyTemplate.FaceBased
                     && model.familyCreatorEntity.partType == PartType.Undefined)
                  )
