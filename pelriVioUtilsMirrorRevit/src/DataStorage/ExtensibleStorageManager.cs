@@ -395,10 +395,10 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
             dict = oEntity.Get<IDictionary<string, T>>(oField, doubleSpecId);
           else
             dict = oEntity.Get<IDictionary<string, T>>(oField);
-          T dummy = default(T);
+          T currentValue = default(T);
           // An unchanged value is not written again and returns false. So false means "nothing
           // written", not necessarily a failure.
-          if (dict.TryGetValue(sKey, out dummy) && dummy.Equals(value))
+          if (dict.TryGetValue(sKey, out currentValue) && currentValue.Equals(value))
           {
             return false;
           }
@@ -498,8 +498,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false, false);
         if (entity == null || !entity.IsValid())
           return;
-        Field stringField = getOrCreateSchema(projectStorage, doc).GetField("intMap");
-        var dict = entity.Get<IDictionary<string, int>>(stringField);
+        Field intField = getOrCreateSchema(projectStorage, doc).GetField("intMap");
+        var dict = entity.Get<IDictionary<string, int>>(intField);
         dict.Remove(sKey);
         entity.Set<IDictionary<string, int>>("intMap", dict);
         oElement.SetEntity(entity);
@@ -520,8 +520,8 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         Entity entity = getOrCreateEntity(doc, projectStorage, oElement, false, false);
         if (entity == null || !entity.IsValid())
           return;
-        Field stringField = getOrCreateSchema(projectStorage, doc).GetField("doubleMap");
-        var dict = entity.Get<IDictionary<string, double>>(stringField, UnitTypeId.Custom);
+        Field doubleField = getOrCreateSchema(projectStorage, doc).GetField("doubleMap");
+        var dict = entity.Get<IDictionary<string, double>>(doubleField, UnitTypeId.Custom);
         dict.Remove(sKey);
         entity.Set<IDictionary<string, double>>("doubleMap", dict, UnitTypeId.Custom);
         oElement.SetEntity(entity);
@@ -883,14 +883,14 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
     {
       Schema schema = getOrCreateSchema(projectStorage, doc);
 
-      var onWhichDocIsDataStoite = elementOrProjectInfo;
+      var element = elementOrProjectInfo;
       // indirectionForProjectInfo = false keeps the entity on the ProjectInfo element itself.
       // transferDataFromSchemaToSchema and the writes and deletes on an element use this, so that
       // the entity is set back onto the same element it came from.
       if (indirectionForProjectInfo && elementOrProjectInfo is ProjectInfo)
-        onWhichDocIsDataStoite = getProjectDataStorageElement(elementOrProjectInfo as ProjectInfo, projectStorage, schema, create);
+        element = getProjectDataStorageElement(elementOrProjectInfo as ProjectInfo, projectStorage, schema, create);
 
-      Entity entity = onWhichDocIsDataStoite.GetEntity(schema);
+      Entity entity = element.GetEntity(schema);
 
       // A new entity is created with all three maps empty, so later Get calls on any of the fields
       // return a dictionary rather than nothing.
@@ -900,7 +900,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
         entity.Set<IDictionary<string, string>>("stringMap", new Dictionary<string, string>());
         entity.Set<IDictionary<string, double>>("doubleMap", new Dictionary<string, double>(), UnitTypeId.Custom);
         entity.Set<IDictionary<string, int>>("intMap", new Dictionary<string, int>());
-        onWhichDocIsDataStoite.SetEntity(entity);
+        element.SetEntity(entity);
       }
       return entity;
     }
