@@ -360,13 +360,13 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
           return false;
 
         string sFieldName;
-        if (value is string sValue) {
+        if (value is string) {
           sFieldName = "stringMap";
         }
-        else if (value is int iValue) {
+        else if (value is int) {
           sFieldName = "intMap";
         }
-        else if (value is double dValue) {
+        else if (value is double) {
           sFieldName = "doubleMap";
         }
         else
@@ -850,7 +850,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
       // The first DataStorage element carrying an entity of this schema is used, so each storage
       // kind resolves to its own element. When none exists and create is false, ProjectInformation
       // itself is returned.
-      var doc = (projectInfo as Element).Document;
+      var doc = projectInfo.Document;
       var genericDataStorage = (new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.ExtensibleStorage.DataStorage)).WherePasses(new ExtensibleStorageFilter(schema.GUID)).FirstOrDefault()) as Autodesk.Revit.DB.ExtensibleStorage.DataStorage;
 
       if (genericDataStorage != null){
