@@ -73,8 +73,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// </summary>
     public static List<ElementId> getFamilyInstanceIdsByFamilyName(Document doc, string familyName) {
       FilteredElementCollector elementCollector = new FilteredElementCollector(doc);
-      List<ElementId> elementIdList = new List<ElementId>(elementCollector.OfClass(typeof(FamilyInstance)).Where<Element>((System.Func<Element, bool>) (e => ((FamilyInstance)e).Symbol.FamilyName.Equals(familyName, StringComparison.InvariantCultureIgnoreCase))).Select<Element, ElementId>((System.Func<Element, ElementId>) (x => x.Id)));
-      return elementIdList;
+      return new List<ElementId>(elementCollector.OfClass(typeof(FamilyInstance)).Where(e => ((FamilyInstance)e).Symbol.FamilyName.Equals(familyName, StringComparison.InvariantCultureIgnoreCase)).Select(x => x.Id));
     }
 
     public static Element getElementWithAnyId(Document document, string idOrUniqueId) {
