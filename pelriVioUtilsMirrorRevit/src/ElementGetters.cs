@@ -36,7 +36,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// the id is not found anywhere, both the element and transform are null.
     /// </summary>
     public static Element getElementAlsoFromLinkedDocs(Document document, ElementId elementId, out Transform transform) {
-      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeLinks: false)){
+      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeUnloaded: false)){
         var element = documentInfo.Document.GetElement(elementId);
         if (element is not null) {
           transform = documentInfo.Transformation;
@@ -56,7 +56,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// id string.
     /// </summary>
     public static Element getElementAlsoFromLinkedDocs(Document document, string uniqueId, out Transform transform) {
-      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeLinks: false)){
+      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeUnloaded: false)){
         var element = documentInfo.Document.GetElement(uniqueId);
         if (element is not null) {
           transform = documentInfo.Transformation;
