@@ -12,10 +12,10 @@ namespace pelriVio.UtilsMirror.Revit {
     }
 
     /// <summary>
-    /// Each channel, including alpha, is cast to uint for the constructor.
+    /// Alpha is passed straight through into the transparency component, with no conversion.
     /// </summary>
     public static ColorWithTransparency ToColorWithTransparency(this RGBA c) {
-      return new ColorWithTransparency((uint)c.Red, (uint)c.Green, (uint)c.Blue, (uint)c.Alpha);
+      return new ColorWithTransparency(c.Red, c.Green, c.Blue, c.Alpha);
     }
   }
 }
