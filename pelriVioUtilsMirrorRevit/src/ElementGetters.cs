@@ -36,7 +36,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// the id is not found anywhere, both the element and transform are null.
     /// </summary>
     public static Element getElementAlsoFromLinkedDocs(Document document, ElementId elementId, out Transform transform) {
-      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeLinks: false)){
+      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeUnloaded: false)){
         var element = documentInfo.Document.GetElement(elementId);
         if (element is not null) {
           transform = documentInfo.Transformation;
@@ -56,7 +56,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// id string.
     /// </summary>
     public static Element getElementAlsoFromLinkedDocs(Document document, string uniqueId, out Transform transform) {
-      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeLinks: false)){
+      foreach (DocumentInfo documentInfo in DocumentHelpers.EnumerateAllDocuments(document, includeUnloaded: false)){
         var element = documentInfo.Document.GetElement(uniqueId);
         if (element is not null) {
           transform = documentInfo.Transformation;
@@ -73,8 +73,7 @@ namespace pelriVio.UtilsMirror.Revit
     /// </summary>
     public static List<ElementId> getFamilyInstanceIdsByFamilyName(Document doc, string familyName) {
       FilteredElementCollector elementCollector = new FilteredElementCollector(doc);
-      List<ElementId> elementIdList = new List<ElementId>(elementCollector.OfClass(typeof(FamilyInstance)).Where<Element>((System.Func<Element, bool>) (e => ((FamilyInstance)e).Symbol.FamilyName.Equals(familyName, StringComparison.InvariantCultureIgnoreCase))).Select<Element, ElementId>((System.Func<Element, ElementId>) (x => x.Id)));
-      return elementIdList;
+      return new List<ElementId>(elementCollector.OfClass(typeof(FamilyInstance)).Where(e => ((FamilyInstance)e).Symbol.FamilyName.Equals(familyName, StringComparison.InvariantCultureIgnoreCase)).Select(x => x.Id));
     }
 
     public static Element getElementWithAnyId(Document document, string idOrUniqueId) {
