@@ -8,12 +8,12 @@ namespace pelriVio.UtilsMirror.Revit
 {
   public class ElementGetters
   {
-    // ---- helpers de handle ----
+    // ---- handle helpers ----
     public static string GetIdFromHandle(string hdlIn) {
       if (string.IsNullOrWhiteSpace(hdlIn)) return null;
       var s = hdlIn.Trim();
 
-      // Corta en el primer carácter que indique separador del host/salto
+      // Cuts at the first character that marks a host separator or break
       int cut = s.IndexOfAny(new[] { '|', '#' });
       return cut < 0 ? s : s.Substring(0, cut);
     }

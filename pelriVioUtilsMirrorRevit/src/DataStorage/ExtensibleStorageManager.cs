@@ -265,7 +265,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
     }
 
     /// <summary>
-    /// Stores the key-value pair persistently in the given document. Shortcut for <see cref="appendToDocument(Document, string, string)"/>
+    /// Stores the key-value pair persistently in the given document. Shortcut for <see cref="appendToDocument(Document, EProjectStorage, string, string)"/>
     /// </summary>
     public static bool appendToDocument(Document doc, string sKey, string sValue)
     {
@@ -273,7 +273,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
     }
 
     /// <summary>
-    /// Stores the key-value pair persistently in the given document. Shortcut for <see cref="appendToDocument(Document, string, int)"/>
+    /// Stores the key-value pair persistently in the given document. Shortcut for <see cref="appendToDocument(Document, EProjectStorage, string, int)"/>
     /// </summary>
     public static bool appendToDocument(Document doc, string sKey, int iValue)
     {
@@ -281,7 +281,7 @@ namespace pelriVio.UtilsMirror.Revit.DataStorage {
     }
 
     /// <summary>
-    /// Stores the key-value pair persistently in the given document. Shortcut for <see cref="appendToDocument(Document, string, double)"/>
+    /// Stores the key-value pair persistently in the given document. Shortcut for <see cref="appendToDocument(Document, EProjectStorage, string, double)"/>
     /// </summary>
     public static bool appendToDocument(Document doc, string sKey, double dValue)
     {
