@@ -93,10 +93,9 @@ namespace pelriVio.UtilsMirror.Revit
 
         /// <summary>
         /// Yields the host document first, then one entry per link instance, so a link placed twice
-        /// appears twice. includeActive_Document: false leaves the host out; includeLinks is a second
-        /// name for includeUnloaded.
+        /// appears twice. includeActive_Document: false leaves the host out.
         /// </summary>
-        public static IEnumerable<DocumentInfo> EnumerateAllDocuments(this Document document, bool includeUnloaded = false, bool includeActive_Document = true, bool includeLinks = false)
+        public static IEnumerable<DocumentInfo> EnumerateAllDocuments(this Document document, bool includeUnloaded = false, bool includeActive_Document = true)
         {
             if (includeActive_Document)
                 yield return new DocumentInfo(document);
@@ -106,7 +105,7 @@ namespace pelriVio.UtilsMirror.Revit
             {
                 // Unloaded links are skipped unless asked for; their entries then carry a null
                 // Document.
-                if (includeUnloaded || includeLinks || rli.GetLinkDocument() != null)
+                if (includeUnloaded || rli.GetLinkDocument() != null)
                     yield return new DocumentInfo(rli);
             }
         }
