@@ -19,6 +19,15 @@ namespace Autodesk.Revit.DB.ExternalService
         public override int GetHashCode() => Guid.GetHashCode();
     }
 
+    // The services Revit has built in.
+    public static class ExternalServices
+    {
+        public static class BuiltInExternalServices
+        {
+            public static ExternalServiceId DirectContext3DService { get; } = new ExternalServiceId(new Guid("3e8a1c5b-7d2f-4b90-9c61-0f4d2a8e6b13"));
+        }
+    }
+
     public interface IExternalServer
     {
         Guid GetServerId();
@@ -103,28 +112,6 @@ namespace Autodesk.Revit.DB.ExternalService
         {
             ExternalService service;
             return services.TryGetValue(serviceId.Guid, out service) ? service : null;
-        }
-    }
-}
-
-namespace Autodesk.Revit.DB.ExternalService.ExternalServices
-{
-    // The services Revit has built in.
-    public static class BuiltInExternalServices
-    {
-        public static ExternalServiceId DirectContext3DService { get; } = new ExternalServiceId(new Guid("3e8a1c5b-7d2f-4b90-9c61-0f4d2a8e6b13"));
-    }
-}
-
-namespace Autodesk.Revit.DB
-{
-    // The built-in services under the name DB.ExternalService.ExternalServices has as a namespace
-    // (a namespace and a class cannot share that full name in one assembly).
-    public static class ExternalServices
-    {
-        public static class BuiltInExternalServices
-        {
-            public static ExternalService.ExternalServiceId DirectContext3DService => ExternalService.ExternalServices.BuiltInExternalServices.DirectContext3DService;
         }
     }
 }
